@@ -1,0 +1,9 @@
+namespace LanmeRix.Correlation
+{
+    public partial class ProblemCorrelationTimeline
+    {
+        private sealed partial record SourceAgreementGroup
+        {
+        }
+    }
+}
