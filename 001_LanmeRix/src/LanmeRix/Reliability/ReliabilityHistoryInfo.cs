@@ -65,6 +65,13 @@ public class ReliabilityHistoryInfo
         BuildFindings();
     }
 
+    internal ReliabilityHistoryInfo(List<ReliabilityRecordInfo> records, List<ReliabilityStabilitySample> stabilitySamples)
+    {
+        Records = records;
+        StabilitySamples = stabilitySamples;
+        BuildFindings();
+    }
+
     private void Collect()
     {
         TryCollect("Reliability records", () => { Records = ReadReliabilityRecords(); });
@@ -228,7 +235,7 @@ public class ReliabilityHistoryInfo
         return samples.OrderByDescending(sample => sample.TimeGenerated).Take(MaximumStabilitySamples).ToList();
     }
 
-    private static string ClassifyRecord(string source, uint eventId, string product, string message)
+    internal static string ClassifyRecord(string source, uint eventId, string product, string message)
     {
         var text = $"{source} {product} {message}";
 
@@ -274,7 +281,7 @@ public class ReliabilityHistoryInfo
         return "System event";
     }
 
-    private static string SeverityForCategory(string category, string source, uint eventId, string message)
+    internal static string SeverityForCategory(string category, string source, uint eventId, string message)
     {
         if (category is "Application failure" or "Windows failure")
         {

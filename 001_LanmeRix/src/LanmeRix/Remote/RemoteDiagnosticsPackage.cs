@@ -4,6 +4,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using RemotePackageEntry = SupportBundle.SupportBundleEntry;
+using RemoteSupportBundleSection = SupportBundle.SupportBundleEntry;
 
 namespace LanmeRix.Remote;
 
@@ -76,7 +78,20 @@ public class RemoteDiagnosticsPackage
         }
 
         var info = new FileInfo(bundlePath);
-        using var archive = ZipFile.OpenRead(bundlePath);
+        using var archive = TryOpenBundle(bundlePath, out var openError);
+        if (archive == null)
+        {
+            return new RemoteSupportBundleInspection(
+                bundlePath,
+                info.LastWriteTime,
+                info.Length,
+                0,
+                ExpectedBundleEntries.ToList(),
+                "",
+                openError,
+                []);
+        }
+
         var sections = archive.Entries
             .Where(entry => !string.IsNullOrWhiteSpace(entry.Name))
             .Select(entry => new RemoteSupportBundleSection(entry.FullName, entry.Length))
@@ -85,8 +100,21 @@ public class RemoteDiagnosticsPackage
 
         var systemSummary = ReadEntryPreview(archive, "summary/system-summary.txt", 14);
         var warnings = ReadEntryPreview(archive, "collection-warnings.txt", 12);
-        var missingEntries = new[]
-        {
+        var missingEntries = ExpectedBundleEntries.Where(name => archive.GetEntry(name) == null).ToList();
+
+        return new RemoteSupportBundleInspection(
+            bundlePath,
+            info.LastWriteTime,
+            info.Length,
+            sections.Count,
+            missingEntries,
+            systemSummary,
+            warnings,
+            sections);
+    }
+
+    private static readonly string[] ExpectedBundleEntries =
+        [
             "README.txt",
             "summary/system-summary.txt",
             "hardware/storage.csv",
@@ -98,17 +126,20 @@ public class RemoteDiagnosticsPackage
             "system/event-log.csv",
             "custom-checks/custom-checks.csv",
             "custom-checks/search-folders.txt"
-        }.Where(name => archive.GetEntry(name) == null).ToList();
+        ];
 
-        return new RemoteSupportBundleInspection(
-            bundlePath,
-            info.LastWriteTime,
-            info.Length,
-            sections.Count,
-            missingEntries,
-            systemSummary,
-            warnings,
-            sections);
+    private static ZipArchive? TryOpenBundle(string bundlePath, out string error)
+    {
+        error = "";
+        try
+        {
+            return ZipFile.OpenRead(bundlePath);
+        }
+        catch (InvalidDataException exception)
+        {
+            error = $"{Path.GetFileName(bundlePath)} is not a readable ZIP support bundle: {exception.Message}";
+            return null;
+        }
     }
 
     private static void AddText(

@@ -127,7 +127,7 @@ public static class StartupEntryController
         approvedKey.SetValue(valueName, current, RegistryValueKind.Binary);
     }
 
-    private static CommandResult RunPowerShell(string command)
+    internal static CommandResult RunPowerShell(string command)
     {
         var encoded = Convert.ToBase64String(Encoding.Unicode.GetBytes(command));
         var startInfo = new ProcessStartInfo
@@ -165,5 +165,5 @@ public static class StartupEntryController
 
     private static string QuotePowerShellString(string value) => "'" + value.Replace("'", "''", StringComparison.Ordinal) + "'";
 
-    private sealed record CommandResult(int ExitCode, string Output, string Error);
+    internal sealed record CommandResult(int ExitCode, string Output, string Error);
 }

@@ -74,6 +74,19 @@ namespace LanmeRix.Storage
             BuildFindings();
         }
 
+        internal DeepStorageHealthInfo(
+            List<DeepStorageDiskInfo> disks,
+            List<DeepStorageVolumeInfo> volumes,
+            List<SmartPredictionInfo> smartPredictions,
+            List<StorageEventInfo> events)
+        {
+            Disks = disks;
+            Volumes = volumes;
+            SmartPredictions = smartPredictions;
+            Events = events;
+            BuildFindings();
+        }
+
         private void Collect()
         {
             TryCollect("Physical disks and reliability counters", () => Disks = ReadPhysicalDisks());
@@ -361,7 +374,7 @@ namespace LanmeRix.Storage
         {
             try
             {
-                foreach (ManagementBaseObject related in disk.GetRelated("MSFT_StorageReliabilityCounter", "MSFT_PhysicalDiskToStorageReliabilityCounter"))
+                foreach (ManagementBaseObject related in disk.GetRelated("MSFT_StorageReliabilityCounter", "MSFT_PhysicalDiskToStorageReliabilityCounter", null, null, null, null, false, null))
                 {
                     return related as ManagementObject;
                 }
