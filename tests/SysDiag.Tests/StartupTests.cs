@@ -1,0 +1,29 @@
+using LanmeRix.Startup;
+
+namespace SysDiag.Tests;
+
+public class StartupTests
+{
+    [Theory]
+    [InlineData("Registry", true)]
+    [InlineData("Folder", true)]
+    [InlineData("Task", true)]
+    [InlineData("Service", false)]
+    [InlineData("Boot driver", false)]
+    public void OnlyRunKeyFolderAndTaskEntriesCanBeToggled(string category, bool expected)
+    {
+        Assert.Equal(expected, StartupEntryController.CanSetEnabled(new StartupEntryInfo(category, "Item", "Somewhere", "item.exe", true)));
+    }
+
+    [Theory]
+    [InlineData("Service", "Services", "Services page")]
+    [InlineData("Registry", @"HKU\.DEFAULT\Software\Microsoft\Windows\CurrentVersion\Run", "could not be mapped")]
+    public void SetEnabledRefusesEntriesItCannotChange(string category, string location, string reason)
+    {
+        var result = StartupEntryController.SetEnabled(new StartupEntryInfo(category, "Item", location, "item.exe", true), false);
+
+        Assert.False(result.Success);
+        Assert.Equal("Disable", result.Operation);
+        Assert.Contains(reason, result.Message);
+    }
+}
