@@ -80,19 +80,19 @@ public class RepairActionRunner
             "sfc-scannow" => [new("sfc.exe", "/scannow")],
             "update-services" => [PowerShell(
                 $"$failed = 0; foreach ($name in {PowerShellList(UpdateServices)}) {{ try {{ $service = Get-Service -Name $name -ErrorAction Stop; " +
-                "if ($service.StartType -eq 'Disabled') { Set-Service -Name $name -StartupType Manual -ErrorAction Stop; Write-Output \"$name re-enabled (Manual).\" } " +
-                "if ($service.Status -ne 'Running' -and $name -ne 'TrustedInstaller') { Start-Service -Name $name -ErrorAction Stop; Write-Output \"$name started.\" } " +
+                "if ($service.StartType -eq 'Disabled') { Set-Service -Name $name -StartupType Manual -ErrorAction Stop; Write-Output \"$name re-enabled (Manual).\" }; " +
+                "if ($service.Status -ne 'Running' -and $name -ne 'TrustedInstaller') { Start-Service -Name $name -ErrorAction Stop; Write-Output \"$name started.\" }; " +
                 "Write-Output \"${name}: $((Get-Service -Name $name).Status)\" } catch { $failed++; Write-Error \"${name}: $($_.Exception.Message)\" } }; exit $failed")],
             "update-cache-reset" => [PowerShell(
                 "$services = 'wuauserv', 'BITS', 'CryptSvc', 'msiserver'; $stamp = Get-Date -Format 'yyyyMMdd-HHmmss'; " +
                 "Stop-Service -Name $services -Force -ErrorAction Continue; " +
-                "foreach ($folder in (Join-Path $env:windir 'SoftwareDistribution'), (Join-Path $env:windir 'System32\\catroot2')) { " +
-                "if (Test-Path -LiteralPath $folder) { Rename-Item -LiteralPath $folder -NewName ((Split-Path -Leaf $folder) + \".bak-$stamp\") -ErrorAction Stop; Write-Output \"Renamed $folder to backup.\" } }; " +
-                "Start-Service -Name $services -ErrorAction Continue; Write-Output 'Update services started again.'")],
+                "try { foreach ($folder in (Join-Path $env:windir 'SoftwareDistribution'), (Join-Path $env:windir 'System32\\catroot2')) { " +
+                "if (Test-Path -LiteralPath $folder) { Rename-Item -LiteralPath $folder -NewName ((Split-Path -Leaf $folder) + \".bak-$stamp\") -ErrorAction Stop; Write-Output \"Renamed $folder to backup.\" } } } " +
+                "finally { Start-Service -Name $services -ErrorAction Continue; Write-Output 'Update services started again.' }")],
             "update-search" => [new("UsoClient.exe", "StartScan")],
             "driver-scan" => [new("pnputil.exe", "/scan-devices")],
             "driver-export-all" => [new("pnputil.exe", $"/export-driver * \"{RequireDriverPath(driverPath)}\"")],
-            "driver-install-folder" => [new("pnputil.exe", $"/add-driver \"{System.IO.Path.Combine(RequireDriverPath(driverPath), "*.inf")}\" /subdirs /install")],
+            "driver-install-folder" => [new("pnputil.exe", $"/add-driver \"{RequireDriverPath(driverPath)}\\*.inf\" /subdirs /install")],
             "component-start-cleanup" => [new("dism.exe", "/Online /Cleanup-Image /StartComponentCleanup")],
             "component-resetbase" => [new("dism.exe", "/Online /Cleanup-Image /StartComponentCleanup /ResetBase")],
             "network-flush-dns" => [new("ipconfig.exe", "/flushdns")],
