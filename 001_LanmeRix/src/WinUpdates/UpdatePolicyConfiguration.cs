@@ -303,6 +303,12 @@ public partial class UpdatePolicyConfiguration
         DeleteValue(key, name);
     }
 
+    private static void Validate(UpdatePolicySettings settings)
+    {
+        ValidatePauseDate(settings.QualityPauseStartDate, nameof(settings.QualityPauseStartDate));
+        ValidatePauseDate(settings.FeaturePauseStartDate, nameof(settings.FeaturePauseStartDate));
+    }
+
     private static void ValidatePauseDate(string value, string name)
     {
         if (string.IsNullOrWhiteSpace(value)) return;

@@ -57,7 +57,7 @@ public class UpdateRestartController {
         } catch (Exception ex) {
             return new UpdateOperationResult(false, ex.Message,
                 RequiresElevation: true,
-                ExitCode: ex.HResult);
+                HResult: ex.HResult);
         }
     }
 }

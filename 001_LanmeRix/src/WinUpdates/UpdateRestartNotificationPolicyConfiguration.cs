@@ -70,7 +70,7 @@ public partial class UpdateRestartNotificationPolicyConfiguration {
                 "Domain or MDM policy can override these values.");
         } catch (Exception ex) {
             return new UpdateOperationResult(false, ex.Message,
-                ExitCode: ex.HResult);
+                HResult: ex.HResult);
         }
     }
 
@@ -85,7 +85,7 @@ public partial class UpdateRestartNotificationPolicyConfiguration {
                 "Windows Update restart-notification policies were reset to Not configured.");
         } catch (Exception ex) {
             return new UpdateOperationResult(false, ex.Message,
-                ExitCode: ex.HResult);
+                HResult: ex.HResult);
         }
     }
 
@@ -168,6 +168,25 @@ public partial class UpdateRestartNotificationPolicyConfiguration {
 
     static void DeleteValue(RegistryKey? key, string name) =>
         key?.DeleteValue(name, throwOnMissingValue: false);
+
+    static void Validate(UpdateRestartNotificationPolicySettings settings) {
+        ValidateSwitch(settings.AlwaysAutoRebootPolicy, nameof(settings.AlwaysAutoRebootPolicy));
+        ValidateSwitch(settings.RebootRelaunchPolicy, nameof(settings.RebootRelaunchPolicy));
+        ValidateSwitch(settings.RebootWarningPolicy, nameof(settings.RebootWarningPolicy));
+        ValidateSwitch(settings.RescheduleWaitPolicy, nameof(settings.RescheduleWaitPolicy));
+        ValidateSwitch(settings.DisableAutoRestartNotificationsPolicy,
+            nameof(settings.DisableAutoRestartNotificationsPolicy));
+        ValidateRange(settings.AlwaysAutoRebootMinutes, 15, 180,
+            "Automatic restart delay must be 15 to 180 minutes.");
+        ValidateRange(settings.RebootRelaunchMinutes, 1, 1440,
+            "Restart re-prompt interval must be 1 to 1440 minutes.");
+        ValidateRange(settings.RebootWarningMinutes, 1, 30,
+            "Restart warning delay must be 1 to 30 minutes.");
+        ValidateRange(settings.RescheduleWaitMinutes, 1, 60,
+            "Reschedule wait time must be 1 to 60 minutes.");
+        ValidateRestartWarningHours(settings.ScheduleRestartWarningHours);
+        ValidateImminentWarningMinutes(settings.ScheduleImminentRestartWarningMinutes);
+    }
 
     static void ValidateSwitch(int? value, string name) {
         if (value.HasValue && value.Value is not (0 or 1)) {
