@@ -118,7 +118,7 @@ public class NetworkAdapterActions
         }
     }
 
-    private static string EscapeNetshName(string value)
+    internal static string EscapeNetshName(string value)
     {
         return EscapeQuotedArgument(value);
     }

@@ -25,7 +25,7 @@ public static class NetworkProxyActions
         using var key = OpenInternetSettingsForWrite();
         key.SetValue("ProxyServer", proxyServer.Trim(), RegistryValueKind.String);
         key.SetValue("ProxyEnable", 1, RegistryValueKind.DWord);
-        NotifyInternetSettingsChanged();
+        NotifySettingsChanged();
 
         return new NetworkProxyActionResult(
             true,
@@ -37,7 +37,7 @@ public static class NetworkProxyActions
     {
         using var key = OpenInternetSettingsForWrite();
         key.SetValue("ProxyEnable", 0, RegistryValueKind.DWord);
-        NotifyInternetSettingsChanged();
+        NotifySettingsChanged();
 
         return new NetworkProxyActionResult(
             true,
@@ -49,7 +49,7 @@ public static class NetworkProxyActions
     {
         using var key = OpenInternetSettingsForWrite();
         key.SetValue("AutoDetect", enabled ? 1 : 0, RegistryValueKind.DWord);
-        NotifyInternetSettingsChanged();
+        NotifySettingsChanged();
 
         return new NetworkProxyActionResult(
             true,
@@ -66,7 +66,7 @@ public static class NetworkProxyActions
         key.SetValue("AutoDetect", 0, RegistryValueKind.DWord);
         key.DeleteValue("ProxyServer", false);
         key.DeleteValue("AutoConfigURL", false);
-        NotifyInternetSettingsChanged();
+        NotifySettingsChanged();
 
         return new NetworkProxyActionResult(
             true,
@@ -80,7 +80,7 @@ public static class NetworkProxyActions
             ?? throw new InvalidOperationException("Could not open the current user Internet Settings registry key.");
     }
 
-    private static void NotifyInternetSettingsChanged()
+    public static void NotifySettingsChanged()
     {
         InternetSetOption(IntPtr.Zero, InternetOptionSettingsChanged, IntPtr.Zero, 0);
         InternetSetOption(IntPtr.Zero, InternetOptionRefresh, IntPtr.Zero, 0);

@@ -5,6 +5,20 @@ namespace NetworkDiagnostics;
 
 public class NetworkRepairActions
 {
+    public Task<NetworkRepairResult> Execute(string operation)
+    {
+        return operation switch
+        {
+            nameof(FlushDns) => FlushDns(),
+            nameof(RegisterDns) => RegisterDns(),
+            nameof(ReleaseRenewDhcp) => ReleaseRenewDhcp(),
+            nameof(ResetWinHttpProxy) => ResetWinHttpProxy(),
+            nameof(ResetWinsock) => ResetWinsock(),
+            nameof(ResetTcpIp) => ResetTcpIp(),
+            _ => throw new ArgumentException("Unknown network repair operation: " + operation, nameof(operation))
+        };
+    }
+
     public Task<NetworkRepairResult> FlushDns()
     {
         return RunSequence(
@@ -73,7 +87,7 @@ public class NetworkRepairActions
         return new NetworkRepairResult(success, operation, description, rebootRecommended, startedAt, completedAt, results);
     }
 
-    private static async Task<NetworkCommandResult> RunCommand(NetworkCommand command)
+    internal static async Task<NetworkCommandResult> RunCommand(NetworkCommand command)
     {
         try
         {
@@ -113,5 +127,5 @@ public class NetworkRepairActions
         }
     }
 
-    private sealed record NetworkCommand(string FileName, string Arguments);
+    internal sealed record NetworkCommand(string FileName, string Arguments);
 }
