@@ -29,19 +29,9 @@ public class NetworkFirewallActions
         return Run(action, description, $"advfirewall set {netshProfile} state {(enabled ? "on" : "off")}");
     }
 
-    private static async Task<NetworkFirewallActionResult> Run(string operation, string description, string arguments)
+    private static Task<NetworkFirewallActionResult> Run(string operation, string description, string arguments)
     {
-        DateTime startedAt = DateTime.Now;
-        NetworkCommandResult result = await NetworkRepairActions.RunCommand(
-            new NetworkRepairActions.NetworkCommand("netsh.exe", arguments));
-        return new NetworkFirewallActionResult(
-            result.ExitCode == 0,
-            operation,
-            description,
-            false,
-            startedAt,
-            DateTime.Now,
-            new List<NetworkCommandResult> { result },
-            string.Empty);
+        return NetworkRepairActions.RunNetsh(arguments, (command, startedAt) => new NetworkFirewallActionResult(
+            command.ExitCode == 0, operation, description, false, startedAt, DateTime.Now, new List<NetworkCommandResult> { command }, string.Empty));
     }
 }

@@ -46,20 +46,10 @@ public class NetworkIpActions
             $"interface ipv4 set address name=\"{NetworkAdapterActions.EscapeNetshName(interfaceName)}\" source=dhcp");
     }
 
-    private static async Task<NetworkIpActionResult> Run(string operation, string description, string arguments)
+    private static Task<NetworkIpActionResult> Run(string operation, string description, string arguments)
     {
-        DateTime startedAt = DateTime.Now;
-        NetworkCommandResult result = await NetworkRepairActions.RunCommand(
-            new NetworkRepairActions.NetworkCommand("netsh.exe", arguments));
-        return new NetworkIpActionResult(
-            result.ExitCode == 0,
-            operation,
-            description,
-            false,
-            startedAt,
-            DateTime.Now,
-            new List<NetworkCommandResult> { result },
-            string.Empty);
+        return NetworkRepairActions.RunNetsh(arguments, (command, startedAt) => new NetworkIpActionResult(
+            command.ExitCode == 0, operation, description, false, startedAt, DateTime.Now, new List<NetworkCommandResult> { command }, string.Empty));
     }
 
     private static bool TryParseIpv4(string? value, string label, out string address, out string error)

@@ -87,7 +87,13 @@ public class NetworkRepairActions
         return new NetworkRepairResult(success, operation, description, rebootRecommended, startedAt, completedAt, results);
     }
 
-    internal static async Task<NetworkCommandResult> RunCommand(NetworkCommand command)
+    internal static async Task<T> RunNetsh<T>(string arguments, Func<NetworkCommandResult, DateTime, T> createResult)
+    {
+        var startedAt = DateTime.Now;
+        return createResult(await RunCommand(new NetworkCommand("netsh.exe", arguments)), startedAt);
+    }
+
+    private static async Task<NetworkCommandResult> RunCommand(NetworkCommand command)
     {
         try
         {
@@ -127,5 +133,5 @@ public class NetworkRepairActions
         }
     }
 
-    internal sealed record NetworkCommand(string FileName, string Arguments);
+    private sealed record NetworkCommand(string FileName, string Arguments);
 }
