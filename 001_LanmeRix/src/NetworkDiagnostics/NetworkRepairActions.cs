@@ -5,6 +5,20 @@ namespace NetworkDiagnostics;
 
 public class NetworkRepairActions
 {
+    public Task<NetworkRepairResult> Execute(string operation)
+    {
+        return operation switch
+        {
+            nameof(FlushDns) => FlushDns(),
+            nameof(RegisterDns) => RegisterDns(),
+            nameof(ReleaseRenewDhcp) => ReleaseRenewDhcp(),
+            nameof(ResetWinHttpProxy) => ResetWinHttpProxy(),
+            nameof(ResetWinsock) => ResetWinsock(),
+            nameof(ResetTcpIp) => ResetTcpIp(),
+            _ => throw new ArgumentException("Unknown network repair operation: " + operation, nameof(operation))
+        };
+    }
+
     public Task<NetworkRepairResult> FlushDns()
     {
         return RunSequence(
@@ -71,6 +85,12 @@ public class NetworkRepairActions
             operation.Contains("TCP/IP", StringComparison.OrdinalIgnoreCase);
 
         return new NetworkRepairResult(success, operation, description, rebootRecommended, startedAt, completedAt, results);
+    }
+
+    internal static async Task<T> RunNetsh<T>(string arguments, Func<NetworkCommandResult, DateTime, T> createResult)
+    {
+        var startedAt = DateTime.Now;
+        return createResult(await RunCommand(new NetworkCommand("netsh.exe", arguments)), startedAt);
     }
 
     private static async Task<NetworkCommandResult> RunCommand(NetworkCommand command)
