@@ -10,6 +10,11 @@ namespace Cpu
     {
         private readonly CpuTemperature cpuTemperature = new CpuTemperature();
 
+        public CpuInfo()
+        {
+            cpuTemperature.Open();
+        }
+
         public string Temperature => cpuTemperature.GetCpuTemp();
 
         public void Dispose()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
-using iTinHardware = global::iTin.Hardware.Specification;
 
 namespace Hardware
 {
@@ -18,6 +17,7 @@ namespace Hardware
 		public CpuInfo()
 		{
 			ReadV2CpuInformation();
+			ReadV2LiveInformation();
 		}
 
 		#endregion
@@ -51,7 +51,7 @@ namespace Hardware
 		{
 			try
 			{
-				var general = new iTinHardware.Cpu.CpuGeneralInformation();
+				var general = new global::Cpu.CpuGeneralInformation();
 
 				Name = general.Name;
 				Manufacturer = general.Manufacturer;
@@ -68,6 +68,27 @@ namespace Hardware
 			catch
 			{
 				ReadWmiCpuInformation();
+			}
+		}
+
+		/// <summary>
+		/// Read live CPU temperature and clocks from the Cpu sensor classes (the ones SysDiagSensorWorker reports)
+		/// </summary>
+		private void ReadV2LiveInformation()
+		{
+			try
+			{
+				using var temperature = new global::Cpu.CpuTemperature();
+				temperature.Open();
+				Temperature = temperature.GetCpuTemp();
+
+				using var frequency = new global::Cpu.CpuFrequency();
+				AverageFrequency = frequency.AverageFrequency;
+				BusSpeed = frequency.BusSpeed;
+				CoreFrequencies = frequency.CoreFrequencies;
+			}
+			catch
+			{
 			}
 		}
 
