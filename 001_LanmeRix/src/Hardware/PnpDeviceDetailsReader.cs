@@ -205,7 +205,7 @@ public class PnpDeviceDetailsReader
         return entity.TryGetValue("ConfigManagerErrorCode", out var value) && uint.TryParse(value.Trim(), out code);
     }
 
-    private static List<PnpDeviceDetailProperty> ParsePnpUtilProperties(string output)
+    internal static List<PnpDeviceDetailProperty> ParsePnpUtilProperties(string output)
     {
         var details = new List<PnpDeviceDetailProperty>();
         string? key = null;

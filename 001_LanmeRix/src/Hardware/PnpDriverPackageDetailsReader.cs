@@ -60,7 +60,7 @@ public class PnpDriverPackageDetailsReader
             result.Command);
     }
 
-    private static string ExtractDriverBlock(string output, string infName)
+    internal static string ExtractDriverBlock(string output, string infName)
     {
         List<string> lines = output.Replace("\r\n", "\n").Split('\n').Select(line => line.TrimEnd()).ToList();
 
