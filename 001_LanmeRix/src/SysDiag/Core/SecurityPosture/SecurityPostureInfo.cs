@@ -1,5 +1,6 @@
-using SysDiag.Core.Hardware;
-using SysDiag.Core.WinUpdates;
+using Hardware;
+using SecurityPosture;
+using WinUpdates;
 using Microsoft.Win32;
 using System.Management;
 
