@@ -231,7 +231,7 @@ public static partial class DiagnosticKnowledgeBase
 
         if (hasWinHttpSymbol && !hasWinInetSymbol)
         {
-            if (TryCreateRawWinInetOrWinHttpHResultInfo(code, includeWinHttp: true, includeWinInet: false, out info))
+            if (TryCreateRawWinInetOrWinHttpHResultInfo(code, hasWinHttpContext: true, hasWinInetContext: false, out info))
             {
                 return true;
             }
@@ -254,7 +254,7 @@ public static partial class DiagnosticKnowledgeBase
             }
         }
         else if (hasWinHttpSymbol && hasWinInetSymbol &&
-                 TryCreateRawWinInetOrWinHttpHResultInfo(code, includeWinHttp: true, includeWinInet: true, out info))
+                 TryCreateRawWinInetOrWinHttpHResultInfo(code, hasWinHttpContext: true, hasWinInetContext: true, out info))
         {
             return true;
         }
@@ -638,6 +638,7 @@ public static partial class DiagnosticKnowledgeBase
         return string.Empty;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ResourceManagerSdkSymbolCodesLazy = new(BuildResourceManagerSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ResourceManagerSdkSymbolCodes => ResourceManagerSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildResourceManagerSdkSymbolCodes()

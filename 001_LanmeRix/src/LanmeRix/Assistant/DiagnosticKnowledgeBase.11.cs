@@ -139,6 +139,7 @@ public static partial class DiagnosticKnowledgeBase
             return "Windows resource management result range";
         }
 
+        private static readonly Lazy<IReadOnlyDictionary<string, uint>> SecurityPackageSdkSymbolCodesLazy = new(BuildSecurityPackageSdkSymbolCodes);
         private static IReadOnlyDictionary<string, uint> SecurityPackageSdkSymbolCodes =>
             SecurityPackageSdkSymbolCodesLazy.Value;
 
@@ -218,6 +219,7 @@ public static partial class DiagnosticKnowledgeBase
             return false;
         }
 
+        private static readonly Lazy<IReadOnlyDictionary<string, uint>> SetupApiSdkSymbolCodesLazy = new(BuildSetupApiSdkSymbolCodes);
         private static IReadOnlyDictionary<string, uint> SetupApiSdkSymbolCodes =>
             SetupApiSdkSymbolCodesLazy.Value;
 
@@ -296,6 +298,7 @@ public static partial class DiagnosticKnowledgeBase
             return false;
         }
 
+        private static readonly Lazy<IReadOnlyDictionary<string, uint>> SideBySideSdkSymbolCodesLazy = new(BuildSideBySideSdkSymbolCodes);
         private static IReadOnlyDictionary<string, uint> SideBySideSdkSymbolCodes =>
             SideBySideSdkSymbolCodesLazy.Value;
 
@@ -538,6 +541,7 @@ public static partial class DiagnosticKnowledgeBase
             return true;
         }
 
+        private static readonly Lazy<IReadOnlyDictionary<string, uint>> StoreSdkSymbolCodesLazy = new(BuildStoreSdkSymbolCodes);
         private static IReadOnlyDictionary<string, uint> StoreSdkSymbolCodes =>
             StoreSdkSymbolCodesLazy.Value;
 
@@ -717,6 +721,7 @@ public static partial class DiagnosticKnowledgeBase
             };
         }
 
+        private static readonly Lazy<IReadOnlyDictionary<string, uint>> StructuredStorageSymbolCodesLazy = new(BuildStructuredStorageSymbolCodes);
         private static IReadOnlyDictionary<string, uint> StructuredStorageSymbolCodes =>
             StructuredStorageSymbolCodesLazy.Value;
 

@@ -69,6 +69,7 @@ public static partial class DiagnosticKnowledgeBase
             ]);
         return true;
     }
+    private static readonly Lazy<IReadOnlyDictionary<uint, DiagnosticCodeInfo>> SupplementalCodesLazy = new(BuildSupplementalCodes);
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> SupplementalCodes => SupplementalCodesLazy.Value;
 
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> BuildSupplementalCodes()
@@ -93,6 +94,7 @@ public static partial class DiagnosticKnowledgeBase
             target[item.Key] = item.Value;
     }
 
+    private static readonly Lazy<IReadOnlyList<EventSignatureInfo>> SupplementalEventSignaturesLazy = new(BuildSupplementalEventSignatures);
     private static IReadOnlyList<EventSignatureInfo> SupplementalEventSignatures =>
         SupplementalEventSignaturesLazy.Value;
 
@@ -117,6 +119,7 @@ public static partial class DiagnosticKnowledgeBase
             target.Add(item);
     }
 
+    private static readonly Lazy<IReadOnlyList<TextPatternInfo>> SupplementalTextPatternSignaturesLazy = new(BuildSupplementalTextPatternSignatures);
     private static IReadOnlyList<TextPatternInfo> SupplementalTextPatternSignatures =>
         SupplementalTextPatternSignaturesLazy.Value;
 
@@ -141,6 +144,7 @@ public static partial class DiagnosticKnowledgeBase
         foreach (var item in source)
             target.Add(item);
     }
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> TabletPcInkSdkSymbolCodesLazy = new(BuildTabletPcInkSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> TabletPcInkSdkSymbolCodes =>
         TabletPcInkSdkSymbolCodesLazy.Value;
 
@@ -310,6 +314,7 @@ public static partial class DiagnosticKnowledgeBase
         return signature.Title.Equals("COM call rejected or busy", StringComparison.OrdinalIgnoreCase) &&
                (seen.Contains("code:8001010A") || seen.Contains("code:80010001"));
     }
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> UiSdkSymbolCodesLazy = new(BuildUiSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> UiSdkSymbolCodes =>
         UiSdkSymbolCodesLazy.Value;
 
@@ -377,6 +382,7 @@ public static partial class DiagnosticKnowledgeBase
             ]);
         return true;
     }
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> WebContentSdkSymbolCodesLazy = new(BuildWebContentSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> WebContentSdkSymbolCodes =>
         WebContentSdkSymbolCodesLazy.Value;
 
@@ -444,6 +450,7 @@ public static partial class DiagnosticKnowledgeBase
             ]);
         return true;
     }
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> WindowsMlSdkSymbolCodesLazy = new(BuildWindowsMlSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> WindowsMlSdkSymbolCodes =>
         WindowsMlSdkSymbolCodesLazy.Value;
 
@@ -511,6 +518,7 @@ public static partial class DiagnosticKnowledgeBase
             ]);
         return true;
     }
+    private static readonly Lazy<IReadOnlyDictionary<uint, DiagnosticCodeInfo>> WindowsUpdateCodesLazy = new(BuildWindowsUpdateCodes);
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> WindowsUpdateCodes =>
         WindowsUpdateCodesLazy.Value;
 
@@ -543,6 +551,7 @@ public static partial class DiagnosticKnowledgeBase
                 "Check setupact.log, setuperr.log, and compatibility reports for the exact failed phase or blocker.",
                 "Compare the setup timestamp with Event logs, Device Manager, Storage, and Windows Update."
             ]);
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> WinHttpRawSdkSymbolCodesLazy = new(BuildWinHttpRawSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> WinHttpRawSdkSymbolCodes =>
         WinHttpRawSdkSymbolCodesLazy.Value;
 

@@ -251,6 +251,7 @@ public static partial class DiagnosticKnowledgeBase
         return "WinHTTP web-transfer result range";
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> WinInetRawSdkSymbolCodesLazy = new(BuildWinInetRawSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> WinInetRawSdkSymbolCodes => WinInetRawSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildWinInetRawSdkSymbolCodes()
@@ -361,6 +362,7 @@ public static partial class DiagnosticKnowledgeBase
         return true;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> WinInetSdkSymbolCodesLazy = new(BuildWinInetSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> WinInetSdkSymbolCodes => WinInetSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildWinInetSdkSymbolCodes()
@@ -485,6 +487,7 @@ public static partial class DiagnosticKnowledgeBase
         return "WinINet web-transfer result range";
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> WmiSdkSymbolCodesLazy = new(BuildWmiSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> WmiSdkSymbolCodes => WmiSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildWmiSdkSymbolCodes()

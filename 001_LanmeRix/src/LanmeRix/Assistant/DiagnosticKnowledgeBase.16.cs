@@ -2,7 +2,7 @@ namespace LanmeRix.Assistant;
 
 public static partial class DiagnosticKnowledgeBase
 {
-    private sealed partial record ComPlusTransactionSdkResult(string Symbol, string Message);
+    private sealed partial record ComPlusTransactionSdkResult;
     private sealed record ComRuntimeSdkResult(string Symbol, string Message);
     private sealed record CryptoApiSdkResult(string Symbol, string Message);
     private sealed record CryptoProviderSdkResult(string Symbol, string Message);

@@ -4,11 +4,7 @@ namespace LanmeRix.Assistant;
 
 public static partial class DiagnosticKnowledgeBase
 {
-private sealed partial record EventSignatureInfo
-    {
-        public IReadOnlyList<string> Correlations { get; init; } = [];
-        public IReadOnlyList<string> NextChecks { get; init; } = [];
-    }
+private sealed partial record EventSignatureInfo;
 
 
 

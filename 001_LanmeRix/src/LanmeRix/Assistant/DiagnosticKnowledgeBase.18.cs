@@ -40,4 +40,29 @@ public static partial class DiagnosticKnowledgeBase
     private sealed record SecurityPackageSdkResult(string Symbol, string Message);
 
     private sealed partial record SetupApiSdkResult(string Symbol, string Message);
+
+    private sealed record StoreSdkResult(string Symbol, string Message);
+
+    private sealed record TabletPcInkSdkResult(string Symbol, string Message);
+
+    private sealed record TextPatternInfo(
+        string Title,
+        IReadOnlyList<string> TriggerPhrases,
+        string PlainMeaning,
+        string WhyItMatters,
+        IReadOnlyList<string> Correlations,
+        IReadOnlyList<string> NextChecks);
+
+    private sealed record UiSdkResult(string Symbol, string Message);
+
+    private sealed record WebContentSdkResult(string Symbol, string Message);
+
+    private sealed record WindowsMlSdkResult(string Symbol, string Message);
+
+    private enum MsiRpcDecimalDomain
+    {
+        Msi,
+        Win32Rpc,
+        Ambiguous
+    }
 }

@@ -3,7 +3,6 @@ using System.Security.Principal;
 using System.Text.Json;
 using System.Linq;
 using System.Text.RegularExpressions;
-using LanmeRix.Assistant.Api;
 
 namespace LanmeRix.Assistant;
 
@@ -71,6 +70,7 @@ public static partial class DiagnosticKnowledgeBase
         };
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> AppPackageSdkSymbolCodesLazy = new(BuildAppPackageSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> AppPackageSdkSymbolCodes
     {
         get { return AppPackageSdkSymbolCodesLazy.Value; }
@@ -139,6 +139,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> AppxDeploymentSdkSymbolCodesLazy = new(BuildAppxDeploymentSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> AppxDeploymentSdkSymbolCodes
     {
         get { return AppxDeploymentSdkSymbolCodesLazy.Value; }
@@ -344,6 +345,7 @@ public static partial class DiagnosticKnowledgeBase
         };
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> AudioEngineSdkSymbolCodesLazy = new(BuildAudioEngineSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> AudioEngineSdkSymbolCodes
     {
         get { return AudioEngineSdkSymbolCodesLazy.Value; }
@@ -412,6 +414,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> BluetoothBackgroundTaskSdkSymbolCodesLazy = new(BuildBluetoothBackgroundTaskSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> BluetoothBackgroundTaskSdkSymbolCodes
     {
         get { return BluetoothBackgroundTaskSdkSymbolCodesLazy.Value; }
@@ -480,6 +483,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> BluetoothSdkSymbolCodesLazy = new(BuildBluetoothSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> BluetoothSdkSymbolCodes
     {
         get { return BluetoothSdkSymbolCodesLazy.Value; }
@@ -548,6 +552,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> CertificateTrustSdkSymbolCodesLazy = new(BuildCertificateTrustSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> CertificateTrustSdkSymbolCodes
     {
         get { return CertificateTrustSdkSymbolCodesLazy.Value; }

@@ -70,6 +70,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ComActivationSymbolCodesLazy = new(BuildComActivationSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ComActivationSymbolCodes =>
         ComActivationSymbolCodesLazy.Value;
 
@@ -145,6 +146,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ComAdminSdkSymbolCodesLazy = new(BuildComAdminSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ComAdminSdkSymbolCodes =>
         ComAdminSdkSymbolCodesLazy.Value;
 
@@ -219,6 +221,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ComAutomationSdkSymbolCodesLazy = new(BuildComAutomationSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ComAutomationSdkSymbolCodes =>
         ComAutomationSdkSymbolCodesLazy.Value;
 
@@ -294,6 +297,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ComClientSdkSymbolCodesLazy = new(BuildComClientSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ComClientSdkSymbolCodes =>
         ComClientSdkSymbolCodesLazy.Value;
 
@@ -458,6 +462,7 @@ public static partial class DiagnosticKnowledgeBase
         };
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ComPlusTransactionSdkSymbolCodesLazy = new(BuildComPlusTransactionSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ComPlusTransactionSdkSymbolCodes =>
         ComPlusTransactionSdkSymbolCodesLazy.Value;
 
@@ -541,6 +546,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ComRpcSymbolCodesLazy = new(BuildComRpcSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ComRpcSymbolCodes =>
         ComRpcSymbolCodesLazy.Value;
 
@@ -616,6 +622,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ComRuntimeSdkSymbolCodesLazy = new(BuildComRuntimeSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ComRuntimeSdkSymbolCodes =>
         ComRuntimeSdkSymbolCodesLazy.Value;
 

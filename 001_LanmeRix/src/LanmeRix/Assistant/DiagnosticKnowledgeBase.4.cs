@@ -76,6 +76,7 @@ public static partial class DiagnosticKnowledgeBase
         return true;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> CryptoApiSdkSymbolCodesLazy = new(BuildCryptoApiSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> CryptoApiSdkSymbolCodes =>
         CryptoApiSdkSymbolCodesLazy.Value;
 
@@ -158,6 +159,7 @@ public static partial class DiagnosticKnowledgeBase
         return true;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> CryptoProviderSdkSymbolCodesLazy = new(BuildCryptoProviderSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> CryptoProviderSdkSymbolCodes =>
         CryptoProviderSdkSymbolCodesLazy.Value;
 

@@ -14,7 +14,7 @@ public static partial class DiagnosticKnowledgeBase
     private static DiagnosticCodeInfo CreateNetworkManagementDecimalCodeInfo(uint code, string title, string symbol, string plainMeaning)
     {
         return new DiagnosticCodeInfo(
-            Key: "Windows network error " + code.ToString(CultureInfo.InvariantCulture),
+            DisplayCode: "Windows network error " + code.ToString(CultureInfo.InvariantCulture),
             Title: title,
             PlainMeaning: plainMeaning + " Official symbol: " + symbol + ".",
             RootCauseHint: "This is the Windows Network Management meaning for this decimal number. Use the MSI meaning only when the surrounding text clearly comes from Windows Installer/MSI.",
@@ -38,7 +38,7 @@ public static partial class DiagnosticKnowledgeBase
         return code switch
         {
             1706 => new DiagnosticCodeInfo(
-                Key: "MSI error 1706",
+                DisplayCode: "MSI error 1706",
                 Title: "No valid installation source found",
                 PlainMeaning: "Windows Installer could not find a valid source for the product.",
                 RootCauseHint: "This MSI meaning applies when the surrounding log or event is Windows Installer/MSI context. The source path, cached MSI, removable media, or network share named by the installer is the factual lead.",
@@ -56,7 +56,7 @@ public static partial class DiagnosticKnowledgeBase
                 ]
             ),
             1714 => new DiagnosticCodeInfo(
-                Key: "MSI error 1714",
+                DisplayCode: "MSI error 1714",
                 Title: "Older version could not be removed",
                 PlainMeaning: "The installer could not remove an older version of the product.",
                 RootCauseHint: "This MSI meaning applies when the surrounding log or event is Windows Installer/MSI context. The previous product version and uninstall data are the factual lead.",
@@ -75,7 +75,7 @@ public static partial class DiagnosticKnowledgeBase
                 ]
             ),
             1719 => new DiagnosticCodeInfo(
-                Key: "MSI error 1719",
+                DisplayCode: "MSI error 1719",
                 Title: "Windows Installer service could not be accessed",
                 PlainMeaning: "The Windows Installer service could not be accessed.",
                 RootCauseHint: "This MSI meaning applies when the surrounding log or event is Windows Installer/MSI context. The service state, registration, and installer environment are the factual lead.",
@@ -94,7 +94,7 @@ public static partial class DiagnosticKnowledgeBase
                 ]
             ),
             1720 => new DiagnosticCodeInfo(
-                Key: "MSI error 1720",
+                DisplayCode: "MSI error 1720",
                 Title: "Installer script custom action failed",
                 PlainMeaning: "A script required by the installer did not run correctly.",
                 RootCauseHint: "This MSI meaning applies when the surrounding log or event is Windows Installer/MSI context. The custom action name and the lines around Return value 3 are the factual lead.",
@@ -113,7 +113,7 @@ public static partial class DiagnosticKnowledgeBase
                 ]
             ),
             1721 => new DiagnosticCodeInfo(
-                Key: "MSI error 1721",
+                DisplayCode: "MSI error 1721",
                 Title: "Installer program custom action failed",
                 PlainMeaning: "A program required by the installer could not run or complete.",
                 RootCauseHint: "This MSI meaning applies when the surrounding log or event is Windows Installer/MSI context. The custom action executable or command line is the factual lead.",
@@ -132,7 +132,7 @@ public static partial class DiagnosticKnowledgeBase
                 ]
             ),
             1722 => new DiagnosticCodeInfo(
-                Key: "MSI error 1722",
+                DisplayCode: "MSI error 1722",
                 Title: "Installer program custom action did not finish",
                 PlainMeaning: "A program run by the installer did not complete successfully.",
                 RootCauseHint: "This MSI meaning applies when the surrounding log or event is Windows Installer/MSI context. The custom action executable, command line, and Return value 3 section are the factual lead.",
@@ -150,7 +150,7 @@ public static partial class DiagnosticKnowledgeBase
                 ]
             ),
             1723 => new DiagnosticCodeInfo(
-                Key: "MSI error 1723",
+                DisplayCode: "MSI error 1723",
                 Title: "Installer DLL custom action failed",
                 PlainMeaning: "A DLL required by the installer custom action could not run.",
                 RootCauseHint: "This MSI meaning applies when the surrounding log or event is Windows Installer/MSI context. The custom action DLL named by the MSI log is the factual lead.",
@@ -184,7 +184,7 @@ public static partial class DiagnosticKnowledgeBase
             1722 => CreateRpcWin32CodeInfo(code, "RPC server unavailable", "RPC_S_SERVER_UNAVAILABLE", "Windows could not reach the RPC server."),
             1723 => CreateRpcWin32CodeInfo(code, "RPC server too busy", "RPC_S_SERVER_TOO_BUSY", "The RPC server was too busy to complete the operation."),
             _ => new DiagnosticCodeInfo(
-                Key: "Windows error " + code.ToString(CultureInfo.InvariantCulture),
+                DisplayCode: "Windows error " + code.ToString(CultureInfo.InvariantCulture),
                 Title: "Windows decimal code",
                 PlainMeaning: "Windows reported decimal code " + code.ToString(CultureInfo.InvariantCulture) + ".",
                 RootCauseHint: "No domain-specific factual entry is available for this decimal code yet.",
@@ -208,7 +208,7 @@ public static partial class DiagnosticKnowledgeBase
         DiagnosticCodeInfo rpcInfo = ResolveWin32RpcCollisionCodeInfo(code);
 
         return new DiagnosticCodeInfo(
-            Key: "Decimal code " + code.ToString(CultureInfo.InvariantCulture),
+            DisplayCode: "Decimal code " + code.ToString(CultureInfo.InvariantCulture),
             Title: "Ambiguous MSI or Win32/RPC code",
             PlainMeaning: "Decimal code " + code.ToString(CultureInfo.InvariantCulture)
                           + " has different official meanings depending on source: "
@@ -232,7 +232,7 @@ public static partial class DiagnosticKnowledgeBase
     private static DiagnosticCodeInfo CreateAmbiguousProcessExitCodeInfo(uint code)
     {
         return new DiagnosticCodeInfo(
-            Key: "Exit code " + code.ToString(CultureInfo.InvariantCulture),
+            DisplayCode: "Exit code " + code.ToString(CultureInfo.InvariantCulture),
             Title: "Application-defined exit code",
             PlainMeaning: "A process or tool reported exit code " + code.ToString(CultureInfo.InvariantCulture)
                           + ". Small exit codes are defined by the application or command that returned them unless the message names a documented system domain.",
@@ -255,7 +255,7 @@ public static partial class DiagnosticKnowledgeBase
     private static DiagnosticCodeInfo CreateRpcWin32CodeInfo(uint code, string title, string symbol, string plainMeaning)
     {
         return new DiagnosticCodeInfo(
-            Key: "Windows error " + code.ToString(CultureInfo.InvariantCulture),
+            DisplayCode: "Windows error " + code.ToString(CultureInfo.InvariantCulture),
             Title: title,
             PlainMeaning: plainMeaning + " Official symbol: " + symbol + ".",
             RootCauseHint: "In Win32/RPC context, this is not a Windows Installer message ID. Use MSI wording only when the surrounding text clearly comes from Windows Installer/MSI.",
@@ -381,6 +381,7 @@ public static partial class DiagnosticKnowledgeBase
         return Regex.IsMatch(matchedText, @"\b(?:socket|winsock|wsa|socketerror)\b", RegexOptions.IgnoreCase);
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<uint, DiagnosticCodeInfo>> DecimalCodesLazy = new(BuildDecimalCodes);
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> DecimalCodes => DecimalCodesLazy.Value;
 
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> BuildDecimalCodes()
@@ -393,6 +394,7 @@ public static partial class DiagnosticKnowledgeBase
         return codes;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<uint, string>> DeviceProblemCodeSymbolsLazy = new(() => DeviceProblemSymbolCodes.ToDictionary(pair => pair.Value, pair => pair.Key));
     private static IReadOnlyDictionary<uint, string> DeviceProblemCodeSymbols => DeviceProblemCodeSymbolsLazy.Value;
 
     private static void AppendDeviceProblemCodeExplanations(string evidenceText, ICollection<DiagnosticExplanation> explanations, ISet<string> seen)
@@ -449,6 +451,7 @@ public static partial class DiagnosticKnowledgeBase
         return signals.Any(signal => evidenceText.Contains(signal, StringComparison.OrdinalIgnoreCase));
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> DirectCompositionSdkSymbolCodesLazy = new(BuildDirectCompositionSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> DirectCompositionSdkSymbolCodes => DirectCompositionSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildDirectCompositionSdkSymbolCodes()
@@ -508,6 +511,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> DirectWriteSdkSymbolCodesLazy = new(BuildDirectWriteSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> DirectWriteSdkSymbolCodes => DirectWriteSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildDirectWriteSdkSymbolCodes()

@@ -35,6 +35,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> DisplayMonitorSdkSymbolCodesLazy = new(BuildDisplayMonitorSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> DisplayMonitorSdkSymbolCodes =>
         DisplayMonitorSdkSymbolCodesLazy.Value;
 
@@ -115,6 +116,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> DnsSdkSymbolCodesLazy = new(BuildDnsSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> DnsSdkSymbolCodes =>
         DnsSdkSymbolCodesLazy.Value;
 
@@ -281,6 +283,7 @@ public static partial class DiagnosticKnowledgeBase
         return "DNS system-error result range";
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> DwmSdkSymbolCodesLazy = new(BuildDwmSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> DwmSdkSymbolCodes =>
         DwmSdkSymbolCodesLazy.Value;
 
@@ -361,6 +364,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> EventCollectorSdkSymbolCodesLazy = new(BuildEventCollectorSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> EventCollectorSdkSymbolCodes =>
         EventCollectorSdkSymbolCodesLazy.Value;
 
@@ -479,6 +483,7 @@ public static partial class DiagnosticKnowledgeBase
         return true;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> EventLogSdkSymbolCodesLazy = new(BuildEventLogSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> EventLogSdkSymbolCodes =>
         EventLogSdkSymbolCodesLazy.Value;
 

@@ -58,8 +58,8 @@ public static partial class DiagnosticKnowledgeBase
                 "Device Manager problem",
                 "Windows reported a Plug and Play problem code for this device.",
                 "Use this code as a starting point. The device name, class, driver package, recent device events, and physical connection are the evidence to compare next.",
-                correlations: new[] { "Kernel-PnP and DeviceSetupManager events", "recent driver, firmware, BIOS, or hardware changes", "device connection, power, or class-driver issues" },
-                nextChecks: new[] { "Open device details and compare driver/provider/version.", "Check recent Device Manager and Event log entries.", "Update or reinstall the matching driver only after confirming the hardware ID." });
+                Correlations: new[] { "Kernel-PnP and DeviceSetupManager events", "recent driver, firmware, BIOS, or hardware changes", "device connection, power, or class-driver issues" },
+                NextChecks: new[] { "Open device details and compare driver/provider/version.", "Check recent Device Manager and Event log entries.", "Update or reinstall the matching driver only after confirming the hardware ID." });
 
         var plain = codeInfo.PlainMeaning;
         if (DeviceProblemCodeSymbols.TryGetValue(code, out var symbol) &&
@@ -138,8 +138,8 @@ public static partial class DiagnosticKnowledgeBase
             "Undocumented service method result",
             "A WMI service method returned code " + code.ToString(CultureInfo.InvariantCulture) + ", which is not in the documented Win32_Service method return table used by SysDiag.",
             "This table is for Win32_Service method calls such as StartService and StopService. It is not the same domain as Win32_Service.ExitCode.",
-            correlations: new[] { "the WMI service method that was called", "service state after refresh", "Service Control Manager events near the action time" },
-            nextChecks: new[] { "Confirm which service method returned the value.", "Refresh the service state after the action.", "Use Event logs and the owning service log when the method result is not documented." });
+            Correlations: new[] { "the WMI service method that was called", "service state after refresh", "Service Control Manager events near the action time" },
+            NextChecks: new[] { "Confirm which service method returned the value.", "Refresh the service state after the action.", "Use Event logs and the owning service log when the method result is not documented." });
     }
 
     private static DiagnosticCodeInfo ResolveServiceExitCodeInfo(uint code, uint serviceSpecificExitCode)
@@ -154,8 +154,8 @@ public static partial class DiagnosticKnowledgeBase
                 "Service-specific error reported",
                 "Windows reported ERROR_SERVICE_SPECIFIC_ERROR for this service. " + serviceSpecific,
                 "Win32_Service.ExitCode is SERVICE_STATUS.dwWin32ExitCode. For 1066, the service-defined reason is carried in ServiceSpecificExitCode when the service reports one.",
-                correlations: new[] { "Service Control Manager events for the same service", "service-specific log entries", "the service account, executable path, dependencies, and startup type" },
-                nextChecks: new[] { "Check the service-specific exit code and nearby Service Control Manager events.", "Open the owning app or driver log if the service writes one.", "Repair the service owner only after matching the same service and timestamp." });
+                Correlations: new[] { "Service Control Manager events for the same service", "service-specific log entries", "the service account, executable path, dependencies, and startup type" },
+                NextChecks: new[] { "Check the service-specific exit code and nearby Service Control Manager events.", "Open the owning app or driver log if the service writes one.", "Repair the service owner only after matching the same service and timestamp." });
         }
 
         if (IsMsiRpcDecimalCollision(code))
@@ -185,8 +185,8 @@ public static partial class DiagnosticKnowledgeBase
             "Raw Win32 service exit code",
             "Windows reported raw Win32 service exit code " + code.ToString(CultureInfo.InvariantCulture) + " for this service.",
             "Win32_Service.ExitCode maps to SERVICE_STATUS.dwWin32ExitCode. It is not a WMI StartService or StopService method return value.",
-            correlations: new[] { "Service Control Manager events for the same service", "service account, executable path, dependencies, and startup type", "nearby app, driver, installer, or update events" },
-            nextChecks: new[] { "Use the service name and timestamp to find the matching Service Control Manager event.", "Check the service executable path, account, and dependencies.", "If the code is 1066, use the service-specific exit code reported by Windows." });
+            Correlations: new[] { "Service Control Manager events for the same service", "service account, executable path, dependencies, and startup type", "nearby app, driver, installer, or update events" },
+            NextChecks: new[] { "Use the service name and timestamp to find the matching Service Control Manager event.", "Check the service executable path, account, and dependencies.", "If the code is 1066, use the service-specific exit code reported by Windows." });
     }
 
     public static IReadOnlyList<DiagnosticExplanation> ExplainText(string evidenceText)
@@ -314,6 +314,7 @@ public static partial class DiagnosticKnowledgeBase
         return explanations;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> FilteringPlatformSdkSymbolCodesLazy = new(BuildFilteringPlatformSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> FilteringPlatformSdkSymbolCodes => FilteringPlatformSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildFilteringPlatformSdkSymbolCodes()
@@ -367,13 +368,13 @@ public static partial class DiagnosticKnowledgeBase
                 symbol,
                 "Windows reported the official Windows Filtering Platform HRESULT 0x" + code.ToString("X8", CultureInfo.InvariantCulture) + ", " + symbol + ". This belongs to the " + family + ".",
                 "This identifies the WFP result symbol, not the root cause by itself. Use the provider, layer, filter, callout, Base Filtering Engine, firewall, IPsec, VPN, network filter driver, and timestamp evidence before deciding what changed or what to repair.",
-                correlations: new[]
+                Correlations: new[]
                 {
                     "Windows Filtering Platform, Base Filtering Engine, Windows Firewall, IPsec, IKEEXT, VPN, NDIS filter, or security product events at the same timestamp",
                     "provider, layer, sublayer, filter, callout, condition, policy, tunnel, or connection details named near the code",
                     "recent firewall rule, VPN profile, security software, network driver, Windows Update, or policy changes"
                 },
-                nextChecks: new[]
+                NextChecks: new[]
                 {
                     "Confirm whether the source is a firewall rule, WFP provider, filter/callout registration, IPsec/VPN policy, or network filter driver.",
                     "Compare the code timestamp with Network diagnostics, Event logs, firewall/IPsec policy changes, VPN records, and service state for BFE and IKEEXT.",

@@ -135,6 +135,7 @@ public static partial class DiagnosticKnowledgeBase
     private static bool IsWinHttpNamedCode(NamedCodeInfo signature) =>
         signature.Name.StartsWith("ERROR_WINHTTP_", StringComparison.OrdinalIgnoreCase) && signature.Code >= 0x80072EE0u && signature.Code <= 0x80072FFFu;
 
+    private static readonly Lazy<IReadOnlyDictionary<uint, DiagnosticCodeInfo>> NativeStatusCodesLazy = new(BuildNativeStatusCodes);
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> NativeStatusCodes => NativeStatusCodesLazy.Value;
 
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> BuildNativeStatusCodes()
@@ -146,6 +147,7 @@ public static partial class DiagnosticKnowledgeBase
         return codes;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> NdisSdkSymbolCodesLazy = new(BuildNdisSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> NdisSdkSymbolCodes => NdisSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildNdisSdkSymbolCodes()
@@ -247,6 +249,7 @@ public static partial class DiagnosticKnowledgeBase
         return "NDIS network driver/interface result range";
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<uint, DiagnosticCodeInfo>> PlatformCodesLazy = new(BuildPlatformCodes);
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> PlatformCodes => PlatformCodesLazy.Value;
 
     private static IReadOnlyDictionary<uint, DiagnosticCodeInfo> BuildPlatformCodes()
@@ -259,6 +262,7 @@ public static partial class DiagnosticKnowledgeBase
         return codes;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> PlatformDeviceSdkSymbolCodesLazy = new(BuildPlatformDeviceSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> PlatformDeviceSdkSymbolCodes => PlatformDeviceSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildPlatformDeviceSdkSymbolCodes()

@@ -34,6 +34,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> IpsecSdkSymbolCodesLazy = new(BuildIpsecSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> IpsecSdkSymbolCodes => IpsecSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildIpsecSdkSymbolCodes()
@@ -199,6 +200,7 @@ public static partial class DiagnosticKnowledgeBase
         return "IPsec/IKE system-error result range";
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> JScriptSdkSymbolCodesLazy = new(BuildJScriptSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> JScriptSdkSymbolCodes => JScriptSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildJScriptSdkSymbolCodes()
@@ -267,6 +269,7 @@ public static partial class DiagnosticKnowledgeBase
         return false;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> McaSdkSymbolCodesLazy = new(BuildMcaSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> McaSdkSymbolCodes => McaSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildMcaSdkSymbolCodes()
@@ -425,6 +428,7 @@ public static partial class DiagnosticKnowledgeBase
         return true;
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> ModernDirect3DSdkSymbolCodesLazy = new(BuildModernDirect3DSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> ModernDirect3DSdkSymbolCodes => ModernDirect3DSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildModernDirect3DSdkSymbolCodes()
@@ -519,6 +523,7 @@ public static partial class DiagnosticKnowledgeBase
         return "Direct3D 12 result";
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> MuiSdkSymbolCodesLazy = new(BuildMuiSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> MuiSdkSymbolCodes => MuiSdkSymbolCodesLazy.Value;
 
     private static IReadOnlyDictionary<string, uint> BuildMuiSdkSymbolCodes()

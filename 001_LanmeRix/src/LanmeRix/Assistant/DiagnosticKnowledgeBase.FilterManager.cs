@@ -57,6 +57,7 @@ public static partial class DiagnosticKnowledgeBase
         return "Windows Filtering Platform result range";
     }
 
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> FilterManagerSdkSymbolCodesLazy = new(BuildFilterManagerSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> FilterManagerSdkSymbolCodes
     {
         get

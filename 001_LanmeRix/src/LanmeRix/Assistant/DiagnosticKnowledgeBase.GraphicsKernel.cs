@@ -8,6 +8,7 @@ namespace LanmeRix.Assistant;
 
 public static partial class DiagnosticKnowledgeBase
 {
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> GraphicsKernelSdkSymbolCodesLazy = new(BuildGraphicsKernelSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> GraphicsKernelSdkSymbolCodes
     {
         get

@@ -8,6 +8,7 @@ namespace LanmeRix.Assistant;
 
 public static partial class DiagnosticKnowledgeBase
 {
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> GraphicsMonitorConfigurationSdkSymbolCodesLazy = new(BuildGraphicsMonitorConfigurationSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> GraphicsMonitorConfigurationSdkSymbolCodes
     {
         get

@@ -8,6 +8,7 @@ namespace LanmeRix.Assistant;
 
 public static partial class DiagnosticKnowledgeBase
 {
+    private static readonly Lazy<IReadOnlyDictionary<string, uint>> GraphicsPortSdkSymbolCodesLazy = new(BuildGraphicsPortSdkSymbolCodes);
     private static IReadOnlyDictionary<string, uint> GraphicsPortSdkSymbolCodes
     {
         get
