@@ -128,7 +128,15 @@ public static class CrashDumpAnalyzer
 
     private static string BugCheckName(CrashDumpFile file)
     {
-        return string.Empty;
+        if (!file.BugCheckCode.HasValue)
+        {
+            return string.Empty;
+        }
+
+        // Without a module the knowledge base titles a known bug check "0x0000009F: DRIVER_POWER_STATE_FAILURE".
+        string title = DiagnosticKnowledgeBase.ExplainCrash(null, file.BugCheckCode, file.CrashCodeText, string.Empty, string.Empty, string.Empty, string.Empty).Title;
+        int separator = title.IndexOf(": ", StringComparison.Ordinal);
+        return separator > 0 ? title.Substring(separator + 2) : string.Empty;
     }
 
     private static void AppendValue(StringBuilder output, string key, string value)
