@@ -105,7 +105,7 @@ public static class CrashDumpAnalyzer
         if (file.BugCheckCode.HasValue)
         {
             AppendValue(output, "BUGCHECK_CODE", $"0x{file.BugCheckCode.Value:X}");
-            AppendValue(output, "BUGCHECK_PARAMETERS", string.Join(", ", new[] { file.BugCheckParameter1, file.BugCheckParameter2, file.BugCheckParameter3, file.BugCheckParameter4 }.Where(value => value.HasValue).Select(value => $"0x{value.Value:X}")));
+            AppendValue(output, "BUGCHECK_PARAMETERS", BugCheckParametersText(file));
             AppendValue(output, "BUGCHECK_NAME", bugCheckName);
         }
 
@@ -137,6 +137,11 @@ public static class CrashDumpAnalyzer
         string title = DiagnosticKnowledgeBase.ExplainCrash(null, file.BugCheckCode, file.CrashCodeText, string.Empty, string.Empty, string.Empty, string.Empty).Title;
         int separator = title.IndexOf(": ", StringComparison.Ordinal);
         return separator > 0 ? title.Substring(separator + 2) : string.Empty;
+    }
+
+    internal static string BugCheckParametersText(CrashDumpFile file)
+    {
+        return string.Join(", ", new[] { file.BugCheckParameter1, file.BugCheckParameter2, file.BugCheckParameter3, file.BugCheckParameter4 }.Where(value => value.HasValue).Select(value => $"0x{value.Value:X}"));
     }
 
     private static void AppendValue(StringBuilder output, string key, string value)

@@ -50,7 +50,7 @@ public static class CrashDumpReportExporter
             AppendField(report, "Dump time", dump.DumpTime.HasValue ? $"{dump.DumpTime.Value:yyyy-MM-dd HH:mm:ss}" : "Not reported");
             AppendField(report, "Parser status", dump.ParserStatus);
             AppendField(report, "Crash code", dump.CrashCodeText);
-            AppendField(report, "Bugcheck parameters", string.Join(", ", new[] { dump.BugCheckParameter1, dump.BugCheckParameter2, dump.BugCheckParameter3, dump.BugCheckParameter4 }.Where(value => value.HasValue).Select(value => $"0x{value.Value:X}")));
+            AppendField(report, "Bugcheck parameters", CrashDumpAnalyzer.BugCheckParametersText(dump));
             if (dump.ExceptionCode.HasValue)
             {
                 AppendField(report, "Exception address", dump.CrashLocationText);
