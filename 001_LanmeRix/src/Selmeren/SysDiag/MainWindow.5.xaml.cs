@@ -146,7 +146,7 @@ public sealed partial class MainWindow
         }
     }
 
-    public sealed record DumpRow(
+    public sealed partial record DumpRow(
         string FilePath,
         string DirectoryPath,
         string FileName,

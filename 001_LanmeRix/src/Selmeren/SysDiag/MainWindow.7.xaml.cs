@@ -33,15 +33,7 @@ namespace Selmeren.SysDiag;
 
 public sealed partial class MainWindow
 {
-    public sealed record RamRow(
-        string Module,
-        string Slot,
-        string Manufacturer,
-        string Type,
-        string Capacity,
-        string Speed,
-        string PartNumber,
-        string SerialNumber);
+    public sealed partial record RamRow;
 
     public sealed record GpuRow(string Name, string Vram, string Driver, string DriverDate, string MemoryType)
     {
