@@ -29,6 +29,7 @@ public sealed partial class MainWindow
         var windowId = Win32Interop.GetWindowIdFromWindow(windowHandle);
         var appWindow = AppWindow.GetFromWindowId(windowId);
         InstallMinimumWindowSizeHandler(windowHandle, appWindow);
+        appWindow.Closing += MainAppWindow_Closing;
         ApplyWindowIcon(appWindow);
 
         var displayArea = DisplayArea.GetFromWindowId(windowId, DisplayAreaFallback.Primary);

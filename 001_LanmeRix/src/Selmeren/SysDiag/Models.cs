@@ -107,3 +107,47 @@ public sealed class SummaryItem
     public string Title { get; }
     public string Value { get; }
 }
+
+public sealed record AssistantAnswer(string Title, string Message, string NavigationTag, string PoseFile);
+
+public sealed record AssistantTourStep(
+    string NavigationTag,
+    string Title,
+    string Message,
+    string Hint,
+    string PoseFile,
+    AssistantTourSpot Spot,
+    string TargetElementName);
+
+public sealed record AssistantTourSpot(
+    double TargetLeft,
+    double TargetTop,
+    double TargetWidth,
+    double TargetHeight,
+    double BubbleLeft,
+    double BubbleTop,
+    string TargetTitle,
+    string TargetLabel,
+    double LineStartX,
+    double LineStartY,
+    double LineEndX,
+    double LineEndY,
+    double ImageLeft,
+    double ImageTop,
+    double ImageWidth,
+    double CardLeft,
+    double CardTop);
+
+public sealed record AssistantPageTourNarrative(
+    string StartTitle,
+    string StartMessage,
+    string StartHint,
+    string DetailTitle,
+    string DetailMessage,
+    string DetailHint,
+    string ActionTitle,
+    string ActionMessage,
+    string ActionHint,
+    string StartTarget,
+    string DetailTarget,
+    string ActionTarget);
