@@ -102,7 +102,7 @@ public sealed partial class MainWindow : Window
                 CornerRadius = new CornerRadius(8),
                 BorderThickness = new Thickness(1),
                 BorderBrush = AccentBrush,
-                Background = (Brush)Application.Current.Resources["SolidBackgroundFillColorBaseBrush"]
+                Background = Application.Current.Resources.TryGetValue("SolidBackgroundFillColorBaseBrush", out var background) ? background as Brush : null
             };
             Grid.SetRowSpan(panel, Math.Max(1, page.RowDefinitions.Count));
             Grid.SetColumnSpan(panel, Math.Max(1, page.ColumnDefinitions.Count));
