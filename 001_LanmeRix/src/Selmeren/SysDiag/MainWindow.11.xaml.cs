@@ -265,7 +265,7 @@ public sealed partial class MainWindow : Window
         await LoadServicesAsync();
     }
 
-    private async void PackageRemoteButton_Click(object sender, RoutedEventArgs e)
+    private async void CreateRemotePackageButton_Click(object sender, RoutedEventArgs e)
     {
         string fileName = "SysDiag-remote-diagnostics-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".zip";
         var destinationPath = NativeSaveFileDialog.Show(
@@ -279,7 +279,7 @@ public sealed partial class MainWindow : Window
         SetRemoteBusy(true, "Creating remote diagnostic package...");
         try
         {
-            var result = await Task.Run(() => LanmeRix.Remote.RemoteCollectorPackageBuilder.Create(destinationPath, AppContext.BaseDirectory));
+            var result = await Task.Run(() => new LanmeRix.Remote.RemoteDiagnosticsPackage().CreateCollectorPackage(destinationPath, AppContext.BaseDirectory));
             RemotePackageStatusText.Text = "Package ready";
             RemotePackageStatusText.Foreground = HealthyBrush;
             RemotePackageMetaText.Text = FormatBytes((ulong)Math.Max(0, result.SizeBytes)) + " | " + result.Entries.Count + " files";
