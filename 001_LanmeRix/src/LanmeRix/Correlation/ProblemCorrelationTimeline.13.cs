@@ -25,7 +25,7 @@ namespace LanmeRix.Correlation
                         : "Confirms: the same app, device, package, or workload fails after the servicing event.";
             string falsifier = "Weakens: the package installs cleanly, services stay healthy, reboot state is clear, and failures continue without nearby update, installer, or package records; then check storage, drivers, memory, and app-specific crashes.";
             string knownUpdateHint = IsUpdateFailureItem(representativeServicingSignal)
-                ? BuildKnownUpdateFailureHint(representativeServicingSignal)
+                ? BuildKnownUpdateFailureHint([representativeServicingSignal])
                 : string.Empty;
             return $"{servicingPrefix} {spread} {(string.IsNullOrWhiteSpace(knownUpdateHint) ? string.Empty : knownUpdateHint + " ")}{falsifier}";
         }

@@ -1,7 +1,5 @@
 using System.Globalization;
 using System.Linq.Expressions;
-using iTin.Core.Helpers.Systems;
-using LanmeRix.Services;
 
 namespace LanmeRix.Correlation;
 

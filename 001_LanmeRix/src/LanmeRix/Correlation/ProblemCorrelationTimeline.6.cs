@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
-using LanmeRix.Inventory;
 using LanmeRix.Storage;
-using LanmeRix.Threats;
-using LanmeRix.Trust;
 
 namespace LanmeRix.Correlation
 {

@@ -6,7 +6,6 @@ namespace LanmeRix.Correlation;
 
 public partial class ProblemCorrelationTimeline
 {
-    private readonly List<CorrelationTimelineItem> items = new();
     private static string BuildIncidentTriggerRecommendation(
         CorrelationTimelineItem trigger,
         IReadOnlyList<CorrelationTimelineItem> chain)

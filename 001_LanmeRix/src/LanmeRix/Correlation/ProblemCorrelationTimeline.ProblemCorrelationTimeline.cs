@@ -1,4 +1,3 @@
-using LanmeRix.Models;
 using System;
 using System.Linq;
 using System.Collections.Generic;

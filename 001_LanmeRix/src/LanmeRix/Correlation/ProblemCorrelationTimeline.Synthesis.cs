@@ -27,4 +27,9 @@ public partial class ProblemCorrelationTimeline
         IReadOnlyList<CorrelationTimelineItem> ManagementSignals,
         IReadOnlyList<CorrelationTimelineItem> FollowUps,
         IReadOnlyList<CorrelationTimelineItem> ContextSignals);
+
+    private sealed record AccountProfileSynthesisCandidate(
+        IReadOnlyList<CorrelationTimelineItem> AccountSignals,
+        IReadOnlyList<CorrelationTimelineItem> FollowUps,
+        IReadOnlyList<CorrelationTimelineItem> ContextSignals);
 }

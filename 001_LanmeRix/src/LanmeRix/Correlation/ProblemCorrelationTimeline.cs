@@ -7,9 +7,7 @@ namespace LanmeRix.Correlation;
 
 public partial class ProblemCorrelationTimeline
 {
-    private const int MaximumEventLogItemsPerLog = 220;
     private const int MaximumReliabilityItems = 180;
-    private const int MaximumTimelineItems = 240;
     private const int MaximumCrashDumpsToAnalyzeForTimeline = 5;
 
     private void BuildAccountProfileCenteredSynthesisInsight(List<CorrelationTimelineItem> ordered)
@@ -70,16 +68,16 @@ public partial class ProblemCorrelationTimeline
         }
 
         AddInsight(new CorrelationInsight(
-            Time: group.FollowUps.Count == 0 ? latest.Time : group.FollowUps[^1].Time,
-            Level: group.FollowUps.Any(item => item.Severity == "Critical") ? "Critical" : "Warning",
-            Title: "Best current lead: account, profile, or domain policy problem",
-            Details: details,
-            Evidence: string.Join(" | ", group.ContextSignals.Concat(group.AccountSignals).Concat(group.FollowUps).TakeLast(6).Select(item => item.Evidence).Where(value => !string.IsNullOrWhiteSpace(value)).Distinct(StringComparer.OrdinalIgnoreCase)),
-            Recommendation: BuildAccountProfileSynthesisRecommendation(group),
-            Confidence: group.FollowUps.Count >= 2 || group.AccountSignals.Count >= 2 || sourceCount >= 2 ? "Strong lead" : "Possible lead",
-            Steps: BuildInsightSteps(BuildAccountProfileSynthesisSteps(group)),
-            LeadReason: BuildAccountProfileSynthesisLeadReason(group, sourceCount, subject),
-            Score: 150
+            referenceTime: group.FollowUps.Count == 0 ? latest.Time : group.FollowUps[^1].Time,
+            severity: group.FollowUps.Any(item => item.Severity == "Critical") ? "Critical" : "Warning",
+            title: "Best current lead: account, profile, or domain policy problem",
+            detail: details,
+            evidence: string.Join(" | ", group.ContextSignals.Concat(group.AccountSignals).Concat(group.FollowUps).TakeLast(6).Select(item => item.Evidence).Where(value => !string.IsNullOrWhiteSpace(value)).Distinct(StringComparer.OrdinalIgnoreCase)),
+            recommendation: BuildAccountProfileSynthesisRecommendation(group),
+            confidence: group.FollowUps.Count >= 2 || group.AccountSignals.Count >= 2 || sourceCount >= 2 ? "Strong lead" : "Possible lead",
+            evidenceSteps: BuildInsightSteps(BuildAccountProfileSynthesisSteps(group)),
+            leadReason: BuildAccountProfileSynthesisLeadReason(group, sourceCount, subject),
+            score: 150
                 + Math.Min(42, group.AccountSignals.Count * 8)
                 + Math.Min(48, group.FollowUps.Count * 12)
                 + Math.Min(24, group.ContextSignals.Count * 6)
@@ -296,16 +294,16 @@ public partial class ProblemCorrelationTimeline
         }
 
         AddInsight(new CorrelationInsight(
-            Time: latest.Time,
-            Level: pattern.Any(item => item.Severity == "Critical") ? "Critical" : "Warning",
-            Title: "Best current lead: repeated application crash pattern",
-            Details: details,
-            Evidence: string.Join(" | ", pattern.TakeLast(4).Select(item => item.Evidence).Where(value => !string.IsNullOrWhiteSpace(value)).Distinct(StringComparer.OrdinalIgnoreCase)),
-            Recommendation: BuildApplicationCrashPatternRecommendation(patternParts, related),
-            Confidence: sourceCount >= 2 || patternParts.HasDetails ? "Strong lead" : "Repeated problem",
-            Steps: BuildInsightSteps(BuildApplicationCrashPatternSteps(first, latest, related)),
-            LeadReason: BuildApplicationCrashPatternLeadReason(pattern, sourceCount, patternParts, related),
-            Score: 166
+            referenceTime: latest.Time,
+            severity: pattern.Any(item => item.Severity == "Critical") ? "Critical" : "Warning",
+            title: "Best current lead: repeated application crash pattern",
+            detail: details,
+            evidence: string.Join(" | ", pattern.TakeLast(4).Select(item => item.Evidence).Where(value => !string.IsNullOrWhiteSpace(value)).Distinct(StringComparer.OrdinalIgnoreCase)),
+            recommendation: BuildApplicationCrashPatternRecommendation(patternParts, related),
+            confidence: sourceCount >= 2 || patternParts.HasDetails ? "Strong lead" : "Repeated problem",
+            evidenceSteps: BuildInsightSteps(BuildApplicationCrashPatternSteps(first, latest, related)),
+            leadReason: BuildApplicationCrashPatternLeadReason(pattern, sourceCount, patternParts, related),
+            score: 166
                 + Math.Min(50, pattern.Count * 10)
                 + Math.Min(24, sourceCount * 8)
                 + (patternParts.HasDetails ? 20 : 0)
