@@ -592,6 +592,11 @@ public static partial class DiagnosticKnowledgeBase
                 return parsedWmiMofCode;
             }
 
+            if (Direct3D9Codes.TryGetValue(parsedCodeValue, out var parsedD3dCode))
+            {
+                return parsedD3dCode;
+            }
+
             if (TryCreateModernDirect3DSdkInfo(parsedCodeValue, out var parsedModernDirect3DCode))
             {
                 return parsedModernDirect3DCode;

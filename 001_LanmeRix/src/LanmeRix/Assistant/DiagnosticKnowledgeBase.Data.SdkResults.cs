@@ -16,9 +16,6 @@ public static partial class DiagnosticKnowledgeBase
         [0x80080209u] = new("APPX_E_INVALID_SIP_CLIENT_DATA", "The SIP_SUBJECTINFO structure used to sign the package did not contain the required data"),
         [0x8008020Au] = new("APPX_E_INVALID_KEY_INFO", "The key info passed to the packaging API was not valid"),
         [0x8008020Bu] = new("APPX_E_INVALID_CONTENTGROUPMAP", "The app package's content group map is invalid"),
-        [0x8008020Cu] = new("APPX_E_INVALID_APPINSTALLER", "The .appinstaller file is invalid"),
-        [0x8027025Au] = new("E_APPLICATION_ACTIVATION_TIMED_OUT", "The app did not start in the required time"),
-        [0x8027025Bu] = new("E_APPLICATION_ACTIVATION_EXEC_FAILURE", "The app did not start"),
     };
 
     private static readonly IReadOnlyDictionary<uint, AppxDeploymentSdkResult> AppxDeploymentSdkResults = new Dictionary<uint, AppxDeploymentSdkResult>
@@ -35,25 +32,10 @@ public static partial class DiagnosticKnowledgeBase
         [15610u] = new("ERROR_REMOVE_FAILED", "Removal failed. Please contact your software vendor"),
         [15611u] = new("ERROR_PACKAGE_ALREADY_EXISTS", "The provided package is already installed, and reinstallation of the package was blocked"),
         [15612u] = new("ERROR_NEEDS_REMEDIATION", "The application cannot be started. Try reinstalling the application to fix the problem"),
-        [15613u] = new("ERROR_INSTALL_PREREQUISITE_FAILED", "A prerequisite for an install could not be satisfied"),
-        [15614u] = new("ERROR_PACKAGE_REPOSITORY_CORRUPTED", "The package repository is corrupted"),
         [15615u] = new("ERROR_INSTALL_POLICY_FAILURE", "To install this application you need either a Windows developer license or a sideloading-enabled system"),
-        [15616u] = new("ERROR_PACKAGE_UPDATING", "The application cannot be started because it is currently updating"),
         [15617u] = new("ERROR_DEPLOYMENT_BLOCKED_BY_POLICY", "The package deployment operation is blocked by policy. Please contact your system administrator"),
         [15618u] = new("ERROR_PACKAGES_IN_USE", "The package could not be installed because resources it modifies are currently in use"),
-        [15620u] = new("ERROR_INVALID_STAGED_SIGNATURE", "The signature is invalid. To register in developer mode, AppxSignature.p7x and AppxBlockMap.xml must be valid or should not be present"),
-        [15621u] = new("ERROR_DELETING_EXISTING_APPLICATIONDATA_STORE_FAILED", "An error occurred while deleting the package's previously existing application data"),
         [15622u] = new("ERROR_INSTALL_PACKAGE_DOWNGRADE", "The package could not be installed because a higher version of this package is already installed"),
-        [15624u] = new("ERROR_APPX_INTEGRITY_FAILURE_CLR_NGEN", "A corrupted CLR NGEN binary was detected on the system"),
-        [15626u] = new("ERROR_INSTALL_FIREWALL_SERVICE_NOT_RUNNING", "The package could not be installed because the Windows Firewall service is not running"),
-        [15628u] = new("ERROR_INSTALL_VOLUME_NOT_EMPTY", "The deployment operation failed because the volume is not empty"),
-        [15629u] = new("ERROR_INSTALL_VOLUME_OFFLINE", "The deployment operation failed because the volume is offline"),
-        [15630u] = new("ERROR_INSTALL_VOLUME_CORRUPT", "The deployment operation failed because the specified volume is corrupt"),
-        [15631u] = new("ERROR_NEEDS_REGISTRATION", "The deployment operation failed because the specified application needs to be registered first"),
-        [15632u] = new("ERROR_INSTALL_WRONG_PROCESSOR_ARCHITECTURE", "The deployment operation failed because the package targets the wrong processor architecture"),
-        [15634u] = new("ERROR_INSTALL_OPTIONAL_PACKAGE_REQUIRES_MAIN_PACKAGE", "A main app package is required to install this optional package. Install the main package first and try again"),
-        [15638u] = new("ERROR_PACKAGE_STAGING_ONHOLD", "Package staging is on hold because a user is logged off"),
-        [15642u] = new("ERROR_PACKAGE_LACKS_CAPABILITY_TO_DEPLOY_ON_HOST", "The deployment operation failed because the package lacks a required capability"),
     };
 
     private static readonly IReadOnlyDictionary<uint, AudioEngineSdkResult> AudioEngineSdkResults = new Dictionary<uint, AudioEngineSdkResult>
@@ -80,31 +62,18 @@ public static partial class DiagnosticKnowledgeBase
         [0x8065000Au] = new("E_BLUETOOTH_ATT_ATTRIBUTE_NOT_FOUND", "No attribute found within the given attribute handle range"),
         [0x8065000Bu] = new("E_BLUETOOTH_ATT_ATTRIBUTE_NOT_LONG", "The attribute cannot be read or written using the Read Blob Request"),
         [0x8065000Cu] = new("E_BLUETOOTH_ATT_INSUFFICIENT_ENCRYPTION_KEY_SIZE", "The Encryption Key Size used for encrypting this link is insufficient"),
-        [0x8065000Du] = new("E_BLUETOOTH_ATT_INVALID_ATTRIBUTE_VALUE_LENGTH", "The attribute value length is invalid for the operation"),
-        [0x8065000Eu] = new("E_BLUETOOTH_ATT_UNLIKELY", "The attribute request that was requested has encountered an error that was unlikely, and therefore could not be completed as requested"),
-        [0x8065000Fu] = new("E_BLUETOOTH_ATT_INSUFFICIENT_ENCRYPTION", "The attribute requires encryption before it can be read or written"),
-        [0x80650010u] = new("E_BLUETOOTH_ATT_UNSUPPORTED_GROUP_TYPE", "The attribute type is not a supported grouping attribute as defined by a higher layer specification"),
-        [0x80650011u] = new("E_BLUETOOTH_ATT_INSUFFICIENT_RESOURCES", "Insufficient Resources to complete the request"),
-        [0x80651000u] = new("E_BLUETOOTH_ATT_UNKNOWN_ERROR", "An error that lies in the reserved range has been received"),
     };
 
     private static readonly IReadOnlyDictionary<uint, CertificateTrustSdkResult> CertificateTrustSdkResults = new Dictionary<uint, CertificateTrustSdkResult>
     {
-        [0x80096001u] = new("TRUST_E_SYSTEM_ERROR", "A system-level error occurred while verifying trust"),
-        [0x80096002u] = new("TRUST_E_NO_SIGNER_CERT", "The certificate for the signer of the message is invalid or not found"),
-        [0x80096004u] = new("TRUST_E_CERT_SIGNATURE", "The signature of the certificate cannot be verified"),
         [0x80096005u] = new("TRUST_E_TIME_STAMP", "The timestamp signature and/or certificate could not be verified or is malformed"),
         [0x80096010u] = new("TRUST_E_BAD_DIGEST", "The digital signature of the object did not verify"),
-        [0x80096019u] = new("TRUST_E_BASIC_CONSTRAINTS", "A certificate's basic constraint extension has not been observed"),
-        [0x800B0001u] = new("TRUST_E_PROVIDER_UNKNOWN", "Unknown trust provider"),
-        [0x800B0004u] = new("TRUST_E_SUBJECT_NOT_TRUSTED", "The subject is not trusted for the specified action"),
         [0x800B0100u] = new("TRUST_E_NOSIGNATURE", "No signature was present in the subject"),
         [0x800B0101u] = new("CERT_E_EXPIRED", "A required certificate is not within its validity period when verifying against the current system clock or the timestamp in the signed file"),
         [0x800B0106u] = new("CERT_E_PURPOSE", "A certificate being used for a purpose other than the ones specified by its CA"),
         [0x800B0108u] = new("CERT_E_MALFORMED", "A certificate is missing or has an empty value for an important field, such as a subject or issuer name"),
         [0x800B0109u] = new("CERT_E_UNTRUSTEDROOT", "A certificate chain processed, but terminated in a root certificate which is not trusted by the trust provider"),
         [0x800B010Au] = new("CERT_E_CHAINING", "A certificate chain could not be built to a trusted root authority"),
-        [0x800B010Bu] = new("TRUST_E_FAIL", "Generic trust failure"),
         [0x800B010Cu] = new("CERT_E_REVOKED", "A certificate was explicitly revoked by its issuer"),
         [0x800B010Eu] = new("CERT_E_REVOCATION_FAILURE", "The revocation process could not continue - the certificate(s) could not be checked"),
         [0x800B010Fu] = new("CERT_E_CN_NO_MATCH", "The certificate's CN name does not match the passed value"),
@@ -129,12 +98,6 @@ public static partial class DiagnosticKnowledgeBase
         [0x80110414u] = new("COMADMIN_E_USERPASSWDNOTVALID", "The identity or password set on the application is not valid"),
         [0x8011041Au] = new("COMADMIN_E_DLLREGISTERSERVER", "DllRegisterServer failed on component install"),
         [0x8011041Du] = new("COMADMIN_E_DLLLOADFAILED", "The DLL could not be loaded"),
-        [0x8011041Fu] = new("COMADMIN_E_APPDIRNOTFOUND", "The application install directory was not found"),
-        [0x80110424u] = new("COMADMIN_E_COMPFILE_DOESNOTEXIST", "The component file does not exist"),
-        [0x80110425u] = new("COMADMIN_E_COMPFILE_LOADDLLFAIL", "The component DLL could not be loaded"),
-        [0x80110428u] = new("COMADMIN_E_COMPFILE_BADTLB", "The type library in the component file is invalid"),
-        [0x80110472u] = new("COMADMIN_E_REGDB_NOTINITIALIZED", "The COM+ registry database has not been initialized"),
-        [0x80110473u] = new("COMADMIN_E_REGDB_NOTOPEN", "The COM+ registry database is not open"),
         [0x80110474u] = new("COMADMIN_E_REGDB_SYSTEMERR", "The COM+ registry database detected a system error"),
         [0x80110486u] = new("COMADMIN_E_CAT_SERVERFAULT", "The COM+ Catalog Server threw an exception during execution"),
         [0x8011080Au] = new("COMADMIN_E_APP_NOT_RUNNING", "The specified application is not currently running"),
@@ -155,11 +118,7 @@ public static partial class DiagnosticKnowledgeBase
         [0x80028018u] = new("TYPE_E_INVDATAREAD", "Old format or invalid type library"),
         [0x8002801Cu] = new("TYPE_E_REGISTRYACCESS", "Error accessing the OLE registry"),
         [0x8002801Du] = new("TYPE_E_LIBNOTREGISTERED", "Library not registered"),
-        [0x80028027u] = new("TYPE_E_UNDEFINEDTYPE", "Bound to unknown type"),
-        [0x8002802Bu] = new("TYPE_E_ELEMENTNOTFOUND", "Element not found"),
         [0x8002802Fu] = new("TYPE_E_DLLFUNCTIONNOTFOUND", "Specified DLL function not found"),
-        [0x80028CA0u] = new("TYPE_E_TYPEMISMATCH", "Type mismatch"),
-        [0x80028CA2u] = new("TYPE_E_IOERROR", "I/O error"),
         [0x80029C4Au] = new("TYPE_E_CANTLOADLIBRARY", "Error loading type library/DLL"),
     };
 
@@ -176,26 +135,14 @@ public static partial class DiagnosticKnowledgeBase
         [0x80040100u] = new("DRAGDROP_E_NOTREGISTERED", "Trying to revoke a drop target that has not been registered"),
         [0x80040101u] = new("DRAGDROP_E_ALREADYREGISTERED", "This window has already been registered as a drop target"),
         [0x80040102u] = new("DRAGDROP_E_INVALIDHWND", "Invalid window handle"),
-        [0x80040160u] = new("CAT_E_CATIDNOEXIST", "Component category ID does not exist"),
-        [0x80040164u] = new("CS_E_PACKAGE_NOTFOUND", "No package in the software installation data in the Active Directory meets this criteria"),
-        [0x80040166u] = new("CS_E_CLASS_NOTFOUND", "No class in the software installation data in the Active Directory meets this criteria"),
         [0x800401D0u] = new("CLIPBRD_E_CANT_OPEN", "OpenClipboard Failed"),
-        [0x800401D2u] = new("CLIPBRD_E_CANT_SET", "SetClipboard Failed"),
-        [0x800401D3u] = new("CLIPBRD_E_BAD_DATA", "Data on clipboard is invalid"),
-        [0x800401E3u] = new("MK_E_UNAVAILABLE", "Operation unavailable"),
-        [0x800401E4u] = new("MK_E_SYNTAX", "Invalid syntax"),
-        [0x800401E5u] = new("MK_E_NOOBJECT", "No object for moniker"),
-        [0x800401EAu] = new("MK_E_CANTOPENFILE", "Moniker cannot open file"),
         [0x80040203u] = new("EVENT_E_QUERYSYNTAX", "A syntax error occurred trying to evaluate a query string"),
         [0x80040206u] = new("EVENT_E_INTERNALERROR", "An unexpected internal error was detected"),
-        [0x80040208u] = new("EVENT_E_USER_EXCEPTION", "An unexpected exception was raised"),
-        [0x8004020Au] = new("EVENT_E_MISSING_EVENTCLASS", "A subscription cannot be stored unless its event class already exists"),
         [0x80040210u] = new("EVENT_E_PER_USER_SID_NOT_LOGGED_ON", "The owner SID on a per-user subscription does not exist"),
     };
 
     private static readonly IReadOnlyDictionary<uint, ComPlusTransactionSdkResult> ComPlusTransactionSdkResults = new Dictionary<uint, ComPlusTransactionSdkResult>
     {
-        [0x0004D000u] = new("XACT_S_ASYNC", "An asynchronous operation was specified. The operation has begun, but its outcome is not known yet"),
         [0x8004D002u] = new("XACT_E_COMMITFAILED", "The transaction failed to commit for an unknown reason. The transaction was aborted"),
         [0x8004D004u] = new("XACT_E_HEURISTICABORT", "Instead of committing, the resource heuristically aborted"),
         [0x8004D006u] = new("XACT_E_HEURISTICDAMAGE", "Some of the states of the resource were committed while others were aborted, likely because of heuristic decisions"),
@@ -209,12 +156,6 @@ public static partial class DiagnosticKnowledgeBase
         [0x8004D01Du] = new("XACT_E_CONNECTION_DENIED", "A request to establish a connection with the transaction manager was denied"),
         [0x8004D024u] = new("XACT_E_NETWORK_TX_DISABLED", "The MSDTC transaction manager has disabled its support for remote/network transactions"),
         [0x8004D027u] = new("XACT_E_UNABLE_TO_READ_DTC_CONFIG", "MSDTC was unable to read its configuration information"),
-        [0x8004D028u] = new("XACT_E_UNABLE_TO_LOAD_DTC_PROXY", "MSDTC was unable to load the DTC proxy DLL"),
-        [0x8004E002u] = new("CONTEXT_E_ABORTED", "The root transaction wanted to commit, but transaction aborted"),
-        [0x8004E004u] = new("CONTEXT_E_NOCONTEXT", "There is no MTS object context"),
-        [0x8004E005u] = new("CONTEXT_E_WOULD_DEADLOCK", "The component is configured to use synchronization and this method call would cause a deadlock to occur"),
-        [0x8004E006u] = new("CONTEXT_E_SYNCH_TIMEOUT", "The component is configured to use synchronization and a thread has timed out waiting to enter the context"),
-        [0x8004E00Cu] = new("CONTEXT_E_ROLENOTFOUND", "The specified role was not configured for the application"),
         [0x8004E00Fu] = new("CONTEXT_E_TMNOTAVAILABLE", "COM+ was unable to talk to the Microsoft Distributed Transaction Coordinator"),
     };
 
@@ -241,11 +182,7 @@ public static partial class DiagnosticKnowledgeBase
         [0x80092006u] = new("CRYPT_E_NO_PROVIDER", "No provider was specified for the store or object"),
         [0x80092007u] = new("CRYPT_E_SELF_SIGNED", "The specified certificate is self signed"),
         [0x80092009u] = new("CRYPT_E_NO_MATCH", "Cannot find the requested object"),
-        [0x8009200Bu] = new("CRYPT_E_NO_KEY_PROPERTY", "Cannot find the certificate and private key for decryption"),
-        [0x8009200Du] = new("CRYPT_E_BAD_MSG", "Not a cryptographic message or the cryptographic message is not formatted correctly"),
-        [0x8009200Eu] = new("CRYPT_E_NO_SIGNER", "The signed cryptographic message does not have a signer for the specified signer index"),
         [0x80092010u] = new("CRYPT_E_REVOKED", "The certificate is revoked"),
-        [0x80092011u] = new("CRYPT_E_NO_REVOCATION_DLL", "No DLL or exported function was found to verify revocation"),
         [0x80092012u] = new("CRYPT_E_NO_REVOCATION_CHECK", "The revocation function was unable to check revocation for the certificate"),
         [0x80092013u] = new("CRYPT_E_REVOCATION_OFFLINE", "The revocation function was unable to check revocation because the revocation server was offline"),
         [0x80092014u] = new("CRYPT_E_NOT_IN_REVOCATION_DATABASE", "The certificate is not in the revocation server's database"),
@@ -267,14 +204,7 @@ public static partial class DiagnosticKnowledgeBase
         [0x80090010u] = new("NTE_PERM", "Access denied"),
         [0x80090011u] = new("NTE_NOT_FOUND", "Object was not found"),
         [0x80090013u] = new("NTE_BAD_PROVIDER", "Invalid provider specified"),
-        [0x80090016u] = new("NTE_BAD_KEYSET", "Keyset does not exist"),
-        [0x8009001Du] = new("NTE_PROVIDER_DLL_FAIL", "Provider DLL failed to initialize correctly"),
-        [0x8009001Eu] = new("NTE_PROV_DLL_NOT_FOUND", "Provider DLL could not be found"),
-        [0x80090020u] = new("NTE_FAIL", "An internal error occurred"),
-        [0x80090022u] = new("NTE_SILENT_CONTEXT", "Provider could not perform the action since the context was acquired as silent"),
         [0x80090024u] = new("NTE_TEMPORARY_PROFILE", "The profile for the user is a temporary profile"),
-        [0x80090027u] = new("NTE_INVALID_PARAMETER", "The parameter is incorrect"),
-        [0x80090029u] = new("NTE_NOT_SUPPORTED", "The requested operation is not supported"),
         [0x8009002Eu] = new("NTE_UI_REQUIRED", "This operation requires input from the user"),
         [0x80090030u] = new("NTE_DEVICE_NOT_READY", "The device that is required by this cryptographic provider is not ready for use"),
         [0x80090033u] = new("NTE_INCORRECT_PASSWORD", "The password is not correct"),
@@ -303,11 +233,6 @@ public static partial class DiagnosticKnowledgeBase
         [0x88985009u] = new("DWRITE_E_UNSUPPORTEDOPERATION", "The operation is not supported for this type of font"),
         [0x8898500Au] = new("DWRITE_E_TEXTRENDERERINCOMPATIBLE", "The version of the text renderer interface is not compatible"),
         [0x8898500Bu] = new("DWRITE_E_FLOWDIRECTIONCONFLICTS", "The flow direction conflicts with the reading direction. They must be perpendicular to each other"),
-        [0x8898500Cu] = new("DWRITE_E_NOCOLOR", "The font or glyph run does not contain any colored glyphs"),
-        [0x8898500Du] = new("DWRITE_E_REMOTEFONT", "A font resource could not be accessed because it is remote"),
-        [0x8898500Eu] = new("DWRITE_E_DOWNLOADCANCELLED", "A font download was canceled"),
-        [0x8898500Fu] = new("DWRITE_E_DOWNLOADFAILED", "A font download failed"),
-        [0x88985010u] = new("DWRITE_E_TOOMANYDOWNLOADS", "A font download request was not added or a download failed because there are too many active downloads"),
     };
 
     private static readonly IReadOnlyDictionary<uint, DisplayMonitorSdkResult> DisplayMonitorSdkResults = new Dictionary<uint, DisplayMonitorSdkResult>
@@ -353,11 +278,6 @@ public static partial class DiagnosticKnowledgeBase
         [0x801F0011u] = new("ERROR_FLT_INSTANCE_ALTITUDE_COLLISION", "An instance already exists at this altitude on the volume specified"),
         [0x801F0012u] = new("ERROR_FLT_INSTANCE_NAME_COLLISION", "An instance already exists with this name on the volume specified"),
         [0x801F0013u] = new("ERROR_FLT_FILTER_NOT_FOUND", "The system could not find the filter specified"),
-        [0x801F0014u] = new("ERROR_FLT_VOLUME_NOT_FOUND", "The system could not find the volume specified"),
-        [0x801F0015u] = new("ERROR_FLT_INSTANCE_NOT_FOUND", "The system could not find the instance specified"),
-        [0x801F0018u] = new("ERROR_FLT_NAME_CACHE_MISS", "The name requested was not found in Filter Manager's name cache and could not be retrieved from the file system"),
-        [0x801F0019u] = new("ERROR_FLT_NO_DEVICE_OBJECT", "The requested device object does not exist for the given volume"),
-        [0x801F001Au] = new("ERROR_FLT_VOLUME_ALREADY_MOUNTED", "The specified volume is already mounted"),
         [0x801F0023u] = new("ERROR_FLT_REGISTRATION_BUSY", "The filesystem database resource is in use. Registration cannot complete at this time"),
     };
 
@@ -375,10 +295,6 @@ public static partial class DiagnosticKnowledgeBase
         [0xC0262105u] = new("ERROR_GRAPHICS_TRY_AGAIN_NOW", "A problem could not be solved due to an existing condition. Try again now"),
         [0xC0262106u] = new("ERROR_GRAPHICS_ALLOCATION_INVALID", "The allocation is invalid"),
         [0xC0262109u] = new("ERROR_GRAPHICS_CANT_EVICT_PINNED_ALLOCATION", "The request failed because a pinned allocation cannot be evicted"),
-        [0xC0262110u] = new("ERROR_GRAPHICS_INVALID_ALLOCATION_USAGE", "The allocation cannot be used from its current segment location for the specified operation"),
-        [0xC0262111u] = new("ERROR_GRAPHICS_CANT_RENDER_LOCKED_ALLOCATION", "A locked allocation cannot be used in the current command buffer"),
-        [0xC0262112u] = new("ERROR_GRAPHICS_ALLOCATION_CLOSED", "The allocation being referenced has been closed permanently"),
-        [0xC0262114u] = new("ERROR_GRAPHICS_INVALID_ALLOCATION_HANDLE", "An invalid allocation handle is being referenced"),
         [0xC0262116u] = new("ERROR_GRAPHICS_ALLOCATION_CONTENT_LOST", "The specified allocation lost its content"),
         [0xC0262200u] = new("ERROR_GRAPHICS_GPU_EXCEPTION_ON_DEVICE", "GPU exception is detected on the given device. The device is not able to be scheduled"),
     };
@@ -397,7 +313,6 @@ public static partial class DiagnosticKnowledgeBase
         [0xC0262323u] = new("ERROR_GRAPHICS_NO_RECOMMENDED_FUNCTIONAL_VIDPN", "Miniport does not have any recommendation regarding the request to provide a functional VidPN given the current display adapter configuration"),
         [0xC0262338u] = new("ERROR_GRAPHICS_MONITOR_NOT_CONNECTED", "Specified monitor is not connected"),
         [0xC0262341u] = new("ERROR_GRAPHICS_NO_DISPLAY_MODE_MANAGEMENT_SUPPORT", "Display adapter does not support display mode management"),
-        [0xC0262343u] = new("ERROR_GRAPHICS_CANT_ACCESS_ACTIVE_VIDPN", "Display mode management cannot access the active VidPN"),
         [0xC026258Du] = new("ERROR_GRAPHICS_MONITOR_NO_LONGER_EXISTS", "The monitor connected to the specified video output no longer exists"),
     };
 
@@ -415,8 +330,6 @@ public static partial class DiagnosticKnowledgeBase
         [0xC0262514u] = new("ERROR_GRAPHICS_OPM_OUTPUT_DOES_NOT_SUPPORT_ACP", "The video output cannot enable Analogue Copy Protection because it does not support ACP"),
         [0xC0262517u] = new("ERROR_GRAPHICS_OPM_RESOLUTION_TOO_HIGH", "The IOPMVideoOutput::Configure method cannot enable the specified output protection technology because the output's screen resolution is too high"),
         [0xC0262518u] = new("ERROR_GRAPHICS_OPM_ALL_HDCP_HARDWARE_ALREADY_IN_USE", "The IOPMVideoOutput::Configure method cannot enable HDCP because the display adapter's HDCP hardware is already being used by other physical outputs"),
-        [0xC026251Au] = new("ERROR_GRAPHICS_OPM_VIDEO_OUTPUT_NO_LONGER_EXISTS", "The operating system asynchronously destroyed this OPM video output because the operating system's state changed"),
-        [0xC026251Bu] = new("ERROR_GRAPHICS_OPM_SESSION_TYPE_CHANGE_IN_PROGRESS", "The method failed because the session is changing its type"),
     };
 
     private static readonly IReadOnlyDictionary<uint, GraphicsMonitorConfigurationSdkResult> GraphicsMonitorConfigurationSdkResults = new Dictionary<uint, GraphicsMonitorConfigurationSdkResult>
@@ -508,12 +421,6 @@ public static partial class DiagnosticKnowledgeBase
         [15326u] = new("ERROR_GPIO_INCOMPATIBLE_CONNECT_MODE", "The requested connect mode conflicts with an existing mode on one or more of the specified pins"),
         [15327u] = new("ERROR_GPIO_INTERRUPT_ALREADY_UNMASKED", "The interrupt requested to be unmasked is not masked"),
         [15400u] = new("ERROR_CANNOT_SWITCH_RUNLEVEL", "The requested run level switch cannot be completed successfully"),
-        [15401u] = new("ERROR_INVALID_RUNLEVEL_SETTING", "The service has an invalid run level setting. The run level for a service must not be higher than the run level of its dependent services"),
-        [15402u] = new("ERROR_RUNLEVEL_SWITCH_TIMEOUT", "The requested run level switch cannot be completed successfully since one or more services will not stop or restart within the specified timeout"),
-        [15403u] = new("ERROR_RUNLEVEL_SWITCH_AGENT_TIMEOUT", "A run level switch agent did not respond within the specified timeout"),
-        [15404u] = new("ERROR_RUNLEVEL_SWITCH_IN_PROGRESS", "A run level switch is currently in progress"),
-        [15405u] = new("ERROR_SERVICES_FAILED_AUTOSTART", "One or more services failed to start during the service startup phase of a run level switch"),
-        [15501u] = new("ERROR_COM_TASK_STOP_PENDING", "The task stop request cannot be completed immediately since task needs more time to shutdown"),
     };
 
     private static readonly IReadOnlyDictionary<uint, SecurityPackageSdkResult> SecurityPackageSdkResults = new Dictionary<uint, SecurityPackageSdkResult>
@@ -532,18 +439,14 @@ public static partial class DiagnosticKnowledgeBase
         [0x8009030Eu] = new("SEC_E_NO_CREDENTIALS", "No credentials are available in the security package"),
         [0x80090311u] = new("SEC_E_NO_AUTHENTICATING_AUTHORITY", "No authority could be contacted for authentication"),
         [0x80090317u] = new("SEC_E_CONTEXT_EXPIRED", "The context has expired and can no longer be used"),
-        [0x80090320u] = new("SEC_E_INCOMPLETE_CREDENTIALS", "The credentials supplied were not complete, and could not be verified. The context could not be initialized"),
         [0x80090322u] = new("SEC_E_WRONG_PRINCIPAL", "The target principal name is incorrect"),
         [0x80090324u] = new("SEC_E_TIME_SKEW", "The clocks on the client and server machines are skewed"),
         [0x80090325u] = new("SEC_E_UNTRUSTED_ROOT", "The certificate chain was issued by an authority that is not trusted"),
         [0x80090326u] = new("SEC_E_ILLEGAL_MESSAGE", "The message received was unexpected or badly formatted"),
-        [0x80090327u] = new("SEC_E_CERT_UNKNOWN", "An unknown error occurred while processing the certificate"),
         [0x80090328u] = new("SEC_E_CERT_EXPIRED", "The received certificate has expired"),
         [0x80090331u] = new("SEC_E_ALGORITHM_MISMATCH", "The client and server cannot communicate, because they do not possess a common algorithm"),
-        [0x80090334u] = new("SEC_E_NO_TGT_REPLY", "The attempted logon is invalid. This is either due to a bad username or authentication information"),
         [0x80090350u] = new("SEC_E_DOWNGRADE_DETECTED", "The system cannot contact a domain controller to service the authentication request. Please try again later"),
         [0x80090363u] = new("SEC_E_MUTUAL_AUTH_FAILED", "The server could not be authenticated; mutual authentication failed"),
-        [0x80090367u] = new("SEC_E_APPLICATION_PROTOCOL_MISMATCH", "No common application protocol exists between the client and the server. Application protocol negotiation failed"),
     };
 
     private static readonly IReadOnlyDictionary<uint, SetupApiSdkResult> SetupApiSdkResults = new Dictionary<uint, SetupApiSdkResult>
@@ -561,12 +464,6 @@ public static partial class DiagnosticKnowledgeBase
         [0x800F022Cu] = new("SPAPI_E_INVALID_FILTER_DRIVER", "The upper or lower filter driver list in the device or class registry is invalid"),
         [0x800F022Du] = new("SPAPI_E_NON_WINDOWS_NT_DRIVER", "The driver selected for this device does not support this version of Windows"),
         [0x800F022Fu] = new("SPAPI_E_NO_CATALOG_FOR_OEM_INF", "The third-party INF does not contain digital signature information"),
-        [0x800F0234u] = new("SPAPI_E_DRIVER_NONNATIVE", "Driver is not intended for this platform"),
-        [0x800F0237u] = new("SPAPI_E_INCORRECTLY_COPIED_INF", "An INF was copied into the Windows INF directory in an improper manner"),
-        [0x800F0239u] = new("SPAPI_E_UNKNOWN_EXCEPTION", "An unknown exception was encountered"),
-        [0x800F023Au] = new("SPAPI_E_PNP_REGISTRY_ERROR", "A problem was encountered when accessing the Plug and Play registry database"),
-        [0x800F023Cu] = new("SPAPI_E_NOT_AN_INSTALLED_OEM_INF", "The specified file is not an installed OEM INF"),
-        [0x800F023Du] = new("SPAPI_E_INF_IN_USE_BY_DEVICES", "One or more devices are presently installed using the specified INF"),
         [0x800F023Fu] = new("SPAPI_E_NO_AUTHENTICODE_CATALOG", "A file could not be verified because it does not have an associated catalog signed via Authenticode(tm)"),
         [0x800F0243u] = new("SPAPI_E_AUTHENTICODE_PUBLISHER_NOT_TRUSTED", "The publisher of an Authenticode(tm) signed catalog was not established as trusted"),
         [0x800F0247u] = new("SPAPI_E_DRIVER_STORE_ADD_FAILED", "A problem was encountered while attempting to add the driver to the store"),
@@ -609,18 +506,6 @@ public static partial class DiagnosticKnowledgeBase
         [0x802A000Au] = new("UI_E_AMBIGUOUS_MATCH", "More than one item matched the search criteria"),
         [0x802A000Bu] = new("UI_E_FP_OVERFLOW", "A floating-point overflow occurred"),
         [0x802A000Cu] = new("UI_E_WRONG_THREAD", "This method can only be called from the thread that created the object"),
-        [0x802A0101u] = new("UI_E_STORYBOARD_ACTIVE", "The storyboard is currently in the schedule"),
-        [0x802A0102u] = new("UI_E_STORYBOARD_NOT_PLAYING", "The storyboard is not playing"),
-        [0x802A0103u] = new("UI_E_START_KEYFRAME_AFTER_END", "The start keyframe might occur after the end keyframe"),
-        [0x802A0104u] = new("UI_E_END_KEYFRAME_NOT_DETERMINED", "It might not be possible to determine the end keyframe time when the start keyframe is reached"),
-        [0x802A0105u] = new("UI_E_LOOPS_OVERLAP", "Two repeated portions of a storyboard might overlap"),
-        [0x802A0106u] = new("UI_E_TRANSITION_ALREADY_USED", "The transition has already been added to a storyboard"),
-        [0x802A0107u] = new("UI_E_TRANSITION_NOT_IN_STORYBOARD", "The transition has not been added to a storyboard"),
-        [0x802A0108u] = new("UI_E_TRANSITION_ECLIPSED", "The transition might eclipse the beginning of another transition in the storyboard"),
-        [0x802A0109u] = new("UI_E_TIME_BEFORE_LAST_UPDATE", "The given time is earlier than the time passed to the last update"),
-        [0x802A010Au] = new("UI_E_TIMER_CLIENT_ALREADY_CONNECTED", "This client is already connected to a timer"),
-        [0x802A010Bu] = new("UI_E_INVALID_DIMENSION", "The passed dimension is invalid or does not match the object's dimension"),
-        [0x802A010Cu] = new("UI_E_PRIMITIVE_OUT_OF_BOUNDS", "The added primitive begins at or beyond the duration of the interpolator"),
         [0x802A0201u] = new("UI_E_WINDOW_CLOSED", "The operation cannot be completed because the window is being closed"),
     };
 
