@@ -48,4 +48,31 @@ public class KnowledgeBaseTests
         Assert.Contains("VIDEO_TDR_FAILURE", explanation.PlainMeaning);
         Assert.Contains("NVIDIA", explanation.WhyItMatters);
     }
+
+    [Theory]
+    [InlineData("msiexec returned error 1722", "MSI error 1722")]
+    [InlineData("RPC call to the server failed with Windows error 1722", "RPC server unavailable")]
+    [InlineData("Windows Installer log: RPC error 1722", "Ambiguous MSI or Win32/RPC code")]
+    [InlineData("Service start failed with Windows error 1053", "Windows error 1053: Service did not respond in time")]
+    public void DecimalCodesAreReadInTheDomainTheTextNames(string text, string expectedTitle)
+    {
+        Assert.Contains(DiagnosticKnowledgeBase.ExplainText(text), e => e.Title.Contains(expectedTitle));
+    }
+
+    [Fact]
+    public void Win32WrappedHResultIsExplainedByItsRawWin32Symbol()
+    {
+        var explanations = DiagnosticKnowledgeBase.ExplainText("Add-AppxPackage failed with 0x80073CF3");
+
+        Assert.Contains(explanations, e => e.PlainMeaning.Contains("ERROR_INSTALL_RESOLVE_DEPENDENCY_FAILED") && e.PlainMeaning.Contains("HRESULT_FROM_WIN32"));
+    }
+
+    [Fact]
+    public void EventSignatureKeepsItsCorrelationsAndNextChecks()
+    {
+        var explanation = DiagnosticKnowledgeBase.ExplainText("Kernel-Power Event ID 41 was logged at boot.").First(e => e.Title.StartsWith("Kernel-Power 41"));
+
+        Assert.Contains("BugCheck 1001", explanation.Correlations);
+        Assert.Contains("non-zero bug check code", explanation.NextChecks);
+    }
 }
