@@ -1,7 +1,10 @@
+using LanmeRix.Assistant;
+
 namespace Hardware;
 
 /// <summary>
-/// Short Device Manager wording for a configuration problem code (Win32_PnPEntity.ConfigManagerErrorCode).
+/// Device Manager wording for a configuration problem code (Win32_PnPEntity.ConfigManagerErrorCode),
+/// explained through the diagnostic knowledge base.
 /// </summary>
 public static class PnpProblemCode
 {
@@ -14,17 +17,13 @@ public static class PnpProblemCode
         _ => "Error"
     };
 
-    public static string GetMessage(uint code) => code switch
-    {
-        0 => "This device is working properly.",
-        Disabled => $"This device is disabled. (Code {code})",
-        _ => $"Windows reports a problem with this device. (Code {code})"
-    };
+    public static string GetMessage(uint code) => code == 0
+        ? "This device is working properly."
+        : Explain(code).PlainMeaning;
 
-    public static string GetRecommendedAction(uint code) => code switch
-    {
-        0 => "No action needed.",
-        Disabled => "Enable the device if it should be in use.",
-        _ => "Open the device details, check the driver provider and version, then restart the device or reinstall its driver."
-    };
+    public static string GetRecommendedAction(uint code) => code == 0
+        ? "No action needed."
+        : Explain(code).NextChecks;
+
+    private static DiagnosticExplanation Explain(uint code) => DiagnosticKnowledgeBase.ExplainDeviceProblemCode(code, "", "");
 }
