@@ -138,8 +138,8 @@ public partial class ProblemCorrelationTimeline
                 CollectedAt,
                 "Device Manager",
                 "Error",
-                $"Current device issue: {device.DeviceName} - {device.Code}",
-                $"{device.PnpClass} device, service {device.Service}, driver {device.DriverProvider} {device.DriverVersion} ({device.InfName}). {PnpProblemCode.GetRecommendedAction(device.ConfigCode)}",
+                $"Current device issue: {device.DeviceName} (Code {device.ConfigCode.ToString(CultureInfo.InvariantCulture)})",
+                $"{device.Code} {device.PnpClass} device, service {device.Service}, driver {device.DriverProvider} {device.DriverVersion} ({device.InfName}). {PnpProblemCode.GetRecommendedAction(device.ConfigCode)}",
                 "Device Manager",
                 $"Observed during scan: problem code {device.ConfigCode.ToString(CultureInfo.InvariantCulture)}, status {device.Status}" + (device.IsPci ? $", PCIe link {device.LinkInfo.CurrentLink} of {device.LinkInfo.MaximumLink}" : string.Empty),
                 device.DeviceId));
