@@ -11,6 +11,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using DumpLogs;
 using LanmeRix;
+using LanmeRix.Correlation;
 using LanmeRix.Plugins;
 using LanmeRix.Reliability;
 using LanmeRix.Storage;
@@ -63,6 +64,7 @@ public class SupportBundleExporter
             bundle.AddSection("hardware/storage.csv", () => BuildStorageCsv(options));
             bundle.AddSection("hardware/deep-storage-health-summary.txt", () => BuildDeepStorageSummary(new DeepStorageHealthInfo(), options));
             bundle.AddSection("network/network-diagnostics.txt", () => BuildNetworkSummary(new NetworkDiagnosticsInfo()));
+            bundle.AddSection("timeline/correlation-insights.txt", () => BuildCorrelationInsights(new ProblemCorrelationTimeline()));
             bundle.AddSection("reliability/reliability-summary.txt", () => BuildReliabilitySummary(new ReliabilityHistoryInfo()));
             bundle.AddSection("system/event-log.csv", () => EventLogs.ToCsv(new EventLogs().Events));
             bundle.AddSection("custom-checks/custom-checks.csv", () => BuildCustomChecksCsv(customChecks.Value));
@@ -144,6 +146,7 @@ public class SupportBundleExporter
         text.AppendLine("  hardware/storage.csv: physical disks, health, partitions and counters");
         text.AppendLine("  hardware/deep-storage-health-summary.txt: storage findings, volumes, SMART prediction and storage events");
         text.AppendLine("  network/network-diagnostics.txt: adapters, ping, DNS, routes, firewall, proxy and listening ports");
+        text.AppendLine("  timeline/correlation-insights.txt: problem leads connecting crashes, updates, storage, devices and events");
         text.AppendLine("  reliability/reliability-summary.txt: Reliability Monitor findings and records");
         text.AppendLine("  system/event-log.csv: recent critical, error and warning events of the System and Application logs");
         text.AppendLine("  custom-checks/: the custom checks found and the folders searched");
@@ -258,6 +261,32 @@ public class SupportBundleExporter
         AppendList(text, "Listening ports", info.ListeningPorts.Select(endpoint => $"{endpoint.Protocol} {endpoint.Address}:{endpoint.Port}"));
         AppendList(text, "Local devices", info.LocalDevices.Select(device => $"{device.IpAddress} | {device.MacAddress} | {device.Type} | {device.Interface}"));
         AppendList(text, "Warnings", info.Warnings);
+        return text.ToString();
+    }
+
+    private static string BuildCorrelationInsights(ProblemCorrelationTimeline timeline)
+    {
+        var text = new StringBuilder();
+        text.AppendLine("Problem correlation insights");
+        text.AppendLine("============================");
+        text.AppendLine($"Collected: {timeline.CollectedAt:yyyy-MM-dd HH:mm:ss}");
+        text.AppendLine();
+        text.AppendLine($"Insights ({timeline.Insights.Count})");
+        foreach (var insight in timeline.Insights)
+        {
+            text.AppendLine($"  [{insight.Severity} | {insight.Confidence} | score {insight.Score}] {insight.Title}");
+            text.AppendLine("    " + OneLine(insight.Detail));
+            text.AppendLine("    Lead reason: " + OneLine(insight.LeadReason));
+            text.AppendLine("    Recommendation: " + OneLine(insight.Recommendation));
+            text.AppendLine("    Evidence: " + OneLine(insight.Evidence));
+            foreach (var step in insight.EvidenceSteps)
+            {
+                text.AppendLine($"      {step.Time:yyyy-MM-dd HH:mm:ss} | {step.Role} | {step.Category} | {step.Severity} | {step.Title} | {step.Source}");
+            }
+        }
+
+        AppendList(text, "Timeline", timeline.Items.Select(item => $"{item.Time:yyyy-MM-dd HH:mm:ss} | {item.Severity} | {item.Category} | {item.Title} | {OneLine(item.Detail)} | {item.Source}"));
+        AppendList(text, "Warnings", timeline.Warnings);
         return text.ToString();
     }
 
