@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using System.Net;
 using System.Text.RegularExpressions;
 using LanmeRix.Plugins;
 using LanmeRix.Remote;
@@ -46,8 +47,9 @@ public class SupportBundleTests
     [Fact]
     public void SharingSafeBundleHoldsNoMachineNameUserNameOrIpAddress()
     {
-        string plain = AllText(Export("plain.zip", SupportBundlePrivacyOptions.Default));
-        string ipAddress = Regex.Match(plain, @"\b\d{1,3}(\.\d{1,3}){3}\b").Value;
+        SupportBundleResult plainBundle = Export("plain.zip", SupportBundlePrivacyOptions.Default);
+        string plain = AllText(plainBundle);
+        string ipAddress = Regex.Matches(NetworkSection(plainBundle), @"\b\d{1,3}(\.\d{1,3}){3}\b").First(match => IPAddress.TryParse(match.Value, out _)).Value;
         string[] identities = [Environment.MachineName, Environment.UserName, ipAddress];
         Assert.All(identities, identity => Assert.Matches(Word(identity), plain));
 
@@ -69,6 +71,12 @@ public class SupportBundleTests
     {
         using var zip = ZipFile.OpenRead(result.FilePath);
         return string.Join(Environment.NewLine, zip.Entries.Select(entry => entry.FullName + Environment.NewLine + Read(zip, entry.FullName)));
+    }
+
+    private static string NetworkSection(SupportBundleResult result)
+    {
+        using var zip = ZipFile.OpenRead(result.FilePath);
+        return Read(zip, "network/network-diagnostics.txt");
     }
 
     private static string Read(ZipArchive zip, string entryName)
