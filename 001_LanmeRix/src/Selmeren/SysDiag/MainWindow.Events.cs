@@ -81,7 +81,7 @@ public sealed partial class MainWindow : Window
 
     private void EventGroupExpander_Expanding(Expander sender, ExpanderExpandingEventArgs args)
     {
-        if (sender.DataContext is not EventGroupRow group || sender.Content is not null)
+        if (sender.DataContext is not EventGroupRow group)
         {
             return;
         }
