@@ -28,7 +28,6 @@ using Windows.UI;
 using WinRT.Interop;
 using iTin.Core.Hardware.Common;
 using iTin.Hardware.Specification;
-using iTin.Hardware.Specification.Data;
 using TextChangedEventArgs = Microsoft.UI.Xaml.Controls.TextChangedEventArgs;
 using Vortice.DXGI;
 using WinUpdates;
@@ -139,7 +138,7 @@ public sealed partial class MainWindow : Window
         return newLabel;
     }
 
-    private async void SetWindowsUpdateServiceManual_Click(object sender, RoutedEventArgs e)
+    private async void RepairUpdateServicesButton_Click(object sender, RoutedEventArgs e)
     {
         if (isWindowClosing)
         {
@@ -200,7 +199,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private async void ResetUpdateAutoRestartDeadlinePolicy_Click(object sender, RoutedEventArgs e)
+    private async void ResetAutoRestartDeadlinePolicyButton_Click(object sender, RoutedEventArgs e)
     {
         var dialog = new ContentDialog
         {

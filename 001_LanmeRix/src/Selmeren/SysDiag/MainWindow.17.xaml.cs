@@ -7,7 +7,7 @@ namespace Selmeren.SysDiag;
 
 public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 {
-	private async void ResetDeliveryOptimization_Click(object sender, RoutedEventArgs e)
+	private async void ResetDeliveryOptimizationButton_Click(object sender, RoutedEventArgs e)
 	{
 		ContentDialog dialog = new()
 		{
@@ -28,7 +28,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 		await LoadDeliveryOptimizationAsync();
 	}
 
-	private async void ResetEngagedRestartPolicy_Click(object sender, RoutedEventArgs e)
+	private async void ResetEngagedRestartPolicyButton_Click(object sender, RoutedEventArgs e)
 	{
 		ContentDialog dialog = new()
 		{
@@ -49,7 +49,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 		await LoadUpdateEngagedRestartPolicyAsync();
 	}
 
-	private async void ResetMaintenanceSchedulerPolicy_Click(object sender, RoutedEventArgs e)
+	private async void ResetMaintenanceWakePolicyButton_Click(object sender, RoutedEventArgs e)
 	{
 		ContentDialog dialog = new()
 		{
@@ -70,7 +70,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 		await LoadUpdateMaintenanceSchedulerPolicyAsync();
 	}
 
-	private async void ResetMaintenanceWindowPolicy_Click(object sender, RoutedEventArgs e)
+	private async void ResetMaintenanceWindowPolicyButton_Click(object sender, RoutedEventArgs e)
 	{
 		ContentDialog dialog = new()
 		{
@@ -91,7 +91,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 		await LoadUpdateMaintenanceWindowPolicyAsync();
 	}
 
-	private async void ResetRestartNotificationPolicy_Click(object sender, RoutedEventArgs e)
+	private async void ResetRestartNotificationPolicyButton_Click(object sender, RoutedEventArgs e)
 	{
 		ContentDialog dialog = new()
 		{

@@ -23,16 +23,12 @@ using System.Security.Principal;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using WinUpdates;
-using iTin.Core.Hardware.Cpu;
-using iTin.Core.Hardware.Cpu.Level2B.Extended;
-using iTin.Core.Hardware.Cpuid;
-using iTin.Core.Hardware.Cpuid.ArrayRelated;
 
 namespace Selmeren.SysDiag
 {
     public sealed partial class MainWindow : Window
     {
-        private async void ResetUpdateCacheButton_OnClick(object sender, RoutedEventArgs e)
+        private async void ResetUpdateComponentsButton_Click(object sender, RoutedEventArgs e)
         {
             if (isWindowClosing) return;
             ContentDialog dialog = new ContentDialog
@@ -83,7 +79,7 @@ namespace Selmeren.SysDiag
                 operationResult.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         }
         
-        private async void ResetUpdateServerPolicyButton_OnClick(object sender, RoutedEventArgs e)
+        private async void ResetUpdateServerPolicyButton_Click(object sender, RoutedEventArgs e)
         {
             ContentDialog dialog = new ContentDialog
             {
@@ -103,7 +99,7 @@ namespace Selmeren.SysDiag
             await LoadUpdateServerPolicyAsync();
         }
         
-        private async void ResetUpdatePolicyButton_OnClick(object sender, RoutedEventArgs e)
+        private async void ResetUpdatePolicyButton_Click(object sender, RoutedEventArgs e)
         {
             ContentDialog dialog = new ContentDialog
             {
@@ -124,7 +120,7 @@ namespace Selmeren.SysDiag
             await LoadUpdatePolicyAsync();
         }
         
-        private async void ResetUpdateModelButton_OnClick(object sender, RoutedEventArgs e)
+        private async void ResetUpdateExperiencePolicyButton_Click(object sender, RoutedEventArgs e)
         {
             ContentDialog dialog = new ContentDialog
             {
@@ -146,7 +142,7 @@ namespace Selmeren.SysDiag
             await LoadAutomaticUpdateSettingsAsync();
         }
 
-        private async void ResetUpdateUserPolicyButton_OnClick(object sender, RoutedEventArgs e)
+        private async void ResetUpdateUserPolicyButton_Click(object sender, RoutedEventArgs e)
         {
             ContentDialog dialog = new ContentDialog
             {

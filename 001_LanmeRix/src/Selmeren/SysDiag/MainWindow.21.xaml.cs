@@ -9,39 +9,17 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using Selmeren.SysDiag.Pages;
 using Windows.ApplicationModel.DataTransfer;
-using SystemIntelligence;
-using SystemIntelligence.Ai;
-using LanmeRix.Health;
 using LanmeRix.Plugins;
-using LanmeRix.Scheduling;
-using LanmeRix.Settings;
-using LanmeRix.Analysis;
-using LanmeRix.Diagnostics.Profiler;
-using NetworkTools;
 using WinUpdates;
 using SecurityPosture;
-using WindowsFeatures;
-using FileAssociations;
-using DeviceUsb;
-using LanmeRix.EventLog;
-using LanmeRix.EventLog.Reports;
-using LanmeRix.Support;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
 using Microsoft.UI;
 using Windows.Graphics;
-using LanmeRix.EmailAlerts;
-using LanmeRix.Failures;
-using LanmeRix.Markets;
-using LanmeRix.Monitoring;
-using LanmeRix.Power;
 using LanmeRix.Repair;
 using LanmeRix.Startup;
-using LanmeRix.WindowsShell;
 using GpuDetailTuple = (string Vendor, string Model, string DriverVersion, string DriverDate, string DriverProvider);
-using Selmeren.SysDiag.ViewModels;
 
 namespace Selmeren.SysDiag;
 
@@ -219,7 +197,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private async void SaveUpdateAutoRestartDeadlinePolicyAsync()
+    private async void SaveAutoRestartDeadlinePolicyButton_Click(object sender, RoutedEventArgs e)
     {
         var requested = new UpdateAutoRestartDeadlinePolicySettings(
             ToNullablePolicy(ReadComboTag(AutoRestartDeadlinePolicy, -1)),
@@ -241,7 +219,7 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        var result = await Task.Run(() => UpdateAutoRestartDeadlinePolicy.Save(requested));
+        var result = await Task.Run(() => new UpdateAutoRestartDeadlinePolicyConfiguration().Apply(requested));
         ShowUpdateSettingsStatus(result.Result, result.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updateAutoRestartDeadlinePolicyLoaded = false;
         await LoadUpdateAutoRestartDeadlinePolicyAsync();

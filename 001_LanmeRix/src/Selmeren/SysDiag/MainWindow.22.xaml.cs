@@ -1,4 +1,4 @@
-using Selmeren.SysDiag.WinUpdates;
+using WinUpdates;
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -14,7 +14,7 @@ namespace Selmeren.SysDiag;
 
 public sealed partial class MainWindow : Window
 {
-    private async void SaveUpdatePolicy_Click(object sender, RoutedEventArgs e)
+    private async void SaveUpdatePolicyButton_Click(object sender, RoutedEventArgs e)
     {
         var driverUpdates = ReadComboTag(DriverUpdatePolicy, -1);
         var signedInRestart = ReadComboTag(SignedInRestartPolicy, -1);
@@ -103,14 +103,14 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        var result = await Task.Run(() => UpdatePolicyService.Apply(requested)).ConfigureAwait(true);
+        var result = await Task.Run(() => new UpdatePolicyConfiguration().Apply(requested)).ConfigureAwait(true);
 
         ShowUpdateSettingsStatus(result.Result, result.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updatePolicyLoaded = false;
         await LoadUpdatePolicyAsync().ConfigureAwait(true);
     }
 
-    private async void SaveUpdateRestartNotificationPolicy_Click(object sender, RoutedEventArgs e)
+    private async void SaveRestartNotificationPolicyButton_Click(object sender, RoutedEventArgs e)
     {
         var requested = new UpdateRestartNotificationPolicySettings(
             AlwaysAutoRebootPolicyEnabled: ToNullablePolicy(ReadComboTag(AlwaysAutoRebootPolicy, -1)),
@@ -144,14 +144,14 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        var result = await Task.Run(() => UpdatePolicyService.ApplyUpdateRestartNotificationPolicy(requested)).ConfigureAwait(true);
+        var result = await Task.Run(() => new UpdateRestartNotificationPolicyConfiguration().Apply(requested)).ConfigureAwait(true);
 
         ShowUpdateSettingsStatus(result.Result, result.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updateRestartNotificationPolicyLoaded = false;
         await LoadUpdateRestartNotificationPolicyAsync().ConfigureAwait(true);
     }
 
-    private async void SaveUpdateExperiencePolicy_Click(object sender, RoutedEventArgs e)
+    private async void SaveUpdateExperiencePolicyButton_Click(object sender, RoutedEventArgs e)
     {
         var requested = new UpdateExperiencePolicySettings(
             HideInstallUpdatesAndShutdownPolicy: ToNullablePolicy(ReadComboTag(HideInstallUpdatesAndShutdownPolicy, -1)),
@@ -179,7 +179,7 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        var result = await Task.Run(() => UpdatePolicyService.ApplyUpdateExperiencePolicy(requested)).ConfigureAwait(true);
+        var result = await Task.Run(() => new UpdateExperiencePolicyConfiguration().Apply(requested)).ConfigureAwait(true);
 
         ShowUpdateSettingsStatus(result.Result, result.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updateExperiencePolicyLoaded = false;

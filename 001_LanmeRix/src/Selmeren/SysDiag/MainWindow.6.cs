@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using Selmeren.SysDiag.Localization;
 using System.Runtime.InteropServices.ComTypes;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
@@ -15,10 +14,6 @@ using Windows.Storage.Pickers;
 using Windows.Storage.Provider;
 using Windows.Storage.Streams;
 using WinRT.Interop;
-using WinUpdates = LanmeRix.Windows;
-using OfflineUpdaterTool = Selmeren.SysDiag.Updates;
-using AppUpdate = LanmeRix.AppUpdates;
-using DiagFan = LanmeRix.Hardware.FanControl;
 
 namespace Selmeren.SysDiag;
 
@@ -57,13 +52,13 @@ public sealed partial class MainWindow : Window
         };
         if (await confirm.ShowAsync() != ContentDialogResult.Primary) return;
 
-        var result = await Task.Run(() => WinUpdates.WindowsUpdateService.SaveAutomaticServerPolicy(requested));
+        var result = await Task.Run(() => new WinUpdates.UpdateServerPolicyConfiguration().Apply(requested));
         ShowUpdateSettingsStatus(result.Result, result.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updateServerPolicyLoaded = false;
         await LoadUpdateServerPolicyAsync();
     }
 
-    private async void MicrosoftUpdateToggle_Toggled(object sender, RoutedEventArgs e)
+    private async void SaveUpdateSourceButton_Click(object sender, RoutedEventArgs e)
     {
         var enabled = MicrosoftUpdateToggle.IsOn;
         var dialog = new ContentDialog
@@ -87,7 +82,7 @@ public sealed partial class MainWindow : Window
         }
 
         SetUpdateOperationBusy(true, enabled ? "Enabling Microsoft Update..." : "Disabling Microsoft Update...");
-        var operation = await Task.Run(() => WinUpdates.WindowsUpdateService.SetMicrosoftUpdateEnabled(enabled));
+        var operation = await Task.Run(() => new WinUpdates.UpdateSourceManager().SetMicrosoftUpdateEnabled(enabled));
         SetUpdateOperationBusy(false, null);
         ShowUpdateSettingsStatus(operation.Result, operation.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updateSourcesLoaded = false;
@@ -114,7 +109,7 @@ public sealed partial class MainWindow : Window
         };
         if (await confirm.ShowAsync() != ContentDialogResult.Primary) return;
 
-        var result = await Task.Run(() => WinUpdates.WindowsUpdateService.SaveUserPolicy(requested));
+        var result = await Task.Run(() => new WinUpdates.UpdateUserPolicyConfiguration().Apply(requested));
         ShowUpdateSettingsStatus(result.Result, result.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updateUserPolicyLoaded = false;
         updateSettingsLoaded = false;

@@ -8,7 +8,7 @@ namespace Selmeren.SysDiag;
 
 public sealed partial class MainWindow
 {
-    private async void OnDownloadSelectedUpdatesClick(object sender, RoutedEventArgs e)
+    private async void DownloadUpdatesButton_Click(object sender, RoutedEventArgs e)
     {
         if (this.pendingUpdates == null || this.updateState == null || this.updateErrors == null)
         {
@@ -40,7 +40,7 @@ public sealed partial class MainWindow
 
         var result = await this.RunTrackedUpdateOperationAsync(
             "Downloading selected Windows updates...",
-            () => UpdateEngine.DownloadUpdates(this.pendingUpdates, this.updateState, this.updateErrors, selected));
+            () => new DownloadUpdates().Download(this.pendingUpdates, selected.Select(update => update.Identity), this.updateState, this.updateErrors));
 
         if (result == null)
         {
