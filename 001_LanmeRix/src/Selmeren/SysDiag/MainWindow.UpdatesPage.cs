@@ -183,10 +183,10 @@ public sealed partial class MainWindow : Window
         switch (GetSelectedUpdateTab())
         {
             case "Hidden" when !hiddenUpdatesLoaded:
-                await LoadHiddenUpdatesAsync();
+                await LoadHiddenOrInstalledUpdatesAsync(installed: false);
                 break;
             case "Installed" when !installedUpdatesLoaded:
-                await LoadInstalledUpdatesAsync();
+                await LoadHiddenOrInstalledUpdatesAsync(installed: true);
                 break;
             case "History" when !updateHistoryLoaded:
                 await LoadUpdateHistoryAsync();
@@ -197,7 +197,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private async Task LoadHiddenUpdatesAsync()
+    private async Task LoadHiddenOrInstalledUpdatesAsync(bool installed)
     {
         if (pendingUpdates is null)
         {
@@ -212,11 +212,18 @@ public sealed partial class MainWindow : Window
 
         var updates = pendingUpdates;
         var errors = new UpdateErrors();
-        SetUpdateOperationBusy(true, "Reading hidden updates...");
+        var kind = installed ? "installed" : "hidden";
+        SetUpdateOperationBusy(true, $"Reading {kind} updates...");
         try
         {
-            var hidden = await RunShutdownTrackedAsync(() =>
+            var found = await RunShutdownTrackedAsync(() =>
             {
+                if (installed)
+                {
+                    updates.LoadInstalled(errors);
+                    return updates.InstalledUpdates.ToList();
+                }
+
                 updates.LoadHidden(errors);
                 return updates.HiddenUpdates.ToList();
             });
@@ -225,9 +232,20 @@ public sealed partial class MainWindow : Window
                 return;
             }
 
-            HiddenUpdateList.ItemsSource = hidden.Select(CreateUpdateRow).ToList();
-            NoHiddenUpdatesText.Text = hidden.Count == 0 ? "No updates are hidden." : string.Empty;
-            hiddenUpdatesLoaded = true;
+            var rows = found.Select(CreateUpdateRow).ToList();
+            if (installed)
+            {
+                InstalledUpdateList.ItemsSource = rows;
+                NoInstalledUpdatesText.Text = rows.Count == 0 ? "Windows reports no installed updates that can be uninstalled." : string.Empty;
+                installedUpdatesLoaded = true;
+            }
+            else
+            {
+                HiddenUpdateList.ItemsSource = rows;
+                NoHiddenUpdatesText.Text = rows.Count == 0 ? "No updates are hidden." : string.Empty;
+                hiddenUpdatesLoaded = true;
+            }
+
             if (errors.HasError)
             {
                 ShowUpdateError($"{errors.Operation} could not be read: {errors.Message}");
@@ -237,59 +255,7 @@ public sealed partial class MainWindow : Window
         {
             if (!isWindowClosing)
             {
-                ShowUpdateError($"Hidden updates could not be read: {ex.Message}");
-            }
-        }
-        finally
-        {
-            if (!isWindowClosing)
-            {
-                SetUpdateOperationBusy(false);
-            }
-        }
-    }
-
-    private async Task LoadInstalledUpdatesAsync()
-    {
-        if (pendingUpdates is null)
-        {
-            await LoadUpdatesAsync();
-            return;
-        }
-
-        if (isWindowClosing || isUpdating)
-        {
-            return;
-        }
-
-        var updates = pendingUpdates;
-        var errors = new UpdateErrors();
-        SetUpdateOperationBusy(true, "Reading installed updates...");
-        try
-        {
-            var installed = await RunShutdownTrackedAsync(() =>
-            {
-                updates.LoadInstalled(errors);
-                return updates.InstalledUpdates.ToList();
-            });
-            if (isWindowClosing)
-            {
-                return;
-            }
-
-            InstalledUpdateList.ItemsSource = installed.Select(CreateUpdateRow).ToList();
-            NoInstalledUpdatesText.Text = installed.Count == 0 ? "Windows reports no installed updates that can be uninstalled." : string.Empty;
-            installedUpdatesLoaded = true;
-            if (errors.HasError)
-            {
-                ShowUpdateError($"{errors.Operation} could not be read: {errors.Message}");
-            }
-        }
-        catch (Exception ex)
-        {
-            if (!isWindowClosing)
-            {
-                ShowUpdateError($"Installed updates could not be read: {ex.Message}");
+                ShowUpdateError($"The {kind} updates could not be read: {ex.Message}");
             }
         }
         finally
@@ -606,7 +572,7 @@ public sealed partial class MainWindow : Window
 
         await ShowUpdateOperationResultAsync("Update removal", result);
         installedUpdatesLoaded = false;
-        await LoadInstalledUpdatesAsync();
+        await LoadHiddenOrInstalledUpdatesAsync(installed: true);
     }
 
     private async void HideUpdatesButton_Click(object sender, RoutedEventArgs e)
