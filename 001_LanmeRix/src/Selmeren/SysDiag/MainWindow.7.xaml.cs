@@ -26,8 +26,6 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.System;
 using Windows.Storage;
 using Windows.UI;
-using Selmeren.SysDiag.Services;
-using Selmeren.SysDiag.Paginas;
 
 namespace Selmeren.SysDiag;
 

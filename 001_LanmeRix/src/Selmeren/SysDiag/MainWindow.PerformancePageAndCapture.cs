@@ -32,20 +32,21 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            ToggleStartupItemButton.IsEnabled = false;
+            EnableStartupEntryButton.IsEnabled = false;
+            DisableStartupEntryButton.IsEnabled = false;
             StartupProgress.IsActive = true;
             StartupProgress.Visibility = Visibility.Visible;
             StartupWarningText.Text = "Reading startup sources, scheduled tasks, services, third-party drivers, and launch risk signals...";
             SetPageLoading(StartupPage, "Startup & Drivers", true, "Reviewing startup sources...", "Checking startup items, scheduled tasks, services, and third-party driver launch risks.", AssistantPoseThinking);
 
-            var info = await Task.Run(StartupDriverDiagnostics.Collect);
+            var info = await Task.Run(() => new LanmeRix.Startup.StartupAutostartInfo());
 
             if (isWindowClosing)
             {
                 return;
             }
 
-            ApplyStartupDriver(info);
+            ApplyStartupAutostart(info);
             hasLoadedStartup = true;
             SetLastUpdatedForPage($"Startup updated {DateTime.Now:HH:mm:ss}", "Startup");
         }
@@ -81,7 +82,7 @@ public sealed partial class MainWindow : Window
             }
 
             isLoadingStartup = false;
-            ToggleStartupItemButton.IsEnabled = true;
+            UpdateStartupActionButtons();
         }
     }
     private void InitializePerformancePage()

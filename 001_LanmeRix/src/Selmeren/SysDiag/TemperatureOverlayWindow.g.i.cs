@@ -1,0 +1,66 @@
+using System.CodeDom.Compiler;
+using Microsoft.UI.Xaml;
+
+namespace Selmeren.SysDiag;
+
+public sealed partial class TemperatureOverlayWindow : Window, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+{
+    private global::Microsoft.UI.Xaml.Controls.TextBlock CpuTemperatureText;
+    private global::Microsoft.UI.Xaml.Controls.TextBlock CpuClockText;
+    private global::Microsoft.UI.Xaml.Controls.StackPanel GpuItemsPanel;
+    private global::Microsoft.UI.Xaml.Controls.TextBlock UpdatedText;
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    private bool _contentLoaded;
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    [global::System.Diagnostics.DebuggerNonUserCode]
+    public void InitializeComponent()
+    {
+        if (_contentLoaded)
+            return;
+
+        _contentLoaded = true;
+
+        global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///TemperatureOverlayWindow.xaml");
+        global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Application);
+    }
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    [global::System.Diagnostics.DebuggerNonUserCode]
+    public void Connect(int connectionId, object target)
+    {
+        switch(connectionId)
+        {
+            case 2:
+                {
+                    this.CpuTemperatureText = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                }
+                break;
+            case 3:
+                {
+                    this.CpuClockText = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                }
+                break;
+            case 4:
+                {
+                    this.GpuItemsPanel = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.StackPanel>(target);
+                }
+                break;
+            case 5:
+                {
+                    this.UpdatedText = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                }
+                break;
+        }
+        this._contentLoaded = true;
+    }
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    [global::System.Diagnostics.DebuggerNonUserCode]
+    public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
+    {
+        global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
+        return returnValue;
+    }
+}
