@@ -511,8 +511,8 @@ public sealed partial class MainWindow : Window
             gpu.SensorName,
             GetTemperatureBrush(gpu.CoreCelsius, 75, 85));
         row.UpdateGpuDetails(
-            "Load " + FormatLivePercent(gpu.LoadPercent),
-            "Memory clock " + FormatLiveClock(gpu.MemoryClockMhz),
+            FormatLiveTemperature(gpu.CoreCelsius),
+            "Core clock " + FormatLiveClock(gpu.CoreClockMhz) + " | Memory clock " + FormatLiveClock(gpu.MemoryClockMhz),
             gpu.Vendor + " | " + gpu.SensorName,
             FormatLivePercent(gpu.LoadPercent),
             FormatLiveTemperature(gpu.HotSpotCelsius),

@@ -1,5 +1,4 @@
 using LanmeRix.Performance;
-using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Windows.Graphics;
 
@@ -13,11 +12,7 @@ public sealed partial class PerformanceOverlayWindow : Window
     public PerformanceOverlayWindow()
     {
         InitializeComponent();
-        AppWindow.Resize(new SizeInt32(340, 260));
-        if (AppWindow.Presenter is OverlappedPresenter presenter)
-        {
-            presenter.IsAlwaysOnTop = true;
-        }
+        TemperatureOverlayWindow.KeepOnTop(this, new SizeInt32(340, 260));
     }
 
     public void ApplyPerformance(PerformanceDiagnosticsInfo info)

@@ -17,8 +17,14 @@ public sealed partial class TemperatureOverlayWindow : Window
     public TemperatureOverlayWindow()
     {
         InitializeComponent();
-        AppWindow.Resize(new SizeInt32(320, 220));
-        if (AppWindow.Presenter is OverlappedPresenter presenter)
+        KeepOnTop(this, new SizeInt32(320, 220));
+    }
+
+    // Overlays stay above games and full-screen apps.
+    internal static void KeepOnTop(Window window, SizeInt32 size)
+    {
+        window.AppWindow.Resize(size);
+        if (window.AppWindow.Presenter is OverlappedPresenter presenter)
         {
             presenter.IsAlwaysOnTop = true;
         }
