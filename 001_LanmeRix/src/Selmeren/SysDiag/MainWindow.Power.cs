@@ -91,7 +91,8 @@ public sealed partial class MainWindow : Window
 
     private void UpdatePowerActionButtons()
     {
-        var isBusy = isLoadingPower || isEditingPower;
+        // LoadPowerDiagnosticsAsync calls this from its finally block, while isLoadingPower is still set.
+        var isBusy = isEditingPower;
         ToggleHibernateButton.IsEnabled = !isBusy && hibernateAvailable is not null;
         ToggleHibernateButtonText.Text = hibernateAvailable == true ? "Turn hibernation off" : "Turn hibernation on";
         ToggleFastStartupButton.IsEnabled = !isBusy && fastStartupEnabled is not null && (fastStartupEnabled == true || hibernateAvailable == true);
