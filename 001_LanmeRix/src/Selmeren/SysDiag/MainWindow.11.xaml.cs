@@ -223,7 +223,7 @@ public sealed partial class MainWindow : Window
         return await dialog.ShowAsync();
     }
 
-    private async void ChooseComputerButton_Click(object sender, RoutedEventArgs e)
+    private async void ConnectServiceComputerButton_Click(object sender, RoutedEventArgs e)
     {
         var computerBox = new TextBox { Header = "Computer name", PlaceholderText = "Computer name, DNS name or \\\\computer", Text = serviceTarget.IsLocal ? string.Empty : serviceTarget.MachineName ?? string.Empty };
         var content = new StackPanel { Spacing = 10 };

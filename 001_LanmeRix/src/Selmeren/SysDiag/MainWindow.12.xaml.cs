@@ -19,7 +19,7 @@ namespace Selmeren.SysDiag
 
             if (operation == "AssignSpecificDriveLetter")
             {
-                var driveLetter = await PromptForDriveLetterAsync();
+                var driveLetter = await ChooseDiskManagerDriveLetterAsync();
 
                 if (driveLetter == null)
                     return;
@@ -28,7 +28,7 @@ namespace Selmeren.SysDiag
             }
             else if (operation == "ResizePartition")
             {
-                var requestedSize = await PromptForPartitionSizeAsync(partition);
+                var requestedSize = await ChooseResizeTargetAsync(partition);
 
                 if (requestedSize == null)
                     return;
@@ -117,36 +117,7 @@ namespace Selmeren.SysDiag
                     _ => $"{actionButton} drive letter..."
                 });
 
-            var result = await Task.Run(() =>
-            {
-                return operation switch
-                {
-                    "AssignNextDriveLetter" =>
-                        PartitionLayoutActionService.AssignNextFreeDriveLetter(partition),
-
-                    "AssignSpecificDriveLetter" =>
-                        PartitionLayoutActionService.AssignSpecificDriveLetter(partition, requestedDriveLetter),
-
-                    "RemoveDriveLetter" =>
-                        PartitionLayoutActionService.RemoveDriveLetter(partition),
-
-                    "ResizePartition" =>
-                        PartitionLayoutActionService.ResizePartition(partition, requestedResizeBytes),
-
-                    "DeletePartition" =>
-                        PartitionLayoutActionService.DeletePartition(partition),
-
-                    "QueryDirty" =>
-                        PartitionLayoutActionService.QueryVolumeDirtyForPartition(partition),
-
-                    _ =>
-                        new PartitionManagerActionResult
-                        {
-                            Success = false,
-                            Message = "Unknown partition action."
-                        }
-                };
-            });
+            var result = await Task.Run(() => new PartitionOperationWork(partition, operation, requestedResizeBytes, requestedDriveLetter).Execute());
 
             SetDiskBusy(false, "");
 
@@ -264,10 +235,11 @@ namespace Selmeren.SysDiag
 
             try
             {
+                var actions = new PnpDeviceActions();
                 result = await Task.Run(async () =>
                 {
                     if (operation == "ScanForChanges")
-                        return PnpDeviceActionService.ScanForHardwareChanges();
+                        return await actions.ScanForHardwareChanges();
 
                     if (device == null)
                     {
@@ -280,16 +252,16 @@ namespace Selmeren.SysDiag
 
                     return operation switch
                     {
-                        "Disable" => PnpDeviceActionService.Disable(device),
-                        "Enable" => PnpDeviceActionService.Enable(device),
-                        "Restart" => PnpDeviceActionService.Restart(device),
-                        "Remove" => PnpDeviceActionService.Remove(device),
-                        "InstallDriver" => PnpDeviceActionService.InstallDriver(device, driverInfPath),
+                        "Disable" => await actions.Disable(device.DeviceId),
+                        "Enable" => await actions.Enable(device.DeviceId),
+                        "Restart" => await actions.Restart(device.DeviceId),
+                        "Remove" => await actions.Remove(device.DeviceId),
+                        "InstallDriver" => await actions.InstallDriver(driverInfPath),
                         "InstallDriversFromFolder" =>
-                            PnpDeviceActionService.InstallDriversFromFolder(device, driverFolderPath),
-                        "ExportDriver" => PnpDeviceActionService.ExportDriver(device, driverExportFolder),
-                        "DeleteDriver" => PnpDeviceActionService.DeleteDriver(device),
-                        "ScanDeviceSubtree" => PnpDeviceActionService.ScanDeviceSubtree(device),
+                            await actions.InstallDriversFromFolder(driverFolderPath),
+                        "ExportDriver" => await actions.ExportDriver(device.InfName, driverExportFolder),
+                        "DeleteDriver" => await actions.DeleteDriver(device.InfName),
+                        "ScanDeviceSubtree" => await actions.ScanForHardwareChanges(device.DeviceId),
                         _ => new PnpDeviceActionResult
                         {
                             Success = false,

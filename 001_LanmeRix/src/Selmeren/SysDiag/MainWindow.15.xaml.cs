@@ -8,7 +8,7 @@ using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using Selmeren.SysDiag.Hardware;
+using Hardware;
 
 namespace Selmeren.SysDiag
 {

@@ -28,7 +28,6 @@ using Windows.UI;
 using WinRT.Interop;
 using iTin.Core.Hardware.Common;
 using iTin.Hardware.Specification;
-using iTin.Hardware.Specification.Data;
 using TextChangedEventArgs = Microsoft.UI.Xaml.Controls.TextChangedEventArgs;
 using Vortice.DXGI;
 using WinUpdates;

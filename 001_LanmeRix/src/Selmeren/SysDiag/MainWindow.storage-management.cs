@@ -18,7 +18,7 @@ public sealed partial class MainWindow
             return;
         }
 
-        var draft = await this.PromptForSimpleVolumeAsync(range);
+        var draft = await this.ChooseCreateSimpleVolumeAsync(range);
         if (draft == null)
         {
             return;
@@ -50,13 +50,7 @@ public sealed partial class MainWindow
         this.SetDiskBusy(true, "Creating simple volume...");
         try
         {
-            var operation = await Task.Run(() => SimpleVolumeManager.CreateSimpleVolume(
-                range.DiskNumber,
-                range.OffsetBytes,
-                draft.SizeBytes,
-                draft.FileSystem,
-                draft.Label,
-                draft.DriveLetter));
+            var operation = await Task.Run(() => new CreateVolumeWork(range, draft).Execute());
 
             this.SetDiskBusy(false, "");
             await this.ShowDiskManagerResultDialogAsync(

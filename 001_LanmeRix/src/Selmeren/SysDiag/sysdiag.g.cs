@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Selmeren.SysDiag.Hardware;
+using Hardware;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 
@@ -113,7 +113,7 @@ namespace Selmeren.SysDiag {
             }
 
             SetDiskBusy(true, actionText + " " + disk.Number + "...");
-            DiskManagerActionResult result = await Task.Run(() => ExecuteDiskAction(operation, disk, targetPartitionStyle));
+            DiskManagerActionResult result = await Task.Run(() => new DiskOperationWork(disk, operation, targetPartitionStyle).Execute());
             SetDiskBusy(false, "");
             await ShowDiskManagerResultDialogAsync(result.Success ? "Disk action complete" : "Disk action failed", FormatDiskManagerActionResult(result));
             await LoadStorageAsync();
@@ -121,7 +121,7 @@ namespace Selmeren.SysDiag {
 
         private async Task FormatVolumeAsync(PartitionRow partition)
         {
-            FormatVolumeDraft draft = await PromptForVolumeFormatAsync(partition);
+            FormatVolumeDraft draft = await ShowFormatVolumeDialogAsync(partition);
             if (draft == null)
             {
                 return;
@@ -142,7 +142,7 @@ namespace Selmeren.SysDiag {
             }
 
             SetDiskBusy(true, "Formatting volume...");
-            VolumeManagerActionResult result = await Task.Run(() => ExecuteVolumeFormat(partition, draft));
+            VolumeManagerActionResult result = await Task.Run(() => new FormatWork(partition, draft).Execute());
             SetDiskBusy(false, "");
             await ShowDiskManagerResultDialogAsync(result.Success ? "Volume formatted" : "Format volume failed", FormatVolumeManagerActionResult(result));
             await LoadStorageAsync();
