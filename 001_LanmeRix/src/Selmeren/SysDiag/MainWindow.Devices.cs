@@ -223,20 +223,20 @@ public sealed partial class MainWindow : Window
 
         var hasDriverPackage = !string.IsNullOrWhiteSpace(row.InfName) && !row.InfName.Equals("Unknown", StringComparison.OrdinalIgnoreCase);
         var menu = new MenuFlyout();
-        AddPcieMenuItem(menu, "Device details", () => ShowPcieDeviceDetailsAsync(row), true);
-        AddPcieMenuItem(menu, "Driver package details", () => ShowDriverPackageDetailsAsync(row), hasDriverPackage);
+        AddFlyoutMenuItem(menu, "Device details", () => ShowPcieDeviceDetailsAsync(row), true);
+        AddFlyoutMenuItem(menu, "Driver package details", () => ShowDriverPackageDetailsAsync(row), hasDriverPackage);
         menu.Items.Add(new MenuFlyoutSeparator());
-        AddPcieMenuItem(menu, row.ConfigCode == 22 ? "Enable device" : "Disable device", () => RunPcieActionAsync(row.ConfigCode == 22 ? "Enable" : "Disable", row), true);
-        AddPcieMenuItem(menu, "Restart device", () => RunPcieActionAsync("Restart", row), true);
-        AddPcieMenuItem(menu, "Remove device", () => RunPcieActionAsync("Remove", row), true);
-        AddPcieMenuItem(menu, "Scan this device for hardware changes", () => RunPcieActionAsync("ScanDeviceSubtree", row), true);
+        AddFlyoutMenuItem(menu, row.ConfigCode == 22 ? "Enable device" : "Disable device", () => RunPcieActionAsync(row.ConfigCode == 22 ? "Enable" : "Disable", row), true);
+        AddFlyoutMenuItem(menu, "Restart device", () => RunPcieActionAsync("Restart", row), true);
+        AddFlyoutMenuItem(menu, "Remove device", () => RunPcieActionAsync("Remove", row), true);
+        AddFlyoutMenuItem(menu, "Scan this device for hardware changes", () => RunPcieActionAsync("ScanDeviceSubtree", row), true);
         menu.Items.Add(new MenuFlyoutSeparator());
-        AddPcieMenuItem(menu, "Install driver from INF...", () => RunPcieActionAsync("InstallDriver", row), true);
-        AddPcieMenuItem(menu, "Install drivers from folder...", () => RunPcieActionAsync("InstallDriversFromFolder", row), true);
-        AddPcieMenuItem(menu, "Export driver package...", () => RunPcieActionAsync("ExportDriver", row), hasDriverPackage);
-        AddPcieMenuItem(menu, "Delete driver package", () => RunPcieActionAsync("DeleteDriver", row), row.InfName.StartsWith("oem", StringComparison.OrdinalIgnoreCase));
+        AddFlyoutMenuItem(menu, "Install driver from INF...", () => RunPcieActionAsync("InstallDriver", row), true);
+        AddFlyoutMenuItem(menu, "Install drivers from folder...", () => RunPcieActionAsync("InstallDriversFromFolder", row), true);
+        AddFlyoutMenuItem(menu, "Export driver package...", () => RunPcieActionAsync("ExportDriver", row), hasDriverPackage);
+        AddFlyoutMenuItem(menu, "Delete driver package", () => RunPcieActionAsync("DeleteDriver", row), row.InfName.StartsWith("oem", StringComparison.OrdinalIgnoreCase));
         menu.Items.Add(new MenuFlyoutSeparator());
-        AddPcieMenuItem(menu, "Copy details", () =>
+        AddFlyoutMenuItem(menu, "Copy details", () =>
         {
             CopyTextToClipboard(row.CopyableDetails);
             return Task.CompletedTask;
@@ -244,13 +244,6 @@ public sealed partial class MainWindow : Window
 
         menu.ShowAt(element, e.GetPosition(element));
         e.Handled = true;
-    }
-
-    private static void AddPcieMenuItem(MenuFlyout menu, string text, Func<Task> action, bool isEnabled)
-    {
-        var item = new MenuFlyoutItem { Text = text, IsEnabled = isEnabled };
-        item.Click += async (_, _) => await action();
-        menu.Items.Add(item);
     }
 
     private async Task ShowPcieDeviceDetailsAsync(PcieRow row)

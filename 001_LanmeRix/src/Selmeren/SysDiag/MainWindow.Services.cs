@@ -302,14 +302,14 @@ public sealed partial class MainWindow : Window
 
         var isRunning = row.State == "Running";
         var menu = new MenuFlyout();
-        AddServiceMenuItem(menu, "Start", () => RunServiceControlAsync(row, "Start"), row.State == "Stopped" && row.StartMode != "Disabled");
-        AddServiceMenuItem(menu, "Stop", () => RunServiceControlAsync(row, "Stop"), isRunning && row.AcceptStop);
-        AddServiceMenuItem(menu, "Restart", () => RunServiceControlAsync(row, "Restart"), isRunning && row.AcceptStop);
-        AddServiceMenuItem(menu, "Pause", () => RunServiceControlAsync(row, "Pause"), isRunning && row.AcceptPause);
-        AddServiceMenuItem(menu, "Resume", () => RunServiceControlAsync(row, "Resume"), row.State == "Paused");
+        AddFlyoutMenuItem(menu, "Start", () => RunServiceControlAsync(row, "Start"), row.State == "Stopped" && row.StartMode != "Disabled");
+        AddFlyoutMenuItem(menu, "Stop", () => RunServiceControlAsync(row, "Stop"), isRunning && row.AcceptStop);
+        AddFlyoutMenuItem(menu, "Restart", () => RunServiceControlAsync(row, "Restart"), isRunning && row.AcceptStop);
+        AddFlyoutMenuItem(menu, "Pause", () => RunServiceControlAsync(row, "Pause"), isRunning && row.AcceptPause);
+        AddFlyoutMenuItem(menu, "Resume", () => RunServiceControlAsync(row, "Resume"), row.State == "Paused");
         menu.Items.Add(new MenuFlyoutSeparator());
-        AddServiceMenuItem(menu, "Properties...", () => ShowServicePropertiesAsync(row), true);
-        AddServiceMenuItem(menu, "Copy service name", () =>
+        AddFlyoutMenuItem(menu, "Properties...", () => ShowServicePropertiesAsync(row), true);
+        AddFlyoutMenuItem(menu, "Copy service name", () =>
         {
             CopyTextToClipboard(row.Name);
             return Task.CompletedTask;
@@ -317,13 +317,6 @@ public sealed partial class MainWindow : Window
 
         menu.ShowAt(element, e.GetPosition(element));
         e.Handled = true;
-    }
-
-    private static void AddServiceMenuItem(MenuFlyout menu, string text, Func<Task> action, bool isEnabled)
-    {
-        var item = new MenuFlyoutItem { Text = text, IsEnabled = isEnabled };
-        item.Click += async (_, _) => await action();
-        menu.Items.Add(item);
     }
 
     private async Task RunServiceControlAsync(ServiceRow row, string operation)

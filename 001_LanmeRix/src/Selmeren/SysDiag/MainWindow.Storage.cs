@@ -487,31 +487,24 @@ public sealed partial class MainWindow : Window
 
         var isProtected = disk.IsBoot || disk.IsSystem;
         var menu = new MenuFlyout();
-        AddDiskMenuItem(menu, disk.IsOffline ? "Bring online" : "Take offline", disk.IsOffline ? "Online" : "Offline", disk, disk.IsOffline || !isProtected);
-        AddDiskMenuItem(menu, disk.IsReadOnly ? "Clear read-only" : "Set read-only", disk.IsReadOnly ? "ClearReadOnly" : "SetReadOnly", disk, disk.IsReadOnly || !isProtected);
-        AddDiskMenuItem(menu, "Refresh disk", "RefreshDisk", disk, true);
+        AddFlyoutMenuItem(menu, disk.IsOffline ? "Bring online" : "Take offline", () => RunDiskActionAsync(disk.IsOffline ? "Online" : "Offline", disk), disk.IsOffline || !isProtected);
+        AddFlyoutMenuItem(menu, disk.IsReadOnly ? "Clear read-only" : "Set read-only", () => RunDiskActionAsync(disk.IsReadOnly ? "ClearReadOnly" : "SetReadOnly", disk), disk.IsReadOnly || !isProtected);
+        AddFlyoutMenuItem(menu, "Refresh disk", () => RunDiskActionAsync("RefreshDisk", disk), true);
         menu.Items.Add(new MenuFlyoutSeparator());
         if (disk.PartitionStyle.Equals("RAW", StringComparison.OrdinalIgnoreCase))
         {
-            AddDiskMenuItem(menu, "Initialize as GPT", "InitializeGpt", disk, !disk.IsOffline && !disk.IsReadOnly);
-            AddDiskMenuItem(menu, "Initialize as MBR", "InitializeMbr", disk, !disk.IsOffline && !disk.IsReadOnly);
+            AddFlyoutMenuItem(menu, "Initialize as GPT", () => RunDiskActionAsync("InitializeGpt", disk), !disk.IsOffline && !disk.IsReadOnly);
+            AddFlyoutMenuItem(menu, "Initialize as MBR", () => RunDiskActionAsync("InitializeMbr", disk), !disk.IsOffline && !disk.IsReadOnly);
         }
         else
         {
             var canConvert = !isProtected && !disk.IsOffline && !disk.IsReadOnly && disk.NumberOfPartitions == 0;
-            AddDiskMenuItem(menu, "Convert to GPT", "ConvertToGpt", disk, canConvert && !disk.PartitionStyle.Equals("GPT", StringComparison.OrdinalIgnoreCase));
-            AddDiskMenuItem(menu, "Convert to MBR", "ConvertToMbr", disk, canConvert && !disk.PartitionStyle.Equals("MBR", StringComparison.OrdinalIgnoreCase));
+            AddFlyoutMenuItem(menu, "Convert to GPT", () => RunDiskActionAsync("ConvertToGpt", disk), canConvert && !disk.PartitionStyle.Equals("GPT", StringComparison.OrdinalIgnoreCase));
+            AddFlyoutMenuItem(menu, "Convert to MBR", () => RunDiskActionAsync("ConvertToMbr", disk), canConvert && !disk.PartitionStyle.Equals("MBR", StringComparison.OrdinalIgnoreCase));
         }
 
         menu.ShowAt(element, e.GetPosition(element));
         e.Handled = true;
-    }
-
-    private void AddDiskMenuItem(MenuFlyout menu, string text, string operation, DiskManagerRow disk, bool isEnabled)
-    {
-        var item = new MenuFlyoutItem { Text = text, IsEnabled = isEnabled };
-        item.Click += async (_, _) => await RunDiskActionAsync(operation, disk);
-        menu.Items.Add(item);
     }
 
     private void PartitionItem_RightTapped(object sender, RightTappedRoutedEventArgs e)
@@ -524,28 +517,28 @@ public sealed partial class MainWindow : Window
         var menu = new MenuFlyout();
         if (partition.IsUnallocated)
         {
-            AddPartitionMenuItem(menu, "New simple volume...", () => CreateSimpleVolumeAsync(partition), !partition.IsOffline && !partition.IsReadOnly);
+            AddFlyoutMenuItem(menu, "New simple volume...", () => CreateSimpleVolumeAsync(partition), !partition.IsOffline && !partition.IsReadOnly);
         }
         else
         {
             var canChange = !IsProtectedPartition(partition) && !partition.IsOffline && !partition.IsReadOnly;
             var hasLetter = partition.DriveLetter.EndsWith(":", StringComparison.Ordinal);
-            AddPartitionMenuItem(menu, "Assign next drive letter", () => RunSelectedDiskActionAsync("AssignNextDriveLetter", partition), canChange && !hasLetter);
-            AddPartitionMenuItem(menu, "Assign drive letter...", () => RunSelectedDiskActionAsync("AssignSpecificDriveLetter", partition), canChange && !hasLetter);
-            AddPartitionMenuItem(menu, "Remove drive letter", () => RunSelectedDiskActionAsync("RemoveDriveLetter", partition), canChange && hasLetter);
+            AddFlyoutMenuItem(menu, "Assign next drive letter", () => RunSelectedDiskActionAsync("AssignNextDriveLetter", partition), canChange && !hasLetter);
+            AddFlyoutMenuItem(menu, "Assign drive letter...", () => RunSelectedDiskActionAsync("AssignSpecificDriveLetter", partition), canChange && !hasLetter);
+            AddFlyoutMenuItem(menu, "Remove drive letter", () => RunSelectedDiskActionAsync("RemoveDriveLetter", partition), canChange && hasLetter);
             menu.Items.Add(new MenuFlyoutSeparator());
-            AddPartitionMenuItem(menu, "Format...", () => FormatVolumeAsync(partition), canChange && HasVolume(partition));
-            AddPartitionMenuItem(menu, "Change label...", () => LabelVolumeAsync(partition), !partition.IsReadOnly && HasVolume(partition));
-            AddPartitionMenuItem(menu, "Resize...", () => RunSelectedDiskActionAsync("ResizePartition", partition), !partition.IsOffline && !partition.IsReadOnly && partition.SupportedSizeMinBytes.HasValue);
+            AddFlyoutMenuItem(menu, "Format...", () => FormatVolumeAsync(partition), canChange && HasVolume(partition));
+            AddFlyoutMenuItem(menu, "Change label...", () => LabelVolumeAsync(partition), !partition.IsReadOnly && HasVolume(partition));
+            AddFlyoutMenuItem(menu, "Resize...", () => RunSelectedDiskActionAsync("ResizePartition", partition), !partition.IsOffline && !partition.IsReadOnly && partition.SupportedSizeMinBytes.HasValue);
             menu.Items.Add(new MenuFlyoutSeparator());
-            AddPartitionMenuItem(menu, HasVolume(partition) ? "Delete volume" : "Delete partition", () => RunSelectedDiskActionAsync("DeletePartition", partition), canChange);
+            AddFlyoutMenuItem(menu, HasVolume(partition) ? "Delete volume" : "Delete partition", () => RunSelectedDiskActionAsync("DeletePartition", partition), canChange);
         }
 
         menu.ShowAt(element, e.GetPosition(element));
         e.Handled = true;
     }
 
-    private static void AddPartitionMenuItem(MenuFlyout menu, string text, Func<Task> action, bool isEnabled)
+    private static void AddFlyoutMenuItem(MenuFlyout menu, string text, Func<Task> action, bool isEnabled)
     {
         var item = new MenuFlyoutItem { Text = text, IsEnabled = isEnabled };
         item.Click += async (_, _) => await action();
