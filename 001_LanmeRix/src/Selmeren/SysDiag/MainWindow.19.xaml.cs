@@ -51,22 +51,6 @@ public sealed partial class MainWindow : Window
         await RunNetworkRepairAsync();
     }
 
-    private async void ClearMicrosoftRouteCacheButton_Click(object sender, RoutedEventArgs e)
-    {
-        var confirmed = await ShowConfirmDialogAsync(
-            "Clear saved network cache?",
-            "This resets only the Microsoft Edge configured HTTP cache. It does not change learned TCP, TLS, QUIC, or timeout adaptation state.",
-            "Reset network cache");
-
-        if (!confirmed)
-        {
-            NetworkRepairResultText.Text = "TCP state reset cancelled.";
-            return;
-        }
-
-        await ResetTcpLearnedStateAsync();
-    }
-
     private async Task RunNetworkRepairAsync()
     {
         if (isLoadingNetwork || isRunningNetworkRepair || isRunningNetworkProxyAction || isRunningNetworkFirewallAction || isRunningNetworkDnsAction || isRunningNetworkIpAction || isRunningNetworkAdapterAction)
@@ -89,7 +73,13 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var result = await Task.Run(() => new NetworkStackRepair().ResetWinsockAndIp());
+            var result = await Task.Run(async () =>
+            {
+                var repair = new NetworkRepairActions();
+                var winsock = await repair.ResetWinsock();
+                var ip = await repair.ResetTcpIp();
+                return new NetworkRepairResult(winsock.Success && ip.Success, "Reset Winsock and IP stack", winsock.Description + " " + ip.Description, true, winsock.StartedAt, ip.FinishedAt, winsock.Commands.Concat(ip.Commands).ToList());
+            });
             NetworkRepairResultText.Text = FormatNetworkRepairResult(result);
             NetworkWarningText.Text = result.Success
                 ? "Winsock and IP reset completed. Refreshing network diagnostics..."
@@ -101,73 +91,13 @@ public sealed partial class MainWindow : Window
                     ? "The Winsock and IP stack reset commands completed successfully. Some Windows network changes may need a restart before they are fully active."
                     : "One or both Windows network reset commands failed. Open Network and check the repair result for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {
             NetworkWarningText.Text = "Network reset failed.";
             NetworkRepairResultText.Text = $"Network reset failed: {ex.Message}";
             await ShowSimpleDialogAsync("Network reset failed", ex.Message);
-        }
-        finally
-        {
-            NetworkProgress.IsActive = false;
-            NetworkProgress.Visibility = Visibility.Collapsed;
-            SetPageLoading(NetworkPage, "Network", false, "", "", AssistantPoseExplain);
-            isRunningNetworkRepair = false;
-            RefreshNetworkButton.IsEnabled = true;
-            UpdateNetworkProxyActionButtons();
-            UpdateNetworkFirewallActionButtons();
-            UpdateNetworkDnsActionButtons();
-            UpdateNetworkIpActionButtons();
-            UpdateNetworkAdapterActionButtons();
-        }
-    }
-
-    private async Task ResetTcpLearnedStateAsync()
-    {
-        if (isLoadingNetwork || isRunningNetworkRepair || isRunningNetworkProxyAction || isRunningNetworkFirewallAction || isRunningNetworkDnsAction || isRunningNetworkIpAction || isRunningNetworkAdapterAction)
-        {
-            return;
-        }
-
-        isRunningNetworkRepair = true;
-        RefreshNetworkButton.IsEnabled = false;
-        foreach (var button in networkProxyActionButtons)
-        {
-            button.IsEnabled = false;
-        }
-        UpdateNetworkFirewallActionButtons();
-        UpdateNetworkDnsActionButtons();
-        UpdateNetworkIpActionButtons();
-        UpdateNetworkAdapterActionButtons();
-        NetworkProgress.IsActive = true;
-        NetworkProgress.Visibility = Visibility.Visible;
-        NetworkWarningText.Text = "Resetting Microsoft Edge network cache...";
-        NetworkRepairResultText.Text = "Resetting Microsoft Edge configured HTTP cache...";
-        SetPageLoading(NetworkPage, "Network", true, "Resetting saved network cache...", "Resetting the Edge configured HTTP cache.", AssistantPoseExplain);
-
-        try
-        {
-            var result = await Task.Run(() => new TcpNetworkReset().ClearKnownRouteState());
-            NetworkRepairResultText.Text = $"{result.Summary}{Environment.NewLine}{Environment.NewLine}{FormatTcpCacheCleanupResult(result)}";
-            NetworkWarningText.Text = result.Success
-                ? "Edge HTTP cache reset completed. Refreshing network diagnostics..."
-                : "Edge HTTP cache reset finished with errors.";
-
-            await ShowSimpleDialogAsync(
-                result.Success
-                    ? "Edge HTTP cache reset completed"
-                    : $"Edge HTTP cache reset finished with {result.ErrorCount} error(s)",
-                result.Summary);
-
-            await LoadNetworkAsync();
-        }
-        catch (Exception ex)
-        {
-            NetworkWarningText.Text = "Edge HTTP cache reset failed.";
-            NetworkRepairResultText.Text = $"Edge HTTP cache reset failed: {ex.Message}";
-            await ShowSimpleDialogAsync("Edge HTTP cache reset failed", ex.Message);
         }
         finally
         {
@@ -206,8 +136,8 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var result = await Task.Run(() => new NetworkDiagnostics.NetworkProxyRepair().ClearSystemProxy());
-            NetworkRepairResultText.Text = FormatNetworkProxyRepairResult(result);
+            var result = await Task.Run(() => NetworkProxyActions.ClearUserProxySettings());
+            NetworkRepairResultText.Text = FormatNetworkProxyActionResult(result);
             NetworkWarningText.Text = result.Success
                 ? "Proxy settings cleared. Refreshing network diagnostics..."
                 : "Clear proxy finished with errors.";
@@ -218,7 +148,7 @@ public sealed partial class MainWindow : Window
                     ? "Windows manual proxy has been disabled and manual proxy server/bypass values were cleared where supported. Applications that capture the old setting may need to restart."
                     : "One or more Windows proxy settings could not be cleared. Open Network and check the repair result for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {
@@ -263,7 +193,7 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var result = await Task.Run(() => new NetworkDiagnostics.NetworkProxyRepair().ResetWinHttpProxy());
+            var result = await Task.Run(() => new NetworkRepairActions().ResetWinHttpProxy());
             NetworkRepairResultText.Text = FormatNetworkProxyRepairResult(result);
             NetworkWarningText.Text = result.Success
                 ? "WinHTTP proxy reset completed. Refreshing network diagnostics..."
@@ -275,71 +205,13 @@ public sealed partial class MainWindow : Window
                     ? "The WinHTTP proxy reset command completed successfully."
                     : "The WinHTTP proxy reset command failed. Open Network and check the repair result for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {
             NetworkWarningText.Text = "WinHTTP proxy reset failed.";
             NetworkRepairResultText.Text = $"WinHTTP proxy reset failed: {ex.Message}";
             await ShowSimpleDialogAsync("WinHTTP proxy reset failed", ex.Message);
-        }
-        finally
-        {
-            NetworkProgress.IsActive = false;
-            NetworkProgress.Visibility = Visibility.Collapsed;
-            SetPageLoading(NetworkPage, "Network", false, "", "", AssistantPoseExplain);
-            isRunningNetworkProxyAction = false;
-            RefreshNetworkButton.IsEnabled = true;
-            UpdateNetworkProxyActionButtons();
-            UpdateNetworkFirewallActionButtons();
-            UpdateNetworkDnsActionButtons();
-            UpdateNetworkIpActionButtons();
-            UpdateNetworkAdapterActionButtons();
-        }
-    }
-
-    private async Task RunPacFallbackDirectAsync()
-    {
-        if (isLoadingNetwork || isRunningNetworkRepair || isRunningNetworkProxyAction || isRunningNetworkFirewallAction || isRunningNetworkDnsAction || isRunningNetworkIpAction || isRunningNetworkAdapterAction)
-        {
-            return;
-        }
-
-        isRunningNetworkProxyAction = true;
-        RefreshNetworkButton.IsEnabled = false;
-        UpdateNetworkProxyActionButtons();
-        UpdateNetworkFirewallActionButtons();
-        UpdateNetworkDnsActionButtons();
-        UpdateNetworkIpActionButtons();
-        UpdateNetworkAdapterActionButtons();
-        NetworkProgress.IsActive = true;
-        NetworkProgress.Visibility = Visibility.Visible;
-        NetworkWarningText.Text = "Applying PAC direct fallback...";
-        NetworkRepairResultText.Text = "Setting bounded WinHTTP auto-discovery for each active LAN/Wi-Fi interface and applying a direct PAC fallback.";
-        SetPageLoading(NetworkPage, "Network", true, "Applying PAC direct fallback...", "Marking problematic PAC/WPAD infrastructure direct for future requests.", AssistantPoseExplain);
-
-        try
-        {
-            var interfaces = TryLoadLastNetworkData()?.Diagnostics.NetworkInterfaces;
-            var result = await Task.Run(() => new NetworkDiagnostics.NetworkProxyRepair().ApplyPacFallbackDirect(interfaces));
-            NetworkRepairResultText.Text = FormatNetworkProxyRepairResult(result);
-            NetworkWarningText.Text = result.Success
-                ? "PAC direct fallback applied. Refreshing network diagnostics..."
-                : "PAC direct fallback finished with errors.";
-
-            await ShowSimpleDialogAsync(
-                result.Success ? "PAC direct fallback applied" : "PAC direct fallback finished with errors",
-                result.Success
-                    ? "SysDiag disabled WPAD, cleared explicit proxy overrides, and set each detected active LAN/Wi-Fi interface to bounded WinHTTP/WPAD auto-discovery with a direct PAC fallback. Re-test slow-domain PAC clients after this change."
-                    : "One or more WPAD, proxy override, or interface-scoped PAC fallback settings could not be applied. Open Network and check the repair result, especially Curl.exe/Edge results.");
-
-            await LoadNetworkAsync();
-        }
-        catch (Exception ex)
-        {
-            NetworkWarningText.Text = "PAC direct fallback failed.";
-            NetworkRepairResultText.Text = $"PAC direct fallback failed: {ex.Message}";
-            await ShowSimpleDialogAsync("PAC direct fallback failed", ex.Message);
         }
         finally
         {
@@ -378,8 +250,8 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var result = await Task.Run(() => new NetworkDiagnostics.NetworkProxyRepair().DisableWpadAutoDetection());
-            NetworkRepairResultText.Text = FormatNetworkProxyRepairResult(result);
+            var result = await Task.Run(() => NetworkProxyActions.SetAutoDetect(false));
+            NetworkRepairResultText.Text = FormatNetworkProxyActionResult(result);
             NetworkWarningText.Text = result.Success
                 ? "WPAD auto-discovery disabled. Refreshing network diagnostics..."
                 : "WPAD change finished with errors.";
@@ -390,7 +262,7 @@ public sealed partial class MainWindow : Window
                     ? "The current user's WPAD AutoDetect setting is now disabled. New network connections may need a moment or app restart to notice the change."
                     : "The WPAD AutoDetect setting could not be changed. Open Network and check the repair result for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {
@@ -435,8 +307,8 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var result = await Task.Run(() => new NetworkDiagnostics.NetworkDnsRepair().FlushDnsClientCache());
-            NetworkRepairResultText.Text = FormatNetworkDnsActionResult(result);
+            var result = await Task.Run(() => new NetworkRepairActions().FlushDns());
+            NetworkRepairResultText.Text = FormatNetworkRepairResult(result);
             NetworkWarningText.Text = result.Success
                 ? "DNS Client cache flush completed. Refreshing network diagnostics..."
                 : "DNS Client cache flush finished with errors.";
@@ -447,7 +319,7 @@ public sealed partial class MainWindow : Window
                     ? "Windows DNS Client cache was flushed with ipconfig /flushdns."
                     : result.Message);
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {
@@ -492,20 +364,26 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var snapshot = TryLoadLastNetworkData()?.Diagnostics ?? await Task.Run(() => new NetworkDiagnosticsCollector().Collect());
-            var result = await Task.Run(() => new NetworkDiagnostics.NetworkDnsRepair().ResetActiveAdapterDnsToAutomatic(snapshot.NetworkInterfaces));
-            NetworkRepairResultText.Text = FormatNetworkDnsActionResult(result);
-            NetworkWarningText.Text = result.Success
+            var snapshot = await Task.Run(() => new NetworkDiagnosticsInfo());
+            var results = new List<NetworkDnsActionResult>();
+            foreach (var adapter in snapshot.Adapters.Where(adapter => adapter.Status.Equals("Up", StringComparison.OrdinalIgnoreCase)))
+            {
+                results.Add(await new NetworkDnsActions().SetDnsToDhcp(adapter.Name));
+            }
+
+            var success = results.All(result => result.Success);
+            NetworkRepairResultText.Text = string.Join(Environment.NewLine + Environment.NewLine, results.Select(FormatNetworkDnsActionResult));
+            NetworkWarningText.Text = success
                 ? "Active adapter DNS reset completed. Refreshing network diagnostics..."
                 : "Active adapter DNS reset finished with errors.";
 
             await ShowSimpleDialogAsync(
-                result.Success ? "Active adapter DNS reset" : "Active adapter DNS reset finished with errors",
-                result.Success
-                    ? result.Message
+                success ? "Active adapter DNS reset" : "Active adapter DNS reset finished with errors",
+                success
+                    ? "DNS servers of the active adapters are set back to automatic (DHCP)."
                     : "One or more DNS configuration commands failed. Open Network and check the DNS reset result for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {
@@ -534,7 +412,7 @@ public sealed partial class MainWindow : Window
         string confirmButtonText,
         string busyTitle,
         string busyDetail,
-        Func<Task<NetworkDiagnostics.NetworkIpRepairResult>> action)
+        Func<Task<NetworkDiagnostics.NetworkIpActionResult>> action)
     {
         if (isLoadingNetwork || isRunningNetworkRepair || isRunningNetworkProxyAction || isRunningNetworkFirewallAction || isRunningNetworkDnsAction || isRunningNetworkIpAction || isRunningNetworkAdapterAction)
         {
@@ -571,14 +449,14 @@ public sealed partial class MainWindow : Window
                 : "IPv6 repair action finished with errors.";
 
             await ShowSimpleDialogAsync(
-                result.Success ? result.Actions.FirstOrDefault()?.Operation ?? "IPv6 repair action" : "IPv6 repair action finished with errors",
+                result.Success ? result.Operation : "IPv6 repair action finished with errors",
                 result.Success
                     ? (result.RestartRecommended
                         ? "The selected IPv6/IP repair action completed successfully. A restart is recommended before judging whether IPv6 is fully back."
                         : "The selected IPv6/IP repair action completed successfully.")
                     : "One or more netsh IPv6/IP commands failed. Open Network and check the IPv6 repair result for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {
@@ -687,7 +565,7 @@ public sealed partial class MainWindow : Window
                 ? "Selected adapter action completed."
                 : adapterResult.Message);
 
-        await LoadNetworkAsync();
+        await LoadNetworkDiagnosticsAsync();
     }
 
     private async Task RunNetworkFirewallActionAsync(
@@ -738,7 +616,7 @@ public sealed partial class MainWindow : Window
                     ? "Firewall profile action completed."
                     : "NetSecurity stopped enforcing firewall profile settings or failed to restore them on at least one profile. Open Network and check the repair result for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
         catch (Exception ex)
         {

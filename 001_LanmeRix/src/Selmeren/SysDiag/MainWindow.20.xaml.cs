@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.Win32;
-using SysDiag.Core.Models;
 using Windows.UI;
 
 namespace Selmeren.SysDiag
@@ -71,14 +70,15 @@ namespace Selmeren.SysDiag
 
             try
             {
-                results = await Task.Run(() =>
+                results = await Task.Run(async () =>
                 {
                     List<NetworkDiagnostics.NetworkFirewallActionResult> actionResults = new()
                     {
-                        NetworkDiagnostics.TrySetFirewallProfileEnabled(profile, enabled)
+                        await new NetworkDiagnostics.NetworkFirewallActions().SetProfileEnabledAsync(profile, enabled)
                     };
 
-                    actionResults.AddRange(additionalProfiles.Select(additionalProfile => NetworkDiagnostics.TrySetFirewallProfileEnabled(additionalProfile, enabled)));
+                    foreach (var additionalProfile in additionalProfiles)
+                        actionResults.Add(await new NetworkDiagnostics.NetworkFirewallActions().SetProfileEnabledAsync(additionalProfile, enabled));
 
                     return actionResults;
                 });
@@ -122,7 +122,7 @@ namespace Selmeren.SysDiag
                     ? "Windows Defender Firewall profile state was changed."
                     : "One or more firewall repair steps failed. Review the result panel for details.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
 
         private async Task ExecuteNetworkIpActionAsync(string confirmTitle, string confirmMessage, string confirmButtonText, string busyTitle, string busyDetail, Func<Task<NetworkDiagnostics.NetworkIpActionResult>> action)
@@ -205,7 +205,7 @@ namespace Selmeren.SysDiag
 
             if (actionResult.Success)
             {
-                await LoadNetworkAsync();
+                await LoadNetworkDiagnosticsAsync();
             }
         }
 
@@ -289,7 +289,7 @@ namespace Selmeren.SysDiag
 
             if (actionResult.Success)
             {
-                await LoadNetworkAsync();
+                await LoadNetworkDiagnosticsAsync();
             }
         }
     }

@@ -236,6 +236,7 @@ public sealed partial class MainWindow : Window
         }
         finally
         {
+            isLoadingNetwork = false;
             if (!isWindowClosing)
             {
                 NetworkProgress.IsActive = false;
@@ -245,101 +246,10 @@ public sealed partial class MainWindow : Window
                 UpdateNetworkProxyActionButtons();
                 UpdateNetworkFirewallActionButtons();
                 UpdateNetworkDnsActionButtons();
+                UpdateNetworkIpActionButtons();
                 UpdateNetworkAdapterActionButtons();
             }
-
-            isLoadingNetwork = false;
         }
-    }
-
-    private void ApplySimpleModeToNetworkPage()
-    {
-        bool hide = isSimpleMode;
-
-        // Title header already shows status. Avoid a second "[no data]" chip.
-        NetworkStatus.Visibility = hide ? Visibility.Collapsed : Visibility.Visible;
-
-        // Firewall port actions are useful, but too advanced for the first simple screen.
-        var firewallCreate = RootGrid.FindName("CreateFirewallPortButton") as Button;
-        if (firewallCreate != null)
-            firewallCreate.Visibility = hide ? Visibility.Collapsed : Visibility.Visible;
-
-        var firewallRevoke = RootGrid.FindName("RevokeFirewallAllowPortButton") as Button;
-        if (firewallRevoke != null)
-            firewallRevoke.Visibility = hide ? Visibility.Collapsed : Visibility.Visible;
-
-        // Adapter action container.
-        if (RootGrid.FindName("NetworkAdapterActionsPanel") is FrameworkElement adapterActions)
-        {
-            // Simple mode hides the adapter actions unless a Bluetooth network adapter is present.
-            adapterActions.Visibility = hide && !hasSimpleModeBluetoothAdapter
-                ? Visibility.Collapsed
-                : Visibility.Visible;
-        }
-
-        if (NetworkRestartAdapterButton != null)
-        {
-            // Restart is never exposed; Disable/Enable and Bluetooth toggles stay.
-            NetworkRestartAdapterButton.Visibility = Visibility.Collapsed;
-        }
-
-        if (NetworkSecondaryStatusPanel != null)
-            NetworkSecondaryStatusPanel.Visibility = Visibility.Visible;
-    }
-
-    private void ApplySimpleModePerformanceHistory(
-        NetworkThroughputMonitor.NetworkThroughputSample sample)
-    {
-        PerformanceTrendInfo info =
-            PerformanceTrendInfo.FromSample(sample);
-
-        SimplePerformanceHistoryChart.Title =
-            "Simple performance history (" +
-            info.WindowText + ")";
-
-        SimplePerformanceHistoryChart.SetSeries(
-        [
-            new SimplePerformanceHistorySeries
-            {
-                Name = "CPU",
-                Values = info.CpuHistory,
-                Color = Windows.UI.Color.FromArgb(
-                    255,
-                    96,
-                    165,
-                    250)
-            },
-            new SimplePerformanceHistorySeries
-            {
-                Name = "Memory",
-                Values = info.MemoryHistory,
-                Color = Windows.UI.Color.FromArgb(
-                    255,
-                    167,
-                    139,
-                    250)
-            },
-            new SimplePerformanceHistorySeries
-            {
-                Name = "Disk",
-                Values = info.DiskHistory,
-                Color = Windows.UI.Color.FromArgb(
-                    255,
-                    52,
-                    211,
-                    153)
-            },
-            new SimplePerformanceHistorySeries
-            {
-                Name = "Network",
-                Values = info.NetworkHistory,
-                Color = Windows.UI.Color.FromArgb(
-                    255,
-                    251,
-                    191,
-                    36)
-            }
-        ]);
     }
 
     private string BuildIpv6StateText(

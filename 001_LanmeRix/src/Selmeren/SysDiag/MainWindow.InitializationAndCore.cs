@@ -12,7 +12,7 @@ namespace Selmeren.SysDiag;
 public sealed partial class MainWindow : Window
 {
     private CancellationTokenSource? deferredResourceMonitorCts = null;
-    private Task<List<ProcessInfo>>? backgroundProcessInventoryTask = null;
+    private Task<List<ProcessItem>>? backgroundProcessInventoryTask = null;
 
     private const string BackupHistoryDetailsPlaceholder =
         "Open a system restore point or backup to review details.";
@@ -23,11 +23,11 @@ public sealed partial class MainWindow : Window
     private const string ReliabilityCrashesDetailsPlaceholder =
         "Open a crash report or kernel dump to review details.";
 
-    private async Task<IReadOnlyList<NetworkDevice>>
+    private async Task<IReadOnlyList<LocalNetworkDeviceInfo>>
         CollectLocalNetworkDevicesForAppAsync()
     {
         return
-            await NetworkDiagnosticsService
-                .CollectLocalNetworkDevicesAsync();
+            await Task.Run(() => new NetworkDiagnosticsInfo()
+                .LocalDevices);
     }
 }

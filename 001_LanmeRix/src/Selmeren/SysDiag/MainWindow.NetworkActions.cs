@@ -19,7 +19,7 @@ public sealed partial class MainWindow
         var profileList = string.Join(" and ", profileNames);
         var pluralSuffix = actionProfiles.Length == 1 ? "profile" : "profiles";
 
-        await RunNetworkActionAsync(
+        await RunNetworkFirewallActionAsync(
             enabled ? $"Enable firewall {pluralSuffix}?" : $"Disable firewall {pluralSuffix}?",
             enabled
                 ? "SysDiag will turn on Windows Defender Firewall for the selected profile: " + profileList
@@ -34,8 +34,7 @@ public sealed partial class MainWindow
                     results.Add(await new NetworkFirewallActions().SetProfileEnabledAsync(actionProfile, enabled));
 
                 return results;
-            },
-            FormatNetworkFirewallActionResults);
+            });
     }
 
     private async void SetStaticIpv4Button_Click(object sender, RoutedEventArgs e)
@@ -43,7 +42,7 @@ public sealed partial class MainWindow
         if (NetworkAdapterList.SelectedItem is not NetworkAdapterRow row)
             return;
 
-        await RunNetworkIpActionAsync(
+        await ExecuteNetworkIpActionAsync(
             "Set static IPv4 for " + row.Name + "?",
             "SysDiag will replace the adapter IPv4 address, subnet mask, and default gateway with the values entered here.",
             "Set static",
@@ -61,7 +60,7 @@ public sealed partial class MainWindow
         if (NetworkAdapterList.SelectedItem is not NetworkAdapterRow row)
             return;
 
-        await RunNetworkIpActionAsync(
+        await ExecuteNetworkIpActionAsync(
             "Use automatic IPv4 for " + row.Name + "?",
             "SysDiag will configure the selected adapter to receive IPv4 address and gateway settings automatically from DHCP.",
             "Use DHCP",
@@ -99,64 +98,6 @@ public sealed partial class MainWindow
             enable ? "Enabling adapter..." : "Disabling adapter...",
             "Applying the adapter state change, then refreshing Network diagnostics.",
             () => new NetworkAdapterActions().SetAdapterEnabled(row.InterfaceName, enable));
-    }
-
-    private async Task RunNetworkProxyActionAsync(
-        string confirmTitle,
-        string confirmMessage,
-        string confirmButtonText,
-        string busyTitle,
-        string busyDetail,
-        Func<NetworkProxyActionResult> action)
-    {
-        var confirmed = await ShowConfirmationAsync(
-            confirmTitle,
-            confirmMessage,
-            confirmButtonText);
-
-        if (!confirmed)
-            return;
-
-        RefreshButton.IsEnabled = false;
-        SetActionStatus("Repair Tools", busyTitle);
-        SetBusyPanel("Repair Tools", busyTitle, busyDetail);
-
-        try
-        {
-            var result = await Task.Run(action);
-            repairResultSummaryText.Text = FormatNetworkProxyActionResult(result);
-            repairResultText.Text = System.Text.Json.JsonSerializer.Serialize(
-                result,
-                new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
-            AddOperationCenterEntry(
-                result.Operation,
-                result.Success ? "Completed" : "Needs attention",
-                result.Success ? "Network" : "Warning");
-
-            if (!result.Success)
-            {
-                SetActionStatus("Repair Tools", "Proxy action needs attention");
-                return;
-            }
-
-            NetworkProxyActions.NotifySettingsChanged();
-            SetActionStatus("Repair Tools", "Proxy settings changed");
-            SetBusyPanel(
-                "Repair Tools",
-                "Proxy settings saved",
-                "Refreshing Network diagnostics to show the current proxy state.");
-
-            await LoadNetworkAsync();
-        }
-        catch (Exception ex)
-        {
-            AddOperationCenterEntry(confirmButtonText + " proxy setting", "Failed", "Warning");
-            SetCollectionErrorStatus("Repair Tools", "Proxy action unavailable", ex.Message);
-        }
-        finally
-        {
-            RefreshButton.IsEnabled = true;
-        }
     }
 
     private static string FormatNetworkProxyActionResult(NetworkProxyActionResult result)
@@ -242,63 +183,6 @@ public sealed partial class MainWindow
         }
 
         return builder.ToString().Trim();
-    }
-
-    private async Task RunNetworkIpActionAsync(
-        string confirmTitle,
-        string confirmMessage,
-        string confirmButtonText,
-        string busyTitle,
-        string busyDetail,
-        Func<Task<NetworkIpActionResult>> action)
-    {
-        var confirmed = await ShowConfirmationAsync(
-            confirmTitle,
-            confirmMessage,
-            confirmButtonText);
-
-        if (!confirmed)
-            return;
-
-        RefreshButton.IsEnabled = false;
-        SetActionStatus("Repair Tools", busyTitle);
-        SetBusyPanel("Repair Tools", busyTitle, busyDetail);
-
-        try
-        {
-            var result = await Task.Run(action);
-            repairResultSummaryText.Text = FormatNetworkIpActionResult(result);
-            repairResultText.Text = System.Text.Json.JsonSerializer.Serialize(
-                result,
-                new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
-            AddOperationCenterEntry(
-                result.Operation,
-                result.Success ? "Completed" : "Needs attention",
-                result.Success ? "Network" : "Warning");
-
-            if (!result.Success)
-            {
-                SetActionStatus("Repair Tools", "IPv4 setting needs attention");
-                return;
-            }
-
-            SetActionStatus("Repair Tools", "IPv4 settings changed");
-            SetBusyPanel(
-                "Repair Tools",
-                "IPv4 settings saved",
-                "Refreshing Network diagnostics to show the current adapter IPv4 state.");
-
-            await LoadNetworkAsync();
-        }
-        catch (Exception ex)
-        {
-            AddOperationCenterEntry(confirmButtonText + " IPv4 setting", "Failed", "Warning");
-            SetCollectionErrorStatus("Repair Tools", "IPv4 setting unavailable", ex.Message);
-        }
-        finally
-        {
-            RefreshButton.IsEnabled = true;
-        }
     }
 
     private static string FormatNetworkIpActionResult(NetworkIpActionResult result)
@@ -550,54 +434,9 @@ public sealed partial class MainWindow
         return cleaned.Count == 0 ? "-" : string.Join("; ", cleaned);
     }
 
-    private async Task LoadNetworkAsync()
-    {
-        SetLoadingPanel();
-
-        NetworkDiagnosticsInfo network;
-        try
-        {
-            network = await Task.Run(() => CollectWithRetry(SystemInfoProvider.GetNetwork));
-        }
-        catch (Exception ex)
-        {
-            SetCollectionErrorStatus("Network", "Network collection failed", ex.Message);
-
-            network = new NetworkDiagnosticsInfo
-            {
-                Engine = nameof(BuildNetworkDiagnosticsPs1) + " | nic-autorun-modern",
-                Computer = "$env:COMPUTERNAME",
-                Time = DateTime.Now,
-                PowerShell = "Unknown",
-                Adapters = Array.Empty<NetworkAdapterInfo>(),
-                Firewall = new NetworkFirewallInfo
-                {
-                    DomainProfile = "Unknown",
-                    PrivateProfile = "Unknown",
-                    PublicProfile = "Unknown"
-                },
-                Proxy = new NetworkProxyInfo
-                {
-                    Proxy = "(Get-NetworkProxyStatus).Proxy",
-                    Status = "Unknown"
-                },
-                DnsTest = new DnsTestInfo
-                {
-                    Name = "google.com",
-                    Status = "Unknown"
-                },
-                TraceRoute = Array.Empty<NetworkTraceHop>(),
-                ListeningPorts = Array.Empty<NetworkEndpointInfo>(),
-                LocalDevices = Array.Empty<LocalNetworkDeviceInfo>(),
-                Warnings = new[] { ex.Message }
-            };
-        }
-
-        ApplyNetworkInfo(network);
-    }
-
     private void ApplyNetworkInfo(NetworkDiagnosticsInfo network)
     {
+        BindNetworkLists();
         NetworkUpCountText.Text = network.Adapters.Count(adapter => string.Equals(adapter.Status, "Up", StringComparison.OrdinalIgnoreCase)).ToString();
         NetworkAdapterCountText.Text = $"{network.Adapters.Count} adapters";
         NetworkPacketLossText.Text = network.PingSummary.PacketLossText;
@@ -692,59 +531,12 @@ public sealed partial class MainWindow
                 GetNetworkRouteBrush(route.Kind)));
         }
 
+        ApplyNetworkIpv6Info(network);
         UpdateNetworkProxyActionButtons();
         UpdateNetworkFirewallActionButtons();
         UpdateNetworkDnsActionButtons();
         UpdateNetworkIpActionButtons();
         UpdateNetworkAdapterActionButtons();
-    }
-
-    private async Task ExecuteNetworkRepairAsync(string operation)
-    {
-        var repair = GetNetworkRepairDescriptor(operation);
-        var confirmed = await ShowConfirmationAsync(
-            repair.Title,
-            repair.Message + Environment.NewLine + Environment.NewLine + repair.Warning,
-            "Run");
-        if (!confirmed)
-            return;
-
-        RefreshButton.IsEnabled = false;
-        SetActionStatus("Repair Tools", repair.Title.TrimEnd('?'));
-        SetBusyPanel(
-            "Repair Tools",
-            repair.Title.TrimEnd('?'),
-            repair.Message);
-
-        try
-        {
-            var summary = await Task.Run(() => new NetworkRepairActions().Execute(operation));
-            repairResultSummaryText.Text = summary;
-            AddOperationCenterEntry(
-                repair.Title.TrimEnd('?'),
-                "Completed",
-                IsWarning(summary) ? "Warning" : "Network");
-            SetActionStatus("Repair Tools", "Network repair completed");
-            SetBusyPanel(
-                "Repair Tools",
-                "Network repair completed",
-                "The operation finished. Refresh network diagnostics if you want to verify the change.");
-
-            await LoadNetworkAsync();
-        }
-        catch (Exception ex)
-        {
-            AddOperationCenterEntry(repair.Title.TrimEnd('?'), "Failed", "Warning");
-            SetCollectionErrorStatus(
-                "Repair Tools",
-                "Network repair unavailable",
-                ex.Message,
-                "critical");
-        }
-        finally
-        {
-            RefreshButton.IsEnabled = true;
-        }
     }
 
     private static NetworkRepairDescriptor GetNetworkRepairDescriptor(string operation)

@@ -99,17 +99,17 @@ public sealed partial class MainWindow
 
         if (dnsResult.Success)
         {
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
     }
 
-    private async Task<NetworkIpRepairResult> RunNetworkIpActionGuardedAsync(
+    private async Task<NetworkIpActionResult> RunNetworkIpActionGuardedAsync(
         string confirmTitle,
         string confirmMessage,
         string confirmButtonText,
         string busyTitle,
         string busyDetail,
-        Func<Task<NetworkIpRepairResult>> action)
+        Func<Task<NetworkIpActionResult>> action)
     {
         if (isLoadingNetwork || isRunningNetworkRepair || isRunningNetworkProxyAction || isRunningNetworkFirewallAction || isRunningNetworkDnsAction || isRunningNetworkIpAction || isRunningNetworkAdapterAction)
         {
@@ -161,7 +161,7 @@ public sealed partial class MainWindow
                         : "The selected IP configuration action completed.")
                     : "One or more netsh IP configuration commands failed. Open Network and review the action result.");
 
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
             return result;
         }
         catch (Exception ex)
@@ -183,42 +183,6 @@ public sealed partial class MainWindow
             UpdateNetworkDnsActionButtons();
             UpdateNetworkIpActionButtons();
             UpdateNetworkAdapterActionButtons();
-        }
-    }
-
-    private async Task TryLaunchBestAppAsync(BestAppSuggestion suggestion)
-    {
-        suggestion ??= new BestAppSuggestion(
-            true,
-            "Browser",
-            "Recommended via URI",
-            "Opening your default browser for web safety.",
-            new Dictionary<string, string>
-            {
-                ["Browser"] = "https://www.startpage.com",
-                ["Mail"] = "mailto:",
-                ["Messenger"] = BuildMessengerUri("telegram", "")
-            });
-
-        if (string.IsNullOrWhiteSpace(suggestion.QueryUri))
-        {
-            await ShowSimpleDialogAsync("Unable to launch this app", "Windows did not find a protocol/query URI for this app. Install or register the selected app, then try again.");
-            return;
-        }
-
-        try
-        {
-            var queried = await Windows.System.Launcher.QueryUriSupportAsync(new Uri(suggestion.QueryUri), Windows.System.LaunchQuerySupportType.UriForResults);
-            if (queried != Windows.System.LaunchQuerySupportStatus.Available)
-            {
-                await ShowSimpleDialogAsync("Unable to launch this app", "Windows did not register a protocol/query URI for the selected app. Install or register the app, then try again.");
-                return;
-            }
-            await Windows.System.Launcher.LaunchUriAsync(new Uri(suggestion.QueryUri));
-        }
-        catch (Exception ex)
-        {
-            await ShowSimpleDialogAsync("Unable to launch this app", ex.Message);
         }
     }
 }

@@ -187,7 +187,7 @@ namespace Selmeren.SysDiag {
             Exception error = null;
             try
             {
-                result = await Task.Run(() => ExecuteNetworkRepairAsync(operation));
+                result = await Task.Run(() => new NetworkDiagnostics.NetworkRepairActions().Execute(operation));
             }
             catch (Exception ex)
             {
@@ -216,7 +216,7 @@ namespace Selmeren.SysDiag {
 
             NetworkRepairResultText.Text = FormatNetworkRepairResult(result);
             NetworkWarningText.Text = result.Success ? "Network repair action completed. Refreshing network diagnostics..." : "Network repair action finished with errors. Review the result panel.";
-            await LoadNetworkAsync();
+            await LoadNetworkDiagnosticsAsync();
         }
     }
 }
