@@ -17,8 +17,6 @@ public sealed partial class MainWindow : Window
     private static SolidColorBrush HealthNetworkBrush => HealthyBrush;
     private static SolidColorBrush HealthWarningBrush => WarningBrush;
 
-    private Button[] networkProxyActionButtons => [SaveManualProxyButton, DisableManualProxyButton, ToggleProxyAutoDetectButton, ClearUserProxyButton];
-
     private bool IsNetworkActionRunning =>
         isLoadingNetwork || isRunningNetworkRepair || isRunningNetworkProxyAction || isRunningNetworkFirewallAction || isRunningNetworkDnsAction || isRunningNetworkIpAction || isRunningNetworkAdapterAction;
 
@@ -216,17 +214,7 @@ public sealed partial class MainWindow : Window
 
     private async Task<bool> ShowConfirmDialogAsync(string title, string message, string primaryButtonText)
     {
-        var dialog = new ContentDialog
-        {
-            XamlRoot = RootGrid.XamlRoot,
-            Title = title,
-            Content = message,
-            PrimaryButtonText = primaryButtonText,
-            CloseButtonText = "Cancel",
-            DefaultButton = ContentDialogButton.Close
-        };
-
-        return await dialog.ShowAsync() == ContentDialogResult.Primary;
+        return await ShowSimpleDialogAsync(title, message, primaryButtonText) == ContentDialogResult.Primary;
     }
 
     private static string FormatOnOff(bool value)
