@@ -1,7 +1,5 @@
 using DiskInfoToolkit;
 using iTin.Hardware.Specification;
-using iTin.Hardware.Specification.Data.DiskDrive;
-using iTin.Hardware.Specification.Telemetry.DiskDrive;
 using LibreHardwareMonitor.Hardware;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Input;
@@ -16,7 +14,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
 using LanmeRix;
 using LanmeRix.Assistant;
-using LanmeRix.Archives;
 using Microsoft.Win32;
 using System;
 using System.Buffers;
@@ -30,7 +27,6 @@ using System.Text;
 using System.Text.Json;
 using System.Runtime.InteropServices;
 using OpenHardwareMonitor.Hardware;
-using OpenHardwareMonitor.Hardware.Storage;
 using Control = Microsoft.UI.Xaml.Controls.Control;
 
 namespace Selmeren.SysDiag

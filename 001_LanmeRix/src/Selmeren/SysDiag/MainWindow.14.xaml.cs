@@ -31,7 +31,7 @@ public sealed partial class MainWindow : Window
         SetPageLoading(ReliabilityPage, "Reliability", true, "Reading reliability history...", "Collecting app crashes, Windows crashes, update failures, driver failures, hardware errors, and stability scores.", AssistantPoseExplain);
         try
         {
-            var info = await RunShutdownTrackedAsync(LanmeRix.Reliability.Load);
+            var info = await RunShutdownTrackedAsync(() => new LanmeRix.Reliability.ReliabilityHistoryInfo());
             if(isWindowClosing) return;
             ApplyReliabilityHistory(info);
             hasLoadedReliability = true;
@@ -70,7 +70,7 @@ public sealed partial class MainWindow : Window
         SetPageLoading(RepairPage, "Repair", true, "Checking repair readiness...", "Checking administrator state, restore point support, Windows repair tools, update services, and driver repair options.", AssistantPoseCalm);
         try
         {
-            var info = await RunShutdownTrackedAsync(LanmeRix.Repair.Load);
+            var info = await RunShutdownTrackedAsync(() => new LanmeRix.Repair.RepairReadinessInfo());
             if(isWindowClosing) return;
             ApplyRepairStatus(info);
             hasLoadedRepair = true;
@@ -110,7 +110,7 @@ public sealed partial class MainWindow : Window
         SetPageLoading(SecurityPage, "Security", true, "Checking security posture...", "Reading Secure Boot, TPM, BitLocker, Defender, firewall, UAC, local administrators, remote access, SMB shares, VBS, and warnings.", AssistantPoseGentle);
         try
         {
-            var info = await RunShutdownTrackedAsync(SecurityPosture.Load);
+            var info = await RunShutdownTrackedAsync(() => new global::SysDiag.Core.SecurityPosture.SecurityPostureInfo());
             if(isWindowClosing) return;
             ApplySecurityPosture(info);
             hasLoadedSecurity = true;
@@ -154,7 +154,7 @@ public sealed partial class MainWindow : Window
         SetPageLoading(StartupPage, "Startup", true, "Scanning startup entries...", "Checking startup locations, Startup folders, scheduled tasks, boot drivers, automatic services, and missing entries.", AssistantPosePointing);
         try
         {
-            var info = await RunShutdownTrackedAsync(LanmeRix.Startup.Load);
+            var info = await RunShutdownTrackedAsync(() => new LanmeRix.Startup.StartupAutostartInfo());
             if(isWindowClosing) return;
             ApplyStartupAutostart(info);
             hasLoadedStartup = true;

@@ -9,39 +9,18 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using Selmeren.SysDiag.Pages;
 using Windows.ApplicationModel.DataTransfer;
-using SystemIntelligence;
-using SystemIntelligence.Ai;
-using LanmeRix.Health;
 using LanmeRix.Plugins;
-using LanmeRix.Scheduling;
-using LanmeRix.Settings;
-using LanmeRix.Analysis;
-using LanmeRix.Diagnostics.Profiler;
-using NetworkTools;
 using WinUpdates;
 using SecurityPosture;
-using WindowsFeatures;
-using FileAssociations;
-using DeviceUsb;
-using LanmeRix.EventLog;
-using LanmeRix.EventLog.Reports;
-using LanmeRix.Support;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
 using Microsoft.UI;
 using Windows.Graphics;
-using LanmeRix.EmailAlerts;
-using LanmeRix.Failures;
-using LanmeRix.Markets;
-using LanmeRix.Monitoring;
 using LanmeRix.Power;
 using LanmeRix.Repair;
 using LanmeRix.Startup;
-using LanmeRix.WindowsShell;
 using GpuDetailTuple = (string Vendor, string Model, string DriverVersion, string DriverDate, string DriverProvider);
-using Selmeren.SysDiag.ViewModels;
 
 namespace Selmeren.SysDiag;
 
@@ -157,7 +136,7 @@ public sealed partial class MainWindow : Window
         {
             var result = await runner.RunAsync(actionId, driverPath);
             ShowRepairActionResult(result);
-            await LoadRepairStatusAsync();
+            await LoadRepairCenterStatusAsync();
         }
         catch (Exception exception)
         {
@@ -205,7 +184,7 @@ public sealed partial class MainWindow : Window
         {
             var result = await runner.RunAsync(actionId);
             ShowSecurityActionResult(result);
-            await LoadSecurityAsync();
+            await LoadSecurityPostureAsync();
         }
         catch (Exception exception)
         {

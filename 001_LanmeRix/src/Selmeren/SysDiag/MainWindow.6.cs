@@ -155,11 +155,11 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var result = await Task.Run(() => LanmeRix.Startup.StartupService.SetEntryEnabled(row.Model, enabled));
+            var result = await Task.Run(() => new StartupEntryWork(row, enabled).Execute());
             await ShowDiskManagerResultDialogAsync(result.Success ? result.Operation : "Startup action failed", result.Message);
             if (result.Success)
             {
-                await LoadStartupAsync();
+                await LoadStartupAutostartAsync();
             }
         }
         catch (Exception ex)
