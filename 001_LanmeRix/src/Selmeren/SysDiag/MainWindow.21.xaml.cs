@@ -17,6 +17,7 @@ using Windows.Storage.Pickers;
 using WinRT.Interop;
 using Microsoft.UI;
 using Windows.Graphics;
+using LanmeRix.Power;
 using LanmeRix.Repair;
 using LanmeRix.Startup;
 using GpuDetailTuple = (string Vendor, string Model, string DriverVersion, string DriverDate, string DriverProvider);
@@ -135,7 +136,7 @@ public sealed partial class MainWindow : Window
         {
             var result = await runner.RunAsync(actionId, driverPath);
             ShowRepairActionResult(result);
-            await LoadRepairStatusAsync();
+            await LoadRepairCenterStatusAsync();
         }
         catch (Exception exception)
         {
@@ -183,7 +184,7 @@ public sealed partial class MainWindow : Window
         {
             var result = await runner.RunAsync(actionId);
             ShowSecurityActionResult(result);
-            await LoadSecurityAsync();
+            await LoadSecurityPostureAsync();
         }
         catch (Exception exception)
         {
