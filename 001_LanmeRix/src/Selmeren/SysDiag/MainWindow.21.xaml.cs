@@ -136,7 +136,7 @@ public sealed partial class MainWindow : Window
         {
             var result = await runner.RunAsync(actionId, driverPath);
             ShowRepairActionResult(result);
-            await LoadRepairStatusAsync();
+            await LoadRepairCenterStatusAsync();
         }
         catch (Exception exception)
         {
@@ -184,7 +184,7 @@ public sealed partial class MainWindow : Window
         {
             var result = await runner.RunAsync(actionId);
             ShowSecurityActionResult(result);
-            await LoadSecurityAsync();
+            await LoadSecurityPostureAsync();
         }
         catch (Exception exception)
         {
@@ -198,7 +198,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private async void SaveUpdateAutoRestartDeadlinePolicyAsync()
+    private async void SaveAutoRestartDeadlinePolicyButton_Click(object sender, RoutedEventArgs e)
     {
         var requested = new UpdateAutoRestartDeadlinePolicySettings(
             ToNullablePolicy(ReadComboTag(AutoRestartDeadlinePolicy, -1)),
@@ -220,7 +220,7 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        var result = await Task.Run(() => UpdateAutoRestartDeadlinePolicy.Save(requested));
+        var result = await Task.Run(() => new UpdateAutoRestartDeadlinePolicyConfiguration().Apply(requested));
         ShowUpdateSettingsStatus(result.Result, result.Success ? InfoBarSeverity.Success : InfoBarSeverity.Error);
         updateAutoRestartDeadlinePolicyLoaded = false;
         await LoadUpdateAutoRestartDeadlinePolicyAsync();
