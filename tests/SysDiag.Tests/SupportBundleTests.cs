@@ -14,7 +14,7 @@ public class SupportBundleTests
     private static readonly string[] ExpectedSections =
     [
         "README.txt", "summary/system-summary.txt", "hardware/storage.csv", "hardware/deep-storage-health-summary.txt",
-        "network/network-diagnostics.txt", "timeline/correlation-insights.txt", "reliability/reliability-summary.txt", "system/event-log.csv",
+        "network/network-diagnostics.txt", "performance/performance-summary.txt", "timeline/correlation-insights.txt", "reliability/reliability-summary.txt", "system/event-log.csv",
         "custom-checks/custom-checks.csv", "custom-checks/search-folders.txt", "crash-dumps/crash-dump-summary.txt", "collection-warnings.txt"
     ];
 

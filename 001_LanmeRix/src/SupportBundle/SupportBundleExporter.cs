@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using DumpLogs;
 using LanmeRix;
 using LanmeRix.Correlation;
+using LanmeRix.Performance;
 using LanmeRix.Plugins;
 using LanmeRix.Reliability;
 using LanmeRix.Storage;
@@ -64,6 +65,7 @@ public class SupportBundleExporter
             bundle.AddSection("hardware/storage.csv", () => BuildStorageCsv(options));
             bundle.AddSection("hardware/deep-storage-health-summary.txt", () => BuildDeepStorageSummary(new DeepStorageHealthInfo(), options));
             bundle.AddSection("network/network-diagnostics.txt", () => BuildNetworkSummary(new NetworkDiagnosticsInfo()));
+            bundle.AddSection("performance/performance-summary.txt", () => BuildPerformanceSummary(new PerformanceDiagnosticsInfo()));
             bundle.AddSection("timeline/correlation-insights.txt", () => BuildCorrelationInsights(new ProblemCorrelationTimeline()));
             bundle.AddSection("reliability/reliability-summary.txt", () => BuildReliabilitySummary(new ReliabilityHistoryInfo()));
             bundle.AddSection("system/event-log.csv", () => EventLogs.ToCsv(new EventLogs().Events));
@@ -146,6 +148,7 @@ public class SupportBundleExporter
         text.AppendLine("  hardware/storage.csv: physical disks, health, partitions and counters");
         text.AppendLine("  hardware/deep-storage-health-summary.txt: storage findings, volumes, SMART prediction and storage events");
         text.AppendLine("  network/network-diagnostics.txt: adapters, ping, DNS, routes, firewall, proxy and listening ports");
+        text.AppendLine("  performance/performance-summary.txt: CPU, memory, disk and network load, GPUs, top processes and findings");
         text.AppendLine("  timeline/correlation-insights.txt: problem leads connecting crashes, updates, storage, devices and events");
         text.AppendLine("  reliability/reliability-summary.txt: Reliability Monitor findings and records");
         text.AppendLine("  system/event-log.csv: recent critical, error and warning events of the System and Application logs");
@@ -260,6 +263,26 @@ public class SupportBundleExporter
         AppendList(text, "Traceroute", info.TraceRoute.Select(hop => $"{hop.Hop} | {hop.Address} | {hop.Status} | {hop.RoundtripMilliseconds} ms"));
         AppendList(text, "Listening ports", info.ListeningPorts.Select(endpoint => $"{endpoint.Protocol} {endpoint.Address}:{endpoint.Port}"));
         AppendList(text, "Local devices", info.LocalDevices.Select(device => $"{device.IpAddress} | {device.MacAddress} | {device.Type} | {device.Interface}"));
+        AppendList(text, "Warnings", info.Warnings);
+        return text.ToString();
+    }
+
+    private static string BuildPerformanceSummary(PerformanceDiagnosticsInfo info)
+    {
+        var text = new StringBuilder();
+        text.AppendLine("Performance summary");
+        text.AppendLine("===================");
+        text.AppendLine("Status: " + info.OverallStatus);
+        text.AppendLine($"Collected: {info.CollectedAt:yyyy-MM-dd HH:mm:ss}");
+        text.AppendLine($"CPU: {FormatPercent(info.CpuUsagePercent)} | {info.LogicalProcessorCount} logical processors | {info.ProcessCount} processes");
+        text.AppendLine($"Memory: {FormatPercent(info.MemoryUsedPercent)} used | {Disks.DiskText.FormatStorageSize(info.AvailableMemoryBytes)} available of {Disks.DiskText.FormatStorageSize(info.TotalMemoryBytes)}");
+        text.AppendLine($"Commit: {FormatPercent(info.CommitPercent)} | {Disks.DiskText.FormatStorageSize(info.CommittedBytes)} of {Disks.DiskText.FormatStorageSize(info.CommitLimitBytes)}");
+        text.AppendLine("Packet loss: " + (info.Ping is null ? "not measured" : $"{FormatPercent(info.PacketLossPercent)} to {info.Ping.Target} ({info.Ping.Received}/{info.Ping.Sent} replies)"));
+        AppendList(text, "Findings", info.Findings.Select(finding => $"[{finding.Severity}] {finding.Area}: {finding.Title} - {finding.Detail} ({finding.Recommendation})"));
+        AppendList(text, "Disks", info.Disks.Select(disk => $"{disk.Name} | active {disk.ActivePercent:0.#} % | response {disk.AverageResponseMilliseconds:0.#} ms | read {Disks.DiskText.FormatStorageSize((ulong)disk.ReadBytesPerSecond)}/s | write {Disks.DiskText.FormatStorageSize((ulong)disk.WriteBytesPerSecond)}/s | queue {disk.QueueLength}"));
+        AppendList(text, "Network adapters", info.NetworkAdapters.Select(adapter => $"{adapter.Name} | received {Disks.DiskText.FormatStorageSize((ulong)adapter.ReceivedBytesPerSecond)}/s | sent {Disks.DiskText.FormatStorageSize((ulong)adapter.SentBytesPerSecond)}/s | utilization {FormatPercent(adapter.UtilizationPercent)}"));
+        AppendList(text, "GPUs", info.Gpus.Select(gpu => $"{gpu.Name} | load {FormatPercent(gpu.LoadPercent)} | core {Disks.DiskText.OrUnavailable(gpu.CoreCelsius)} C | dedicated memory used {Disks.DiskText.FormatStorageSize(gpu.DedicatedMemoryUsedBytes)}"));
+        AppendList(text, "Top processes", info.TopProcesses.Select(process => $"{process.Name} (PID {process.Id}) | CPU {process.CpuPercent:0.#} % | working set {Disks.DiskText.FormatStorageSize((ulong)Math.Max(0, process.WorkingSetBytes))}"));
         AppendList(text, "Warnings", info.Warnings);
         return text.ToString();
     }
@@ -399,6 +422,11 @@ public class SupportBundleExporter
     private static string OneLine(string value)
     {
         return (value ?? "").ReplaceLineEndings(" ").Trim();
+    }
+
+    private static string FormatPercent(double? value)
+    {
+        return value.HasValue ? value.Value.ToString("0.#", CultureInfo.InvariantCulture) + " %" : "not reported";
     }
 
     private static string FormatIndex(double? value)
