@@ -180,6 +180,7 @@ public sealed partial class MainWindow : Window
             }
 
             overviewAttentionHasScanResults = true;
+            ApplyOverviewAttention();
             var updatedText = $"Updated {DateTime.Now:HH:mm:ss}";
             foreach (var navigationTag in CoreLoadPageTags)
             {
@@ -208,6 +209,53 @@ public sealed partial class MainWindow : Window
             {
                 RefreshButton.IsEnabled = true;
             }
+        }
+    }
+
+    private void ApplyOverviewAttention()
+    {
+        var clues = new List<(int Severity, string Headline, string Detail, string NavigationTag)>();
+        var storageFinding = latestStorageHealth?.Findings
+            .Where(finding => finding.Severity is "Critical" or "Warning")
+            .OrderBy(finding => finding.Severity == "Critical" ? 0 : 1)
+            .FirstOrDefault();
+        if (storageFinding is not null)
+        {
+            clues.Add((storageFinding.Severity == "Critical" ? 2 : 1, "Storage: " + storageFinding.Title, storageFinding.Recommendation, "Storage"));
+        }
+
+        var deviceErrors = pcieRows.Where(row => row.ConfigCode != 0 && row.Severity == "Error").ToList();
+        if (deviceErrors.Count > 0)
+        {
+            clues.Add((deviceErrors.Any(row => row.IsPci) ? 2 : 1, $"{deviceErrors.Count} device(s) report a problem code", deviceErrors[0].Name + ": " + deviceErrors[0].StatusSummary, "Pcie"));
+        }
+
+        var newestProblemEvent = currentEvents?.Events.FirstOrDefault(record => record.Level is "Critical" or "Error");
+        if (newestProblemEvent is not null)
+        {
+            var count = currentEvents!.CriticalCount + currentEvents.ErrorCount;
+            clues.Add((currentEvents.CriticalCount > 0 ? 2 : 1, $"{count} critical or error event(s)", $"Newest: {newestProblemEvent.Provider} {newestProblemEvent.Id} at {FormatNullableDate(newestProblemEvent.TimeCreated)}", "Events"));
+        }
+
+        OverviewAttentionItemsPanel.Children.Clear();
+        OverviewAttentionCard.BorderThickness = new Thickness(1);
+        if (clues.Count == 0)
+        {
+            OverviewAttentionHeadline.Text = "No current warning in this scan";
+            OverviewAttentionMeta.Text = "Storage, devices and event logs have nothing that needs attention now.";
+            OverviewAttentionCard.BorderBrush = HealthyBrush;
+            return;
+        }
+
+        var lead = clues.OrderByDescending(clue => clue.Severity).First();
+        OverviewAttentionHeadline.Text = lead.Headline;
+        OverviewAttentionMeta.Text = lead.Detail;
+        OverviewAttentionCard.BorderBrush = lead.Severity == 2 ? CriticalBrush : WarningBrush;
+        foreach (var clue in clues.OrderByDescending(clue => clue.Severity))
+        {
+            var button = new HyperlinkButton { Content = clue.Headline, Tag = clue.NavigationTag };
+            button.Click += (_, _) => SelectNavigationItem(clue.NavigationTag);
+            OverviewAttentionItemsPanel.Children.Add(button);
         }
     }
 

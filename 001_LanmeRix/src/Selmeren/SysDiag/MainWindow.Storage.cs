@@ -117,6 +117,7 @@ public sealed partial class MainWindow : Window
 
     private void ApplyStorage(DiskInfo disks, DeepStorageHealthInfo health)
     {
+        latestStorageHealth = health;
         var freshRows = disks.StorageDevice
             .Select((disk, index) => CreateDiskRow(index, disk, health))
             .ToList();

@@ -175,6 +175,7 @@ public sealed partial class MainWindow : Window
     private bool pendingTemperatureRefresh;
     private int temperatureMonitorSession;
     private bool overviewAttentionHasScanResults;
+    private LanmeRix.Storage.DeepStorageHealthInfo? latestStorageHealth;
 
     [System.Runtime.InteropServices.DllImport("comctl32.dll", SetLastError = true)]
     private static extern bool SetWindowSubclass(nint windowHandle, SubclassProc subclassProc, nuint subclassId, nuint refData);
