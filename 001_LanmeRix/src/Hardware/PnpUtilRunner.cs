@@ -1,8 +1,5 @@
-using System;
-using System.Diagnostics;
-using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
+using LanmeRix.Power;
 
 namespace Hardware;
 
@@ -15,50 +12,12 @@ public static class PnpUtilRunner
 
     public static async Task<PnpUtilResult> RunAsync(params string[] arguments)
     {
-        var command = PnpUtilFileName + " " + string.Join(" ", arguments.Select(QuoteArgument));
-        try
-        {
-            using var process = new Process();
-            process.StartInfo = new ProcessStartInfo
-            {
-                FileName = PnpUtilFileName,
-                CreateNoWindow = true,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            foreach (var argument in arguments)
-                process.StartInfo.ArgumentList.Add(argument);
-
-            var output = new StringBuilder();
-            var error = new StringBuilder();
-            process.OutputDataReceived += (_, eventArgs) =>
-            {
-                if (eventArgs.Data is not null) output.AppendLine(eventArgs.Data);
-            };
-            process.ErrorDataReceived += (_, eventArgs) =>
-            {
-                if (eventArgs.Data is not null) error.AppendLine(eventArgs.Data);
-            };
-
-            process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            await process.WaitForExitAsync();
-
-            return new PnpUtilResult(
-                process.ExitCode is 0 or SuccessRebootRequired,
-                process.ExitCode,
-                output.ToString().Trim(),
-                error.ToString().Trim(),
-                command);
-        }
-        catch (Exception ex)
-        {
-            return new PnpUtilResult(false, -1, "", ex.Message, command);
-        }
+        var result = await Task.Run(() => CommandRunner.Run(PnpUtilFileName, arguments));
+        return new PnpUtilResult(
+            result.ExitCode is 0 or SuccessRebootRequired,
+            result.ExitCode,
+            result.Output,
+            result.Error,
+            result.Command);
     }
-
-    private static string QuoteArgument(string argument) =>
-        argument.Contains(' ', StringComparison.Ordinal) ? "\"" + argument + "\"" : argument;
 }

@@ -13,7 +13,7 @@ namespace LanmeRix.Power
     }
 
     /// <summary>
-    /// Runs a Windows console tool (powercfg.exe, wpr.exe) without a window and captures its output.
+    /// Runs a Windows console tool (powercfg.exe, wpr.exe, pnputil.exe) without a window and captures its output.
     /// </summary>
     internal static class CommandRunner
     {
