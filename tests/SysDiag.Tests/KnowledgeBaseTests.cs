@@ -15,6 +15,16 @@ public class KnowledgeBaseTests
         Assert.Contains(DiagnosticKnowledgeBase.ExplainText("The crash was in nvlddmkm.sys."), e => e.Title.StartsWith("nvlddmkm.sys"));
     }
 
+    [Theory]
+    [InlineData("0xc0000005 ntdll.dll")]
+    [InlineData("0xe0434352 KERNELBASE.dll")]
+    [InlineData("Kernel-Power event 41")]
+    [InlineData("WHEA event 18")]
+    public void AssistantHelpExamplesAreExplained(string example)
+    {
+        Assert.NotEmpty(DiagnosticKnowledgeBase.ExplainText(example));
+    }
+
     [Fact]
     public void TextWithoutCodesGetsNoExplanation()
     {

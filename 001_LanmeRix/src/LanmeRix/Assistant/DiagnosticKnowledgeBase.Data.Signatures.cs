@@ -478,7 +478,7 @@ public static partial class DiagnosticKnowledgeBase
     [
         new EventSignatureInfo(
             "WHEA-Logger",
-            ["WHEA-Logger", "Microsoft-Windows-WHEA-Logger"],
+            ["WHEA-Logger", "Microsoft-Windows-WHEA-Logger", "WHEA"],
             [1, 17, 18, 19, 47],
             "Hardware error reported",
             "The hardware reported an error through the Windows Hardware Error Architecture.",

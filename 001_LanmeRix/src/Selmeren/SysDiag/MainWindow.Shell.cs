@@ -741,7 +741,6 @@ public sealed partial class MainWindow : Window
 
         activeAssistantTourSteps = steps;
         assistantTourStepIndex = 0;
-        AssistantPanel.Visibility = Visibility.Collapsed;
         AssistantTourOverlay.Visibility = Visibility.Visible;
         ShowAssistantTourStep();
     }
