@@ -1,4 +1,5 @@
 using LanmeRix.Startup;
+using Selmeren.SysDiag;
 
 namespace SysDiag.Tests;
 
@@ -25,5 +26,26 @@ public class StartupTests
         Assert.False(result.Success);
         Assert.Equal("Disable", result.Operation);
         Assert.Contains(reason, result.Message);
+    }
+
+    [Fact]
+    public void OnlyACommandFileThatIsNotFoundCountsAsMissing()
+    {
+        string folder = Directory.CreateTempSubdirectory("sysdiag-path-").FullName;
+        File.WriteAllText(Path.Combine(folder, "sysdiag-tool.exe"), "");
+        string? path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
+        try
+        {
+            Assert.False(IsMissing(""));
+            Assert.False(IsMissing("sysdiag-tool.exe /background"));
+            Assert.True(IsMissing(Path.Combine(folder, "removed.exe") + " /background"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+
+        static bool IsMissing(string command) => MainWindow.IsStartupFileMissing(MainWindow.ResolveStartupExecutablePath(command));
     }
 }

@@ -64,7 +64,7 @@ public sealed partial class MainWindow : Window
             .OrderBy(row => row.Source)
             .ThenBy(row => row.Name, StringComparer.OrdinalIgnoreCase)
             .ToList();
-        var broken = rows.Where(row => !row.CanOpenFile).ToList();
+        var broken = rows.Where(row => IsStartupFileMissing(row.ExecutablePath)).ToList();
         var enabledCount = rows.Count(row => row.Entry.Enabled);
 
         StartupEntryList.ItemsSource = rows;
@@ -143,15 +143,18 @@ public sealed partial class MainWindow : Window
             executablePath,
             canToggle,
             canOpenFile,
-            !canOpenFile
+            IsStartupFileMissing(executablePath)
                 ? "The file was not found; this entry may do nothing useful but still slow down sign-in."
                 : canToggle ? "Disable it to stop it launching at sign-in; enable it again at any time." : "Controlled by another page.",
             entry.Enabled ? HealthyBrush : MutedBrush,
             MutedBrush,
-            canOpenFile ? AccentBrush : WarningBrush);
+            IsStartupFileMissing(executablePath) ? WarningBrush : AccentBrush);
     }
 
-    private static string ResolveStartupExecutablePath(string command)
+    // A task whose only action is a COM handler has no command file: nothing is missing.
+    internal static bool IsStartupFileMissing(string executablePath) => executablePath.Length > 0 && !File.Exists(executablePath);
+
+    internal static string ResolveStartupExecutablePath(string command)
     {
         var text = Environment.ExpandEnvironmentVariables(command ?? "").Trim();
         if (text.Length == 0 || File.Exists(text))
@@ -166,6 +169,20 @@ public sealed partial class MainWindow : Window
         }
 
         var exeEnd = text.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
-        return exeEnd > 0 ? text[..(exeEnd + 4)] : text.Split(' ', 2)[0];
+        return FindStartupProgramOnSearchPath(exeEnd > 0 ? text[..(exeEnd + 4)] : text.Split(' ', 2)[0]);
+    }
+
+    // A bare program name is started from the system folder, then from PATH.
+    private static string FindStartupProgramOnSearchPath(string path)
+    {
+        if (Path.GetFileName(path) != path)
+        {
+            return path;
+        }
+
+        return (Environment.SystemDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"))
+            .Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries)
+            .Select(folder => Path.Combine(folder, path))
+            .FirstOrDefault(File.Exists) ?? path;
     }
 }
