@@ -127,6 +127,7 @@ public sealed partial class MainWindow : Window
         };
         var executablePath = ResolveStartupExecutablePath(entry.Command);
         var canOpenFile = File.Exists(executablePath);
+        var isFileMissing = IsStartupFileMissing(executablePath);
         var canToggle = StartupEntryController.CanSetEnabled(entry);
         var publisher = canOpenFile ? FileVersionInfo.GetVersionInfo(executablePath).CompanyName : null;
 
@@ -143,12 +144,12 @@ public sealed partial class MainWindow : Window
             executablePath,
             canToggle,
             canOpenFile,
-            IsStartupFileMissing(executablePath)
+            isFileMissing
                 ? "The file was not found; this entry may do nothing useful but still slow down sign-in."
                 : canToggle ? "Disable it to stop it launching at sign-in; enable it again at any time." : "Controlled by another page.",
             entry.Enabled ? HealthyBrush : MutedBrush,
             MutedBrush,
-            IsStartupFileMissing(executablePath) ? WarningBrush : AccentBrush);
+            isFileMissing ? WarningBrush : AccentBrush);
     }
 
     // A task whose only action is a COM handler has no command file: nothing is missing.
