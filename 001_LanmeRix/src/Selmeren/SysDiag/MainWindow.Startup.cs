@@ -166,7 +166,7 @@ public sealed partial class MainWindow : Window
         if (text.StartsWith('"'))
         {
             var closingQuote = text.IndexOf('"', 1);
-            return closingQuote > 1 ? text[1..closingQuote] : text.Trim('"');
+            return FindStartupProgramOnSearchPath(closingQuote > 1 ? text[1..closingQuote] : text.Trim('"'));
         }
 
         var exeEnd = text.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
