@@ -1,5 +1,6 @@
 using System.Diagnostics.Eventing.Reader;
 using System.Management;
+using System.Text.RegularExpressions;
 using DiskInfoToolkit;
 
 namespace Disks;
@@ -440,7 +441,9 @@ internal static class DiskDiagnosticsSource
             DiskText.NormalizeKey(disk.Model)
         ];
 
-        return physicalDisks.FirstOrDefault(physical => keys.Any(key =>
+        return physicalDisks.FirstOrDefault(physical => keys.Take(2).Any(key =>
+            key.Length > 0 && physical.MatchKeys.Contains(key, StringComparer.Ordinal)))
+            ?? physicalDisks.FirstOrDefault(physical => keys.Any(key =>
             key.Length > 0 && physical.MatchKeys.Contains(key, StringComparer.Ordinal)));
     }
 
@@ -457,6 +460,12 @@ internal static class DiskDiagnosticsSource
             DiskText.NormalizeKey(physical?.SerialNumber),
             DiskText.NormalizeKey(disk.Model)
         ];
+
+        StorageDevice? numbered = storages.FirstOrDefault(storage => ToolkitDiskNumber(storage) == disk.DiskNumber);
+        if (numbered != null)
+        {
+            return numbered;
+        }
 
         foreach (StorageDevice storage in storages)
         {
@@ -520,6 +529,7 @@ internal static class DiskDiagnosticsSource
         string busType)
     {
         List<string> keys = new();
+        List<string> driveKeys = new();
         if (disk != null)
         {
             keys.Add($"HARDDISK{disk.DiskNumber}");
@@ -532,7 +542,7 @@ internal static class DiskDiagnosticsSource
         {
             if (!string.IsNullOrWhiteSpace(partition.DriveLetter))
             {
-                keys.Add(DiskText.NormalizeKey(partition.DriveLetter));
+                driveKeys.Add(partition.DriveLetter);
             }
         }
 
@@ -541,7 +551,8 @@ internal static class DiskDiagnosticsSource
                 (eventRecord.IsDedicatedStorageLog &&
                  busType.Equals("NVMe", StringComparison.OrdinalIgnoreCase) &&
                  diskCount <= 1) ||
-                keys.Any(key => key.Length > 0 && eventRecord.SearchText.Contains(key, StringComparison.Ordinal)))
+                keys.Any(key => key.Length > 0 && eventRecord.SearchText.Contains(key, StringComparison.Ordinal)) ||
+                driveKeys.Any(letter => Regex.IsMatch(eventRecord.Message, $@"\b{Regex.Escape(letter)}:", RegexOptions.IgnoreCase)))
             .Take(10)
             .ToList();
 
