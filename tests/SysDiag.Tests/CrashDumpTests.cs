@@ -43,6 +43,7 @@ public class CrashDumpTests
     [Theory]
     [InlineData("cut-minidump.dmp", "The file ends inside the module list stream")]
     [InlineData("cut-kernel.dmp", "The file ends inside the kernel dump header")]
+    [InlineData("cut-misc.dmp", "The misc information stream")]
     [InlineData("foreign.dmp", "not a Windows crash dump")]
     public void TruncatedOrForeignFileIsReportedUnreadable(string name, string reason)
     {
@@ -50,6 +51,8 @@ public class CrashDumpTests
         {
             "cut-minidump.dmp" => Minidump(DateTime.Now, 0xC0000005, 0, ("C:\\Apps\\app.exe", 0x1000))[..^10],
             "cut-kernel.dmp" => KernelHeader(DateTime.Now, 0x124, 0, 0)[..0x800],
+            // A misc information stream of 24 bytes whose size field claims the 44-byte layout with processor power info.
+            "cut-misc.dmp" => Block(68, w => { w.Write(0x504D444Du); w.Write(0xA793u); w.Write(1u); w.Write(32u); w.Seek(32, SeekOrigin.Begin); w.Write(15u); w.Write(24u); w.Write(44u); w.Write(44u); w.Write(4u); }),
             _ => Encoding.ASCII.GetBytes("MZ this is a program, not a dump")
         };
         string path = Write(name, bytes);

@@ -259,6 +259,7 @@ public static class CrashDumpReader
 
         if (size >= 44 && (flags & MiscProcessorPowerInfo) != 0)
         {
+            Check(data, 44, "misc information stream");
             facts.ProcessorPowerSummary = $"{U32(data, 28)} MHz of {U32(data, 24)} MHz maximum (limit {U32(data, 32)} MHz); idle state {U32(data, 40)} of {U32(data, 36)}";
         }
     }
