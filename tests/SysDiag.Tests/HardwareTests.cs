@@ -80,6 +80,7 @@ public sealed class HardwareTests
     [InlineData("InitializeAsPartitionStyle3", "Partition style must be MBR or GPT.")]
     [InlineData("CreateTooSmallVolume", "Simple volumes must be at least 16 MiB.")]
     [InlineData("CreateLargeFat32Volume", "Windows Disk Management does not format FAT32 volumes larger than 32 GiB.")]
+    [InlineData("CreateFat32VolumeWithLongLabel", "Volume label cannot be longer than 11 characters.")]
     [InlineData("AssignDriveLetter1", "Drive letter must be A through Z.")]
     [InlineData("ResizeToZero", "Target size must be greater than zero.")]
     public void DiskActionsRefuseInvalidRequestsBeforeAskingWindows(string request, string expectedMessage)
@@ -91,6 +92,7 @@ public sealed class HardwareTests
             "InitializeAsPartitionStyle3" => Outcome(actions.InitializeDisk(1, 3)),
             "CreateTooSmallVolume" => Outcome(actions.CreateSimpleVolume(1, 1048576, 1048576, "NTFS", "Data", "")),
             "CreateLargeFat32Volume" => Outcome(actions.CreateSimpleVolume(1, 1048576, 64ul << 30, "fat32", "Data", "")),
+            "CreateFat32VolumeWithLongLabel" => Outcome(actions.CreateSimpleVolume(1, 1048576, 1ul << 30, "FAT32", "Holiday Photos", "")),
             "AssignDriveLetter1" => Outcome(actions.AssignDriveLetter(1, 2, "1")),
             _ => Outcome(actions.ResizePartition(1, 2, 0))
         };

@@ -231,8 +231,9 @@ public class DiskManagerActions
 			return CreateInvalidSimpleVolumeResult(diskNumber, offsetBytes, sizeBytes, cleanFileSystem, cleanLabel, "File system must be NTFS, exFAT, FAT32, or ReFS.");
 		if (cleanFileSystem.Equals("FAT32", StringComparison.OrdinalIgnoreCase) && sizeBytes > Fat32WindowsFormatLimitBytes)
 			return CreateInvalidSimpleVolumeResult(diskNumber, offsetBytes, sizeBytes, cleanFileSystem, cleanLabel, "Windows Disk Management does not format FAT32 volumes larger than 32 GiB.");
-		if (cleanLabel.Length > 32)
-			return CreateInvalidSimpleVolumeResult(diskNumber, offsetBytes, sizeBytes, cleanFileSystem, cleanLabel, "Volume label cannot be longer than 32 characters.");
+		var maxLabelLength = cleanFileSystem is "FAT32" or "exFAT" ? 11 : 32;
+		if (cleanLabel.Length > maxLabelLength)
+			return CreateInvalidSimpleVolumeResult(diskNumber, offsetBytes, sizeBytes, cleanFileSystem, cleanLabel, $"Volume label cannot be longer than {maxLabelLength} characters.");
 
 		string assignedAccessPath = null;
 		if (!string.IsNullOrWhiteSpace(cleanDriveLetter))
@@ -403,8 +404,9 @@ public class DiskManagerActions
 			return CreateInvalidVolumeResult(volumePath, "Format volume", "File system must be NTFS, exFAT, FAT32, or ReFS.");
 
 		var cleanLabel = (label ?? "").Trim();
-		if (cleanLabel.Length > 32)
-			return CreateInvalidVolumeResult(volumePath, "Format volume", "Volume label cannot be longer than 32 characters.");
+		var maxLabelLength = cleanFileSystem is "FAT32" or "exFAT" ? 11 : 32;
+		if (cleanLabel.Length > maxLabelLength)
+			return CreateInvalidVolumeResult(volumePath, "Format volume", $"Volume label cannot be longer than {maxLabelLength} characters.");
 
 		return InvokeVolumeMethod(volumePath, "Format volume", volume =>
 		{
