@@ -118,6 +118,7 @@ public sealed class HardwareTests
     [InlineData(26, 3600, 3600, true, "High confidence")]
     [InlineData(34, 4800, 6000, true, "Medium confidence")]
     [InlineData(26, 3200, 3200, false, "Low confidence")]
+    [InlineData(35, 6400, 6400, false, "Low confidence")]
     public void MemoryProfileIsJudgedFromConfiguredSpeed(int memoryType, int reportedSpeed, int configuredSpeed, bool likelyActive, string confidence)
     {
         var modules = new[]

@@ -45,8 +45,8 @@ namespace Hardware
 			}
 
 			bool overclockedFromSmbios = installedModules.Any(module => module.ReportedSpeed > 0 && module.ConfiguredSpeed > module.ReportedSpeed);
-			bool standardForGeneration = JedecDataRates.TryGetValue(first.MemoryTypeCode, out var standardRates)
-				&& standardRates.Contains(ConfiguredSpeed);
+			bool standardForGeneration = !JedecDataRates.TryGetValue(first.MemoryTypeCode, out var standardRates)
+				|| standardRates.Contains(ConfiguredSpeed);
 
 			if (overclockedFromSmbios || !standardForGeneration)
 			{
@@ -62,8 +62,10 @@ namespace Hardware
 
 			Status = "No profile detected from Windows data";
 			Confidence = "Low confidence";
-			Evidence = $"{MemoryType} is configured at {ConfiguredSpeed} MT/s, a standard JEDEC " +
-				"data rate. A firmware profile can still be active with different timings or voltage, because Windows does not expose a reliable XMP, EXPO, or DOCP enabled flag on every system.";
+			Evidence = (JedecDataRates.ContainsKey(first.MemoryTypeCode)
+				? $"{MemoryType} is configured at {ConfiguredSpeed} MT/s, a standard JEDEC data rate. "
+				: $"{MemoryType} is configured at {ConfiguredSpeed} MT/s; no JEDEC rate table is available for this memory type. ") +
+				"A firmware profile can still be active with different timings or voltage, because Windows does not expose a reliable XMP, EXPO, or DOCP enabled flag on every system.";
 		}
 	}
 }
