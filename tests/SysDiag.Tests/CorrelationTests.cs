@@ -25,6 +25,7 @@ public class CorrelationTests
     [InlineData("failed update then rollback", "Multiple sources agree: Windows Update failure for KB5034441", 2)]
     [InlineData("repeated application crash", "Best current lead: repeated application crash pattern", 2)]
     [InlineData("active storage problem before failures", "Best current lead: storage instability with follow-on failures", 3)]
+    [InlineData("driver crash dump after a driver install", "Crash dump points to a driver", 2)]
     public void LeadInsightNamesTheStrongestPattern(string scenario, string leadTitle, int leadSteps)
     {
         var timeline = new ProblemCorrelationTimeline(Scenario(scenario), Now);
@@ -69,6 +70,11 @@ public class CorrelationTests
             Item(-180, "Storage", "Error", "Storage warning: disk event 153", "The IO operation was retried.", "System", "disk event 153"),
             Item(-170, "Application crash", "Error", "Application crash: contoso.exe", "Code: 0xc0000006.", "Application", "Application Error event 1000"),
             Item(-155, "Service failure", "Error", "Service failed: Windows Search", "The Windows Search service terminated unexpectedly.", "System", "Service Control Manager event 7031")
+        ],
+        "driver crash dump after a driver install" =>
+        [
+            Item(-120, "Device / driver", "Warning", "Driver installed: Contoso Audio", "Driver management concluded the process to install driver contoso.inf.", "System", "UserPnp event 20001"),
+            Item(0, "Crash dump", "Critical", "Blue screen crash dump: SYSTEM_SERVICE_EXCEPTION (0x3B)", "Bugcheck 0x3B; faulting module: contoso.sys; first parameter 0xC0000005.", "Crash dumps", "Crash dump 0x3B")
         ],
         "lone install" => [Item(-60, "Install / uninstall", "Info", "Install completed: Fabrikam Viewer", "Product: Fabrikam Viewer -- Installation completed successfully.", "Application", "MsiInstaller event 11707")],
         "lone update" => [Item(-60, "Windows Update", "Info", "Windows Update: KB2267602", "Install result: Succeeded.", "Windows Update history", "Windows Update history: Install Succeeded")],

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace LanmeRix.Correlation;
 
@@ -201,7 +202,8 @@ public partial class ProblemCorrelationTimeline {
                 true);
         }
 
-        if (ContainsAny(text, "MEMORY_MANAGEMENT", "PAGE_FAULT_IN_NONPAGED_AREA", "IRQL_NOT_LESS_OR_EQUAL", "BAD_POOL", "KERNEL_SECURITY_CHECK_FAILURE", "memory_corruption", "ram", "memory", "0x1A", "0x50", "0xA", "0xC2", "0x139")) {
+        if (ContainsAny(text, "MEMORY_MANAGEMENT", "PAGE_FAULT_IN_NONPAGED_AREA", "IRQL_NOT_LESS_OR_EQUAL", "BAD_POOL", "KERNEL_SECURITY_CHECK_FAILURE", "memory_corruption", "memory", "0x1A", "0x50", "0xC2", "0x139")
+            || ContainsWholeCrashTerm(text, "ram") || ContainsWholeCrashTerm(text, "0xA")) {
             return new CrashDumpCauseInfo(
                 "Memory",
                 "Crash dump points to memory corruption",
@@ -228,6 +230,9 @@ public partial class ProblemCorrelationTimeline {
         return CrashDumpCauseInfo.Unknown;
     }
     
+    private static bool ContainsWholeCrashTerm(string text, string term) =>
+        !string.IsNullOrEmpty(text) && Regex.IsMatch(text, $@"\b{Regex.Escape(term)}\b", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
     private static bool IsCorroboratingEvidenceForCrashCause(string area, CorrelationTimelineItem item) => area switch {
         "Storage" => item.Category == "Storage",
         "Display / GPU" => item.Category == "Display / GPU" || IsDisplayRelatedDeviceSignal(item),
