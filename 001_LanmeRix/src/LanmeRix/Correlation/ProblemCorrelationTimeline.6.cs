@@ -598,6 +598,10 @@ namespace LanmeRix.Correlation
 
         private static bool IsLikelyInstallerFailureText(string message)
         {
+            if (ContainsAny(message, "success or error status: 0", "status van geslaagde/mislukte installatie: 0"))
+            {
+                return false;
+            }
             return ContainsAny(message,
                 "failed", "failure", "error", "fatal", "rollback", "return value 3", "mislukt", "fout",
                 "status van geslaagde/mislukte installatie: 1603",
