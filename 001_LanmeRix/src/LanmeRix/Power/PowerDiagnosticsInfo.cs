@@ -306,7 +306,7 @@ namespace LanmeRix.Power
             }
 
             LastWakeType = type;
-            var name = values.GetValueOrDefault("Friendly Name") ?? values.GetValueOrDefault("Description") ?? values.GetValueOrDefault("Owner");
+            var name = new[] { values.GetValueOrDefault("Friendly Name"), values.GetValueOrDefault("Description"), values.GetValueOrDefault("Owner") }.FirstOrDefault(value => !string.IsNullOrWhiteSpace(value));
             var description = values.GetValueOrDefault("Description");
             LastWakeSource = string.IsNullOrWhiteSpace(name) ? type
                 : !string.IsNullOrWhiteSpace(description) && !description.Equals(name, StringComparison.OrdinalIgnoreCase) ? $"{name} ({description})"
