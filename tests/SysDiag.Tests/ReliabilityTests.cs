@@ -7,6 +7,7 @@ public class ReliabilityTests
     [Theory]
     [InlineData("Application Error", 1000u, "app.exe", "Faulting application name: app.exe", "Application failure", "Critical")]
     [InlineData("Windows Error Reporting", 0u, "Windows", "LiveKernelEvent 141", "Windows failure", "Critical")]
+    [InlineData("Microsoft-Windows-WER-SystemErrorReporting", 1001u, "Windows", "The computer has rebooted from a bugcheck.", "Windows failure", "Critical")]
     [InlineData("Microsoft-Windows-WindowsUpdateClient", 20u, "KB5034441", "Installation Failure: Windows failed to install an update", "Windows Update", "Critical")]
     [InlineData("Microsoft-Windows-WindowsUpdateClient", 19u, "KB5034441", "Installation Successful", "Windows Update", "Info")]
     [InlineData("MsiInstaller", 11707u, "Contoso Tool", "Product: Contoso Tool -- Installation completed successfully.", "Install / uninstall", "Info")]

@@ -241,7 +241,9 @@ public class ReliabilityHistoryInfo
 
         if (source.Contains("Application Error", StringComparison.OrdinalIgnoreCase) ||
             source.Contains("Application Hang", StringComparison.OrdinalIgnoreCase) ||
-            eventId is 1000 or 1001 or 1002 ||
+            (eventId is 1000 or 1001 or 1002 &&
+             !source.Contains("Windows Error Reporting", StringComparison.OrdinalIgnoreCase) &&
+             !text.Contains("BugCheck", StringComparison.OrdinalIgnoreCase)) ||
             text.Contains("faulting application", StringComparison.OrdinalIgnoreCase) ||
             text.Contains("toepassingsnaam met fout", StringComparison.OrdinalIgnoreCase))
         {
