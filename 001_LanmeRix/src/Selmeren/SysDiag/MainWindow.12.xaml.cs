@@ -180,36 +180,36 @@ namespace Selmeren.SysDiag
             var confirmText = operation switch
             {
                 "Disable" =>
-                    $"{device.Name}\n\nDisabling hardware can disconnect storage, networking, USB controllers, display adapters, or other devices until it is enabled again.",
+                    $"{device?.Name}\n\nDisabling hardware can disconnect storage, networking, USB controllers, display adapters, or other devices until it is enabled again.",
                 "Restart" =>
-                    $"{device.Name}\n\nWindows will stop and start this device. The screen, network, audio, or connected devices may briefly disconnect.",
+                    $"{device?.Name}\n\nWindows will stop and start this device. The screen, network, audio, or connected devices may briefly disconnect.",
                 "Remove" =>
-                    $"{device.Name}\n\nWindows will attempt to uninstall this device instance. It can return after a hardware scan or reboot if the hardware is still present.",
+                    $"{device?.Name}\n\nWindows will attempt to uninstall this device instance. It can return after a hardware scan or reboot if the hardware is still present.",
                 "Enable" =>
-                    $"{device.Name}\n\nWindows will attempt to enable this device instance.",
+                    $"{device?.Name}\n\nWindows will attempt to enable this device instance.",
                 "InstallDriver" =>
-                    $"{device.Name}\n\n" +
+                    $"{device?.Name}\n\n" +
                     $"INF file:\n{driverInfPath}\n\n" +
                     "Windows will add this driver package to the driver store and install it on matching devices. If the driver is not a better match, Windows may keep the current driver.",
                 "InstallDriversFromFolder" =>
-                    $"{device.Name}\n\n" +
+                    $"{device?.Name}\n\n" +
                     $"Driver folder:\n{driverFolderPath}\n\n" +
                     "Windows will search this folder and its subfolders for *.inf files, add matching packages to the driver store, and install them on matching devices.",
                 "ExportDriver" =>
-                    $"{device.Name}\n\n" +
-                    $"Driver package: {device.InfName}\n" +
-                    $"Provider: {device.DriverProvider}\n" +
-                    $"Version: {device.DriverVersion}\n" +
+                    $"{device?.Name}\n\n" +
+                    $"Driver package: {device?.InfName}\n" +
+                    $"Provider: {device?.DriverProvider}\n" +
+                    $"Version: {device?.DriverVersion}\n" +
                     $"Destination:\n{driverExportFolder}\n\n" +
                     "Windows will copy the driver package files to the selected folder.",
                 "DeleteDriver" =>
-                    $"{device.Name}\n\n" +
-                    $"Driver package: {device.InfName}\n" +
-                    $"Provider: {device.DriverProvider}\n" +
-                    $"Version: {device.DriverVersion}\n\n" +
+                    $"{device?.Name}\n\n" +
+                    $"Driver package: {device?.InfName}\n" +
+                    $"Provider: {device?.DriverProvider}\n" +
+                    $"Version: {device?.DriverVersion}\n\n" +
                     "Windows will remove this third-party driver package from the driver store and uninstall it from matching devices if possible. Windows may refuse when the package is in use.",
                 "ScanDeviceSubtree" =>
-                    $"{device.Name}\n\nWindows will scan below this device instance for hardware changes.",
+                    $"{device?.Name}\n\nWindows will scan below this device instance for hardware changes.",
                 _ => "Windows will scan the system for Plug and Play hardware changes."
             };
 
