@@ -547,7 +547,7 @@ public sealed partial class MainWindow
 
         try
         {
-            var queried = await Windows.System.Launcher.QueryUriSupportAsync(new Uri(suggestion.QueryUri), Windows.System.LaunchQuerySupportType.UriForResults);
+            var queried = await Windows.System.Launcher.QueryUriSupportAsync(new Uri(suggestion.QueryUri), Windows.System.LaunchQuerySupportType.Uri);
             if (queried != Windows.System.LaunchQuerySupportStatus.Available)
             {
                 await ShowSimpleDialogAsync("Unable to launch this app", "Windows did not register a protocol/query URI for the selected app. Install or register the app, then try again.");
