@@ -40,6 +40,7 @@ public class StartupTests
             Assert.False(IsMissing(""));
             Assert.False(IsMissing("sysdiag-tool.exe /background"));
             Assert.False(IsMissing("\"sysdiag-tool.exe\" /background"));
+            Assert.False(IsMissing("sysdiag-tool /background"));
             Assert.True(IsMissing(Path.Combine(folder, "removed.exe") + " /background"));
         }
         finally

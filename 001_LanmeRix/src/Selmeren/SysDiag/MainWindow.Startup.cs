@@ -183,7 +183,9 @@ public sealed partial class MainWindow : Window
 
         return (Environment.SystemDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"))
             .Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries)
-            .Select(folder => Path.Combine(folder, path))
+            .SelectMany(folder => Path.HasExtension(path)
+                ? new[] { Path.Combine(folder, path) }
+                : new[] { Path.Combine(folder, path), Path.Combine(folder, path + ".exe") })
             .FirstOrDefault(File.Exists) ?? path;
     }
 }
