@@ -265,7 +265,7 @@ public class SecurityPostureInfo
         var summary = FormatVbsStatus(virtualizationStatus);
         return new DeviceGuardInfo(
             summary,
-            virtualizationStatus == 2 || runningServices.Length > 0,
+            virtualizationStatus == 2 || runningServices.Any(service => service != 0),
             FormatSecurityServices(configuredServices),
             FormatSecurityServices(runningServices),
             $"Configured protections: {FormatSecurityServices(configuredServices)}. Running protections: {FormatSecurityServices(runningServices)}.");
