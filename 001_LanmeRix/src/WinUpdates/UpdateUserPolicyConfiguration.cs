@@ -24,7 +24,7 @@ public class UpdateUserPolicyConfiguration
             Registry.CurrentUser.OpenSubKey(AutomaticUpdatePath);
 
         var removeFeaturesPolicy =
-            ReadInteger(explorerKey, "NoAutoUpdate");
+            ReadInteger(explorerKey, "NoWindowsUpdate");
 
         var disableUpdateAccessPolicy =
             ReadInteger(windowsUpdateKey, "DisableWindowsUpdateAccess");
@@ -74,7 +74,7 @@ public class UpdateUserPolicyConfiguration
 
             WriteOptionalInteger(
                 explorerKey!,
-                "NoAutoUpdate",
+                "NoWindowsUpdate",
                 settings.RemoveWindowsUpdateFeaturesPolicy);
 
             WriteOptionalInteger(
@@ -130,7 +130,7 @@ public class UpdateUserPolicyConfiguration
             using var automaticUpdateKey =
                 Registry.CurrentUser.OpenSubKey(AutomaticUpdatePath, true);
 
-            DeleteValue(explorerKey, "NoAutoUpdate");
+            DeleteValue(explorerKey, "NoWindowsUpdate");
             DeleteValue(windowsUpdateKey, "DisableWindowsUpdateAccess");
             DeleteValue(windowsUpdateKey, "DisableWindowsUpdateAccessMode");
             DeleteValue(automaticUpdateKey, "NoAUShutdownOption");
