@@ -142,8 +142,8 @@ public sealed partial class MainWindow : Window
         performanceTimer ??= new DispatcherTimer();
         performanceTimer.Interval = IsPageElementVisible(
             PerformancePage)
-                ? TimeSpan.FromSeconds(5)
-                : TimeSpan.FromSeconds(30);
+                ? PerformanceVisibleInterval
+                : PerformanceBackgroundInterval;
 
         performanceTimer.Tick -=
             PerformanceTimer_Tick;
