@@ -99,7 +99,7 @@ public partial class ProblemCorrelationTimeline
 
     private static string CleanCurrentIssueTitle(string title)
     {
-        return Trim(title, MaximumTimelineItems)
+        return Trim(title, 240)
             .Replace("Current storage issue: ", "", StringComparison.OrdinalIgnoreCase)
             .Replace("Current device issue: ", "", StringComparison.OrdinalIgnoreCase)
             .TrimEnd('.', ' ');
