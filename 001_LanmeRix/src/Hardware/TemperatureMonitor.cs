@@ -592,16 +592,16 @@ public sealed class TemperatureMonitor : IDisposable
             return false;
         }
 
-        var mhzIndex = value.LastIndexOf("MHz", StringComparison.OrdinalIgnoreCase);
+        var unitIndex = value.LastIndexOf("MHz", StringComparison.OrdinalIgnoreCase);
         var isGhz = false;
-        if (mhzIndex < 0)
+        if (unitIndex < 0)
         {
-            mhzIndex = value.LastIndexOf("GHz", StringComparison.OrdinalIgnoreCase);
-            isGhz = mhzIndex >= 0;
+            unitIndex = value.LastIndexOf("GHz", StringComparison.OrdinalIgnoreCase);
+            isGhz = unitIndex >= 0;
         }
 
-        var found = mhzIndex > 0
-            ? TryExtractNumberBefore(value, mhzIndex, out mhz)
+        var found = unitIndex > 0
+            ? TryExtractNumberBefore(value, unitIndex, out mhz)
             : TryExtractFirstNumber(value, out mhz);
 
         if (!found)
@@ -645,18 +645,18 @@ public sealed class TemperatureMonitor : IDisposable
 
     private static string ExtractFrequencyName(string value)
     {
-        var mhzIndex = value.LastIndexOf("MHz", StringComparison.OrdinalIgnoreCase);
-        if (mhzIndex < 0)
+        var unitIndex = value.LastIndexOf("MHz", StringComparison.OrdinalIgnoreCase);
+        if (unitIndex < 0)
         {
-            mhzIndex = value.LastIndexOf("GHz", StringComparison.OrdinalIgnoreCase);
+            unitIndex = value.LastIndexOf("GHz", StringComparison.OrdinalIgnoreCase);
         }
 
-        if (mhzIndex < 0)
+        if (unitIndex < 0)
         {
             return value;
         }
 
-        var end = mhzIndex - 1;
+        var end = unitIndex - 1;
         while (end >= 0 && char.IsWhiteSpace(value[end]))
         {
             end--;
@@ -755,21 +755,21 @@ public sealed class TemperatureMonitor : IDisposable
                 var counterGroup = FindWindowsProcessorCounterGroup(processorCounters, processorIndex - 1);
                 var clockSensors = new List<SensorReading>();
                 var loadSensors = new List<SensorReading>();
-                var busSensors = new List<SensorReading>();
+                var currentClockSensors = new List<SensorReading>();
 
                 if (counterGroup is not null)
                 {
                     clockSensors.AddRange(counterGroup.Clocks);
                     loadSensors.AddRange(counterGroup.Loads);
-                    busSensors.AddRange(counterGroup.Clocks);
+                    currentClockSensors.AddRange(counterGroup.Clocks);
                 }
 
-                if (busSensors.Count == 0 &&
+                if (currentClockSensors.Count == 0 &&
                     TryReadFloat(item["CurrentClockSpeed"], out var clock))
                 {
                     var sensor = new SensorReading($"{socket} current clock", clock);
                     clockSensors.Add(sensor);
-                    busSensors.Add(sensor);
+                    currentClockSensors.Add(sensor);
                 }
 
                 if (TryReadFloat(item["MaxClockSpeed"], out var maxClock))
@@ -789,8 +789,8 @@ public sealed class TemperatureMonitor : IDisposable
 
                 readings.Add(new CpuTelemetryReading(
                     name,
-                    busSensors.Count == 0 ? null : busSensors.Average(sensor => sensor.Value),
-                    busSensors.Count == 0 ? null : busSensors.Max(sensor => sensor.Value),
+                    currentClockSensors.Count == 0 ? null : currentClockSensors.Average(sensor => sensor.Value),
+                    currentClockSensors.Count == 0 ? null : currentClockSensors.Max(sensor => sensor.Value),
                     null,
                     loadSensors.Count == 0 ? null : loadSensors.Average(sensor => sensor.Value),
                     null,

@@ -46,11 +46,11 @@ public static partial class DiagnosticKnowledgeBase
             return false;
         }
 
-        var code32 = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
+        var displayCode = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
         var isStatus = symbol.StartsWith("STG_S_", StringComparison.OrdinalIgnoreCase);
 
         info = new DiagnosticCodeInfo(
-            code32,
+            displayCode,
             isStatus ? "Structured storage status " + symbol : "Structured storage error " + symbol,
             $"Windows reported the official structured-storage result {symbol}.",
             isStatus
@@ -194,13 +194,13 @@ public static partial class DiagnosticKnowledgeBase
             return false;
         }
 
-        var code32 = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
-        var isE = (code & 0x80000000u) != 0;
+        var displayCode = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
+        var isFailure = (code & 0x80000000u) != 0;
         info = new DiagnosticCodeInfo(
-            code32,
-            isE ? "Tablet PC inking result " + result.Symbol : "Tablet PC inking status " + result.Symbol,
+            displayCode,
+            isFailure ? "Tablet PC inking result " + result.Symbol : "Tablet PC inking status " + result.Symbol,
             $"Windows reported the official Tablet PC inking result {result.Symbol}: {result.Message}.",
-            isE
+            isFailure
                 ? "Use this with the pen, touch, ink, handwriting recognizer, packet/stroke data, recognizer rights, or tablet input component named near the code. The code alone does not prove that the physical device is faulty."
                 : "This is a Tablet PC inking status result, not automatically a failure. Use the caller, recognizer, and surrounding operation to decide whether the status is expected.",
             [
@@ -364,9 +364,9 @@ public static partial class DiagnosticKnowledgeBase
             return false;
         }
 
-        var code32 = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
+        var displayCode = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
         info = new DiagnosticCodeInfo(
-            code32,
+            displayCode,
             "Windows UI result " + result.Symbol,
             $"Windows reported the official UI HRESULT {result.Symbol}: {result.Message}",
             "Use this with the UI object, callback, owning thread, storyboard, transition, timer, window, dimension, or animation timing context named near the result. The code alone does not prove Windows, the GPU driver, or the whole app is broken.",
@@ -432,9 +432,9 @@ public static partial class DiagnosticKnowledgeBase
             return false;
         }
 
-        var code32 = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
+        var displayCode = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
         info = new DiagnosticCodeInfo(
-            code32,
+            displayCode,
             "Web content result " + result.Symbol,
             $"Windows reported the official web content result {result.Symbol}: {result.Message}",
             "This points to the format or content that a caller was processing, such as XML, JSON, a required field, or a resource-size limit. It is not by itself proof of a network, proxy, DNS, or TLS failure.",
@@ -500,9 +500,9 @@ public static partial class DiagnosticKnowledgeBase
             return false;
         }
 
-        var code32 = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
+        var displayCode = "0x" + code.ToString("X8", CultureInfo.InvariantCulture);
         info = new DiagnosticCodeInfo(
-            code32,
+            displayCode,
             "Windows ML result " + result.Symbol,
             $"Windows reported the official Windows ML HRESULT {result.Symbol}: {result.Message}",
             "Use this with the model, input/output binding, tensor/buffer size, selected compute device, GPU/CPU/NPU path, or app ML feature named near the result. The code alone does not prove the graphics device or model file is broken.",

@@ -150,7 +150,7 @@ public class RemoteDiagnosticsPackage
         Encoding? encoding = null)
     {
         encoding ??= Utf8NoBom;
-        var bytes = encoding.GetByteCount(text);
+        var byteCount = encoding.GetByteCount(text);
         var entry = archive.CreateEntry(entryName, CompressionLevel.Optimal);
         using (var stream = entry.Open())
         using (var writer = new StreamWriter(stream, encoding))
@@ -159,7 +159,7 @@ public class RemoteDiagnosticsPackage
             writer.Flush();
         }
 
-        entries.Add(new RemotePackageEntry(entryName, bytes));
+        entries.Add(new RemotePackageEntry(entryName, byteCount));
     }
 
     private static string BuildReadMe()
