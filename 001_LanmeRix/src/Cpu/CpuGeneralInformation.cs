@@ -93,8 +93,7 @@ namespace Cpu
                 }
             }
 
-            int processorCount = Environment.ProcessorCount;
-            return processorCount.ToString() ?? "Unknown/NotAccesible";
+            return Environment.ProcessorCount.ToString() ?? "Unknown/NotAccesible";
         }
 
         private string GetL1Cache()

@@ -122,7 +122,7 @@ namespace Hardware
 				using var virtualizationSearcher = new ManagementObjectSearcher("SELECT VirtualizationFirmwareEnabled FROM Win32_Processor");
 				foreach (var item in virtualizationSearcher.Get())
 				{
-					return Convert.ToBoolean(((ManagementObject)item)["VirtualizationFirmwareEnabled"]) ? "Enabled" : "Disabled";
+					return Convert.ToBoolean(item["VirtualizationFirmwareEnabled"]) ? "Enabled" : "Disabled";
 				}
 			}
 			catch

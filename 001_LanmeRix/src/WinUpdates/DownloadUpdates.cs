@@ -52,11 +52,10 @@ public class DownloadUpdates
     }
     internal static void AcceptRequiredLicenses(dynamic updates)
     {
-        dynamic eachUpdate = updates;
-        int count = Convert.ToInt32(eachUpdate.Count);
+        int count = Convert.ToInt32(updates.Count);
         for (var i = 0; i < count; i++)
         {
-            dynamic? update = eachUpdate.Item(i);
+            dynamic? update = updates.Item(i);
             if ((bool)update.EulaAccepted) continue;
             update.AcceptEula();
         }

@@ -184,8 +184,7 @@ public static partial class DiagnosticKnowledgeBase
         }
 
         uint wrappedHResult = 0x80070000 | code;
-        string wrappedKey = "code:" + wrappedHResult.ToString("X8", CultureInfo.InvariantCulture);
-        return seen.Contains(wrappedKey);
+        return seen.Contains("code:" + wrappedHResult.ToString("X8", CultureInfo.InvariantCulture));
     }
 
     private static DiagnosticCodeInfo AddWin32HResultContext(DiagnosticCodeInfo codeInfo)

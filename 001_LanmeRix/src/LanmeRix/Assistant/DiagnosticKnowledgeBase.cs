@@ -26,7 +26,7 @@ public static partial class DiagnosticKnowledgeBase
         return result;
     }
 
-    private static uint AppModelStateSdkHResultCode(uint rawCode) => (uint)(0x80070000 | rawCode);
+    private static uint AppModelStateSdkHResultCode(uint rawCode) => 0x80070000 | rawCode;
 
     private static bool IsAppModelStateSdkCode(uint code) => AppModelStateSdkResults.ContainsKey(code);
 

@@ -329,8 +329,7 @@ namespace LanmeRix.Correlation
             if (provider.Contains("Security-Auditing", StringComparison.OrdinalIgnoreCase) ||
                 logName.Equals("Security", StringComparison.OrdinalIgnoreCase))
             {
-                bool authEvent = eventId == 4625 || eventId == 5031 || eventId == 5038 || eventId == 6281 || eventId == 6416;
-                return authEvent;
+                return eventId == 4625 || eventId == 5031 || eventId == 5038 || eventId == 6281 || eventId == 6416;
             }
             return ContainsAny(text, "controlled folder access", "unauthorized changes blocked", "blocked by policy",
                 "software restriction policy", "applocker", "windows defender", "defender antivirus", "code integrity",
