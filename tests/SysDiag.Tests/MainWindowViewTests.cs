@@ -12,7 +12,7 @@ public class MainWindowViewTests
     [Fact]
     public void ViewConnectionIdsAndNamesMatchTheGeneratedConnect()
     {
-        string folder = Path.Combine(FindRepositoryRoot(), "001_LanmeRix", "src", "Selmeren", "SysDiag");
+        string folder = Path.Combine(FindRepositoryRoot(), "SysDiag", "src", "Selmeren", "SysDiag");
         string connect = File.ReadAllText(Path.Combine(folder, "MainWindow.g.cs"));
         var expected = Regex.Matches(connect, @"case (\d+):\s*\{\s*(?:this\.(\w+)|global::[\w.]+ element\d+) = ")
             .ToDictionary(match => match.Groups[1].Value, match => match.Groups[2].Value);
