@@ -469,12 +469,6 @@ internal static class DiskDiagnosticsSource
 
         foreach (StorageDevice storage in storages)
         {
-            int? toolkitNumber = ToolkitDiskNumber(storage);
-            if (toolkitNumber.HasValue && toolkitNumber.Value == disk.DiskNumber)
-            {
-                return storage;
-            }
-
             string[] storageKeys =
             [
                 DiskText.NormalizeKey(storage.SerialNumber),
