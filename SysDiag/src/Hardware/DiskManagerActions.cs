@@ -231,7 +231,7 @@ public class DiskManagerActions
 			return CreateInvalidSimpleVolumeResult(diskNumber, offsetBytes, sizeBytes, cleanFileSystem, cleanLabel, "File system must be NTFS, exFAT, FAT32, or ReFS.");
 		if (cleanFileSystem.Equals("FAT32", StringComparison.OrdinalIgnoreCase) && sizeBytes > Fat32WindowsFormatLimitBytes)
 			return CreateInvalidSimpleVolumeResult(diskNumber, offsetBytes, sizeBytes, cleanFileSystem, cleanLabel, "Windows Disk Management does not format FAT32 volumes larger than 32 GiB.");
-		var maxLabelLength = cleanFileSystem is "FAT32" or "exFAT" ? 11 : 32;
+		var maxLabelLength = MaxVolumeLabelLength(cleanFileSystem);
 		if (cleanLabel.Length > maxLabelLength)
 			return CreateInvalidSimpleVolumeResult(diskNumber, offsetBytes, sizeBytes, cleanFileSystem, cleanLabel, $"Volume label cannot be longer than {maxLabelLength} characters.");
 
@@ -404,7 +404,7 @@ public class DiskManagerActions
 			return CreateInvalidVolumeResult(volumePath, "Format volume", "File system must be NTFS, exFAT, FAT32, or ReFS.");
 
 		var cleanLabel = (label ?? "").Trim();
-		var maxLabelLength = cleanFileSystem is "FAT32" or "exFAT" ? 11 : 32;
+		var maxLabelLength = MaxVolumeLabelLength(cleanFileSystem);
 		if (cleanLabel.Length > maxLabelLength)
 			return CreateInvalidVolumeResult(volumePath, "Format volume", $"Volume label cannot be longer than {maxLabelLength} characters.");
 
@@ -462,6 +462,11 @@ public class DiskManagerActions
 			"REFS" => "ReFS",
 			_ => text
 		};
+	}
+
+	private static int MaxVolumeLabelLength(string fileSystem)
+	{
+		return fileSystem is "FAT32" or "exFAT" ? 11 : 32;
 	}
 
 	private static bool IsSupportedPartitionStyle(ushort partitionStyle)
